@@ -1,0 +1,95 @@
+using UnityEngine;
+using UnityEngine.UIElements;
+using WorldBuilder.Nodes;
+
+namespace Worldbuilder.Nodes.Manipulators
+{
+    public class CommentAndNodeDragManipulator : PointerManipulator
+    {
+        private Vector3 m_Start;
+        protected bool m_Active;
+        private int m_PointerId;
+        private Vector2 m_StartSize;
+        private Comment m_Comment;
+        private NodeTreeVisualizer m_NodeTreeVisualizer;
+
+        public CommentAndNodeDragManipulator(Comment comment, NodeTreeVisualizer visualizer)
+        {
+            m_NodeTreeVisualizer = visualizer;
+            m_Comment = comment;
+            m_PointerId = -1;
+            activators.Add(new ManipulatorActivationFilter { button = MouseButton.LeftMouse });
+            m_Active = false;
+        }
+
+        protected override void RegisterCallbacksOnTarget()
+        {
+            target.RegisterCallback<PointerDownEvent>(OnPointerDown);
+            target.RegisterCallback<PointerMoveEvent>(OnPointerMove);
+            target.RegisterCallback<PointerUpEvent>(OnPointerUp);
+        }
+
+        protected override void UnregisterCallbacksFromTarget()
+        {
+            target.UnregisterCallback<PointerDownEvent>(OnPointerDown);
+            target.UnregisterCallback<PointerMoveEvent>(OnPointerMove);
+            target.UnregisterCallback<PointerUpEvent>(OnPointerUp);
+        }
+
+        protected void OnPointerDown(PointerDownEvent e)
+        {
+            if (m_Active)
+            {
+                e.StopImmediatePropagation();
+                return;
+            }
+
+            if (CanStartManipulation(e))
+            {
+                m_Start = e.localPosition;
+
+                m_PointerId = e.pointerId;
+                m_Active = true;
+                target.CapturePointer(m_PointerId);
+                e.StopPropagation();
+
+                var parent = target.parent.parent;
+                var start = parent.worldBound.position;
+                m_NodeTreeVisualizer.RectSelect(start, start + parent.worldBound.size, false);
+            }
+        }
+
+        protected void OnPointerMove(PointerMoveEvent e)
+        {
+            if (!m_Active || !target.HasPointerCapture(m_PointerId))
+            {
+                return;
+            }
+
+            var delta = (Vector2)(e.localPosition - m_Start);
+            var newPos = new Vector2(target.parent.parent.layout.x + delta.x, target.parent.parent.layout.y + delta.y);
+
+            target.parent.parent.style.left = newPos.x;
+            target.parent.parent.style.top = newPos.y;
+
+            m_Comment.Position = newPos;
+
+            m_NodeTreeVisualizer.DeltaMoveSelection(delta);
+
+            e.StopPropagation();
+        }
+
+        protected void OnPointerUp(PointerUpEvent e)
+        {
+            if (!m_Active || !target.HasPointerCapture(m_PointerId) || !CanStopManipulation(e))
+            {
+                return;
+            }
+
+            m_Active = false;
+            MouseCaptureController.ReleaseMouse(target);
+            e.StopPropagation();
+            m_NodeTreeVisualizer.DeselectAll();
+        }
+    }
+}

@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UIElements;
+using FileIO = Worldbuilder.Nodes.FileIO;
+
+namespace WorldBuilder.Nodes
+{
+    public class MathOperationsV2V2Node : NodeBase, INodeBase
+    {
+        public static string NODE_GUID => "189a0e86-fd4e-44e1-91f9-d23d34e4eb21";
+        public override Guid NodeClassGuid => Guid.Parse(NODE_GUID);
+
+        public static string NODE_CLASS_NAME => "(x,y)?(x,y)";
+        public override string NodeClassName => NODE_CLASS_NAME;
+
+        static readonly List<NodeFactory.VarType> m_InputTypes = new List<NodeFactory.VarType>()
+    {
+      NodeFactory.VarType.Vector2,
+      NodeFactory.VarType.Vector2,
+    };
+
+        static readonly List<NodeFactory.VarType> m_OutputTypes = new List<NodeFactory.VarType>()
+    {
+      NodeFactory.VarType.Vector2,
+    };
+        public static List<NodeFactory.VarType> InputTypes => m_InputTypes;
+        public static List<NodeFactory.VarType> OutputTypes => m_OutputTypes;
+
+        //members
+        IO.InputBase m_AVector;
+        IO.InputBase m_BVector;
+        IO.Vector2Output m_ResultOutput;
+
+        Utils.NodeOperationDropdown m_OperationHandler;
+
+        public MathOperationsV2V2Node(NodeTree nodeTree, Guid nodeInstanceGuid) :
+          base(nodeTree, nodeInstanceGuid, (FileIO.NodeFileEntry)null, m_InputTypes, m_OutputTypes)
+        {
+            m_OperationHandler = new Utils.NodeOperationDropdown("+", "a", "b", m_OperationList);
+        }
+        public MathOperationsV2V2Node(NodeTree nodeTree, FileIO.NodeFile nodeFile, FileIO.NodeFileEntry nodeFileEntry) :
+          base(nodeTree, nodeFileEntry.Identity, nodeFileEntry, m_InputTypes, m_OutputTypes)
+        {
+            var operationString = nodeFileEntry.ExtraDataStringId == NodeTree.INVALID_GUID ? "+" : nodeFile.StringList[nodeFileEntry.ExtraDataStringId];
+
+            m_OperationHandler = new Utils.NodeOperationDropdown(operationString, "a", "b", m_OperationList);
+        }
+
+        protected override void MakeIO()
+        {
+            m_AVector = Inputs[0];
+            m_AVector.DisplayName = "a";
+            m_BVector = Inputs[1];
+            m_BVector.DisplayName = "b";
+
+            m_ResultOutput = Outputs[0] as IO.Vector2Output;
+            m_ResultOutput.DisplayName = "result";
+
+            m_ResultOutput.SetGetValueFunc(Calc);
+        }
+
+        Vector2 Calc()
+        {
+            var a = m_AVector.GetVector2();
+            var b = m_BVector.GetVector2();
+
+            if (m_OperationHandler.Operation == "+")
+            {
+                return a + b;
+            }
+
+            return a - b;
+        }
+
+
+        static readonly List<string> m_OperationList = new List<string>()
+        {
+            "+",
+            "-",
+        };
+
+
+        public override void InsertVisual(NodeTreeVisualizer visualizer, VisualElement root, Vector2 position)
+        {
+            base.InsertVisual(visualizer, root, position);
+
+            m_OperationHandler.InsertVisual(NodeTree.ReferenceProvider.ElementFactory, m_NodeBox);
+        }
+
+        public override string GetExtraData(FileIO.NodeFile nodeFile)
+        {
+            return m_OperationHandler.Operation;
+        }
+    }
+}

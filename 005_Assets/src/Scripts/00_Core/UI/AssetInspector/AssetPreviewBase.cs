@@ -1,0 +1,7 @@
+namespace WorldBuilder.UI
+{
+    public abstract class AssetPreviewBase
+    {
+        protected AssetPreviewBase() { }
+    }
+}

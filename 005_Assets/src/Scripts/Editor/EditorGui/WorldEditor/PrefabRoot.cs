@@ -1,0 +1,9 @@
+using UnityEngine;
+using WorldBuilder.Core.Components;
+
+namespace WorldBuilder.Editor
+{
+    public class PrefabRoot : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace WorldBuilder.VersionManagment
+{
+    public enum ReleaseType
+    {
+        Release,
+        Beta,
+        Test
+    }
+}

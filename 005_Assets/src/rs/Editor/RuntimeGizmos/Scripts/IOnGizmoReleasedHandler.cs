@@ -1,0 +1,7 @@
+namespace RuntimeGizmos.Scripts
+{
+    public interface IOnGizmoReleasedHandler
+    {
+        void OnPlaced();
+    }
+}

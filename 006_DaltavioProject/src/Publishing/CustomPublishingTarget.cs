@@ -1,0 +1,6 @@
+namespace CyvaZo.Publishing
+{
+    public class CustomPublishingTarget : WorldBuilder.Publishing.PublishingTarget
+    {
+    }
+}
