@@ -1,6 +1,6 @@
 // Stand-in of Unity's UI Toolkit (UnityEngine.UIElements): ListView and TreeView. Without layout there
 // is no virtualization: every shown item gets a row (made by makeItem, filled by bindItem) in the view's
-// ScrollView; pressing a row selects it, a double press chooses it.
+// ScrollView; pressing a row selects it, a double press (or Enter) chooses it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -105,6 +105,13 @@ namespace UnityEngine.UIElements
 			}
 			else
 				SetSelection(index);
+		}
+
+		/// <summary>Enter on the focused view chooses the selected items.</summary>
+		protected override void ExecuteDefaultAction(EventBase evt)
+		{
+			if (evt is KeyDownEvent key && (key.keyCode == KeyCode.Return || key.keyCode == KeyCode.KeypadEnter) && m_SelectedIndices.Count > 0)
+				itemsChosen?.Invoke(selectedItems);
 		}
 
 		#region Selection

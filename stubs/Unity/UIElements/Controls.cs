@@ -186,10 +186,16 @@ namespace UnityEngine.UIElements
 		internal override string DumpText => string.IsNullOrEmpty(label) ? Convert.ToString(value, CultureInfo.InvariantCulture) : label + ": " + Convert.ToString(value, CultureInfo.InvariantCulture);
 	}
 
-	/// <summary>The editable text box inside text and number fields.</summary>
+	/// <summary>The text box inside a text or number field: focusing it focuses the field (which the focus controller reports).</summary>
+	internal sealed class TextInput : VisualElement
+	{
+		public override void Focus() => parent?.Focus();
+	}
+
+	/// <summary>A field edited as text.</summary>
 	public class TextInputBaseField<TValueType> : BaseField<TValueType>
 	{
-		protected TextInputBaseField(string label, int maxLength) : base(label, new VisualElement { name = "unity-text-input" })
+		protected TextInputBaseField(string label, int maxLength) : base(label, new TextInput { name = "unity-text-input" })
 		{
 			this.maxLength = maxLength;
 			AddToClassList("unity-base-text-field");
