@@ -36,8 +36,7 @@ namespace UnityEngine.UIElements
 		}
 
 		public Func<VisualElement> makeItem { get => m_MakeItem; set { m_MakeItem = value; Rebuild(); } }
-		public Action<VisualElement, int> bindItem { get => m_BindItem; set { m_BindItem = value; RefreshItems(); } }
-		public Action<VisualElement, int> unbindItem { get; set; }
+		public Action<VisualElement, int> bindItem { get => m_BindItem; set { m_BindItem = value; Rebuild(); } }
 		public float fixedItemHeight { get; set; } = 22;
 		public SelectionType selectionType { get; set; } = SelectionType.Single;
 		public bool reorderable { get; set; }
@@ -45,12 +44,10 @@ namespace UnityEngine.UIElements
 		public CollectionViewController viewController { get; }
 
 		public event Action<IEnumerable<object>> selectionChanged;
-		public event Action<IEnumerable<int>> selectedIndicesChanged;
 		public event Action<IEnumerable<object>> itemsChosen;
 
 		public int selectedIndex => m_SelectedIndices.Count == 0 ? -1 : m_SelectedIndices[0];
 		public IEnumerable<int> selectedIndices => m_SelectedIndices;
-		public object selectedItem => selectedIndex < 0 ? null : GetItemForIndex(selectedIndex);
 		public IEnumerable<object> selectedItems => m_SelectedIndices.Select(GetItemForIndex).ToList();
 
 		internal abstract int ItemCount { get; }
@@ -84,8 +81,6 @@ namespace UnityEngine.UIElements
 
 		internal virtual VisualElement MakeRow(VisualElement item, int index) => item;
 
-		public void RefreshItems() => Rebuild();
-		public void RefreshItem(int index) => Rebuild();
 
 		void OnRowPointerDown(PointerDownEvent evt, int index)
 		{
@@ -117,13 +112,12 @@ namespace UnityEngine.UIElements
 		#region Selection
 
 		public void SetSelection(int index) => SetSelection(index < 0 ? Enumerable.Empty<int>() : new[] { index });
-		public void SetSelection(IEnumerable<int> indices) => ChangeSelection(indices, true);
-		public void SetSelectionWithoutNotify(IEnumerable<int> indices) => ChangeSelection(indices, false);
-		public void ClearSelection() => ChangeSelection(Enumerable.Empty<int>(), true);
-		public void AddToSelection(int index) => ChangeSelection(m_SelectedIndices.Append(index), true);
-		public void RemoveFromSelection(int index) => ChangeSelection(m_SelectedIndices.Where(i => i != index), true);
+		public void SetSelection(IEnumerable<int> indices) => ChangeSelection(indices);
+		public void ClearSelection() => ChangeSelection(Enumerable.Empty<int>());
+		public void AddToSelection(int index) => ChangeSelection(m_SelectedIndices.Append(index));
+		public void RemoveFromSelection(int index) => ChangeSelection(m_SelectedIndices.Where(i => i != index));
 
-		void ChangeSelection(IEnumerable<int> indices, bool notify)
+		void ChangeSelection(IEnumerable<int> indices)
 		{
 			List<int> newSelection = selectionType == SelectionType.None ? new List<int>()
 				: indices.Where(i => i >= 0 && i < ItemCount).Distinct().ToList();
@@ -135,11 +129,7 @@ namespace UnityEngine.UIElements
 			m_SelectedIndices.AddRange(newSelection);
 			foreach (VisualElement item in this.Query<VisualElement>(null, "unity-collection-view__item").ToList())
 				item.EnableInClassList("unity-collection-view__item--selected", m_SelectedIndices.Contains(RowIndexOf(item)));
-			if (notify)
-			{
-				selectedIndicesChanged?.Invoke(m_SelectedIndices);
-				selectionChanged?.Invoke(selectedItems);
-			}
+			selectionChanged?.Invoke(selectedItems);
 		}
 
 		/// <summary>The item row elements in index order (the player's select command presses one).</summary>
@@ -246,9 +236,6 @@ namespace UnityEngine.UIElements
 		public T GetItemDataForIndex<T>(int index) => (T)GetItemForIndex(index);
 		internal override int IdForIndex(int index) => GetIdForIndex(index);
 		internal override int IndexForId(int id) => ItemCount >= 0 ? m_Rows.FindIndex(n => n.Id == id) : -1;
-
-		public void ExpandAll() { foreach (Node node in m_Rows.ToArray()) m_Expanded.Add(node.Id); Rebuild(); }
-		public void CollapseAll() { m_Expanded.Clear(); Rebuild(); }
 
 		/// <summary>Puts the item into a row with an expand toggle (when the item has children) and its depth's indent.</summary>
 		internal override VisualElement MakeRow(VisualElement item, int index)

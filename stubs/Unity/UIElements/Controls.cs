@@ -20,7 +20,6 @@ namespace UnityEngine.UIElements
 			set => m_Text = value ?? "";
 		}
 
-		public bool enableRichText { get; set; } = true;
 		internal override string DumpText => text;
 	}
 
@@ -203,7 +202,6 @@ namespace UnityEngine.UIElements
 
 		public int maxLength { get; set; }
 		public bool isDelayed { get; set; }
-		public bool isReadOnly { get; set; }
 		public bool isPasswordField { get; set; }
 		public virtual string text => Convert.ToString(value, CultureInfo.InvariantCulture);
 	}
@@ -413,7 +411,6 @@ namespace UnityEngine.UIElements
 		public TValueType highValue { get => m_HighValue; set { m_HighValue = value; SetValueWithoutNotify(rawValue); } }
 		public SliderDirection direction { get; set; }
 		public float pageSize { get; set; }
-		public bool inverted { get; set; }
 
 		public bool showInputField
 		{
@@ -560,7 +557,7 @@ namespace UnityEngine.UIElements
 		public ScrollView(ScrollViewMode scrollViewMode)
 		{
 			AddToClassList("unity-scroll-view");
-			contentViewport = new VisualElement { name = "unity-content-viewport" };
+			VisualElement contentViewport = new VisualElement { name = "unity-content-viewport" };
 			m_ContentContainer = new VisualElement { name = "unity-content-container" };
 			contentViewport.Add(m_ContentContainer);
 			hierarchy.Add(contentViewport);
@@ -568,12 +565,11 @@ namespace UnityEngine.UIElements
 		}
 
 		public override VisualElement contentContainer => m_ContentContainer;
-		public VisualElement contentViewport { get; }
 		public ScrollViewMode mode { get; set; }
 		public ScrollerVisibility horizontalScrollerVisibility { get; set; }
 		public ScrollerVisibility verticalScrollerVisibility { get; set; }
 		public Vector2 scrollOffset { get; set; }
-		public void ScrollTo(VisualElement child) { scrollOffset = child.ChangeCoordinatesTo(m_ContentContainer, Vector2.zero); }
+		public void ScrollTo(VisualElement child) { scrollOffset = m_ContentContainer.WorldToLocal(child.worldBound.position); }
 	}
 
 	/// <summary>The items of a context or dropdown menu; whoever opens the menu shows them and runs the chosen one.</summary>

@@ -70,7 +70,6 @@ namespace UnityEngine.UIElements
 		public int pointerId { get; set; }
 		public string pointerType { get; set; } = "mouse";
 		public int button { get; set; }
-		public int pressedButtons { get; set; }
 		public int clickCount { get; set; }
 		public Vector3 position { get; set; }
 		public Vector3 deltaPosition { get; set; }
@@ -78,13 +77,9 @@ namespace UnityEngine.UIElements
 		public EventModifiers modifiers { get; set; }
 		public Vector3 localPosition => currentTarget is VisualElement element ? (Vector3)element.WorldToLocal(position) : position;
 		public Vector2 mousePosition => position;
-		public Vector2 localMousePosition => localPosition;
-		public Vector2 mouseDelta => deltaPosition;
 		public bool shiftKey => (modifiers & EventModifiers.Shift) != 0;
 		public bool ctrlKey => (modifiers & EventModifiers.Control) != 0;
-		public bool commandKey => (modifiers & EventModifiers.Command) != 0;
-		public bool altKey => (modifiers & EventModifiers.Alt) != 0;
-		public bool actionKey => ctrlKey || commandKey;
+		public bool actionKey => (modifiers & (EventModifiers.Control | EventModifiers.Command)) != 0;
 
 		public static T GetPooled(int pointerId, int button, Vector2 position, EventModifiers modifiers = EventModifiers.None, int clickCount = 1)
 		{
@@ -138,9 +133,6 @@ namespace UnityEngine.UIElements
 		public EventModifiers modifiers { get; set; }
 		public bool shiftKey => (modifiers & EventModifiers.Shift) != 0;
 		public bool ctrlKey => (modifiers & EventModifiers.Control) != 0;
-		public bool commandKey => (modifiers & EventModifiers.Command) != 0;
-		public bool altKey => (modifiers & EventModifiers.Alt) != 0;
-		public bool actionKey => ctrlKey || commandKey;
 
 		public static T GetPooled(char character, KeyCode keyCode, EventModifiers modifiers)
 		{
@@ -372,14 +364,6 @@ namespace UnityEngine.UIElements
 	/// <summary>Mouse capture: the capture of the mouse pointer.</summary>
 	public static class MouseCaptureController
 	{
-		public static bool IsMouseCaptured() => PointerCaptureHelper.GetCapturingElement(PointerId.mousePointerId) != null;
-		public static bool HasMouseCapture(this IEventHandler handler) => handler.HasPointerCapture(PointerId.mousePointerId);
-		public static void CaptureMouse(this IEventHandler handler) => handler.CapturePointer(PointerId.mousePointerId);
 		public static void ReleaseMouse(this IEventHandler handler) => handler.ReleasePointer(PointerId.mousePointerId);
-		public static void ReleaseMouse()
-		{
-			IEventHandler handler = PointerCaptureHelper.GetCapturingElement(PointerId.mousePointerId);
-			handler?.ReleasePointer(PointerId.mousePointerId);
-		}
 	}
 }

@@ -133,9 +133,6 @@ namespace UnityEngine.UIElements
 
 		public List<T> ToList() => Matches().ToList();
 		public T First() => Matches().FirstOrDefault();
-		public T Last() => Matches().LastOrDefault();
-		public T AtIndex(int index) => Matches().ElementAtOrDefault(index);
-		public void ForEach(Action<T> action) { foreach (T element in ToList()) action(element); }
 	}
 
 	public static class UQueryExtensions
@@ -176,11 +173,9 @@ namespace UnityEngine.UIElements
 		bool isActive { get; }
 		void Resume();
 		void Pause();
-		void ExecuteLater(long delayMs);
 		IVisualElementScheduledItem StartingIn(long delayMs);
 		IVisualElementScheduledItem Every(long intervalMs);
 		IVisualElementScheduledItem Until(Func<bool> stopCondition);
-		IVisualElementScheduledItem ForDuration(long durationMs);
 	}
 
 	/// <summary>Runs actions of an element later or repeatedly, in virtual time, while the element is in a panel.</summary>
@@ -209,7 +204,7 @@ namespace UnityEngine.UIElements
 			{
 				if (item.element.panel == null || now < item.Start + item.Delay || item.Interval > 0 && item.Runs > 0 && now < item.LastRun + item.Interval)
 					continue;
-				if (item.StopCondition != null && item.StopCondition() || item.Duration > 0 && now > item.Start + item.Delay + item.Duration)
+				if (item.StopCondition != null && item.StopCondition())
 				{
 					item.Pause();
 					continue;
@@ -232,7 +227,7 @@ namespace UnityEngine.UIElements
 		sealed class Item : IVisualElementScheduledItem
 		{
 			public Action<TimerState> Action;
-			public long Start, Delay, Interval, Duration, LastRun;
+			public long Start, Delay, Interval, LastRun;
 			public int Runs;
 			public Func<bool> StopCondition;
 
@@ -247,18 +242,9 @@ namespace UnityEngine.UIElements
 
 			public void Pause() => s_Items.Remove(this);
 
-			public void ExecuteLater(long delayMs)
-			{
-				Start = Now;
-				Delay = delayMs;
-				Runs = 0;
-				Resume();
-			}
-
 			public IVisualElementScheduledItem StartingIn(long delayMs) { Delay = delayMs; return this; }
 			public IVisualElementScheduledItem Every(long intervalMs) { Interval = intervalMs; return this; }
 			public IVisualElementScheduledItem Until(Func<bool> stopCondition) { StopCondition = stopCondition; return this; }
-			public IVisualElementScheduledItem ForDuration(long durationMs) { Duration = durationMs; return this; }
 		}
 	}
 

@@ -194,7 +194,6 @@ namespace UnityEngine.UIElements
 			Hover(target, position);
 
 			PointerDownEvent down = PointerDownEvent.GetPooled(PointerId.mousePointerId, 0, position);
-			down.pressedButtons = 1;
 			target.SendEvent(down);
 			if (!down.isDefaultPrevented)
 				target.SendEvent(MouseDownEvent.GetPooled(PointerId.mousePointerId, 0, position));

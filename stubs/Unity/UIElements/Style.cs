@@ -355,18 +355,12 @@ namespace UnityEngine.UIElements
 		bool TryGetValue(CustomStyleProperty<string> property, out string value);
 	}
 
-	/// <summary>The values an element is drawn with: the inline values, else the defaults (no style sheets, no layout engine).</summary>
+	/// <summary>The values an element is drawn with: its size from the inline values (no style sheets, no layout engine).</summary>
 	public sealed class IResolvedStyle
 	{
 		readonly VisualElement m_Element;
 		internal IResolvedStyle(VisualElement element) { m_Element = element; }
-		IStyle Style => m_Element.style;
-
 		public float width => m_Element.layout.width;
 		public float height => m_Element.layout.height;
-		public float left => m_Element.layout.x;
-		public float top => m_Element.layout.y;
-		public DisplayStyle display => Style.display.value;
-		public Visibility visibility => Style.visibility.value;
 	}
 }

@@ -12,7 +12,6 @@ namespace UnityEngine.UIElements
 	public class Focusable : CallbackEventHandler
 	{
 		public virtual bool focusable { get; set; }
-		public int tabIndex { get; set; }
 		public bool delegatesFocus { get; set; }
 		public virtual bool canGrabFocus => focusable && (this is not VisualElement element || element.enabledInHierarchy && element.panel != null);
 		public virtual FocusController focusController => (this as VisualElement)?.panel?.focusController;
@@ -88,7 +87,6 @@ namespace UnityEngine.UIElements
 		public object userData { get; set; }
 		public string tooltip { get; set; }
 		public PickingMode pickingMode { get; set; }
-		public string viewDataKey { get; set; }
 		public IStyle style { get; }
 		public IResolvedStyle resolvedStyle { get; }
 		public ITransform transform { get; }
@@ -139,7 +137,6 @@ namespace UnityEngine.UIElements
 			return length.value.unit == LengthUnit.Percent ? parentSize * length.value.value / 100f : length.value.value;
 		}
 
-		public Rect contentRect => new Rect(0, 0, layout.width, layout.height);
 
 		public Rect worldBound
 		{
@@ -165,9 +162,7 @@ namespace UnityEngine.UIElements
 			return new Vector2(bound.x + p.x * transform.scale.x, bound.y + p.y * transform.scale.y);
 		}
 
-		public Vector2 ChangeCoordinatesTo(VisualElement dest, Vector2 point) => dest.WorldToLocal(LocalToWorld(point));
-
-		public virtual bool ContainsPoint(Vector2 localPoint) => contentRect.Contains(localPoint);
+		public virtual bool ContainsPoint(Vector2 localPoint) => new Rect(0, 0, layout.width, layout.height).Contains(localPoint);
 
 		public void MarkDirtyRepaint() { }
 
@@ -179,7 +174,6 @@ namespace UnityEngine.UIElements
 		public VisualElement this[int index] => contentContainer == this ? m_Children[index] : contentContainer[index];
 		public IEnumerable<VisualElement> Children() => contentContainer == this ? m_Children.ToArray() : contentContainer.Children();
 		public int IndexOf(VisualElement element) => contentContainer == this ? m_Children.IndexOf(element) : contentContainer.IndexOf(element);
-		public VisualElement ElementAt(int index) => this[index];
 
 		public void Add(VisualElement child) => Insert(childCount, child);
 
@@ -226,15 +220,6 @@ namespace UnityEngine.UIElements
 			{
 				m_Parent.m_Children.Remove(this);
 				m_Parent.m_Children.Add(this);
-			}
-		}
-
-		public void SendToBack()
-		{
-			if (m_Parent != null)
-			{
-				m_Parent.m_Children.Remove(this);
-				m_Parent.m_Children.Insert(0, this);
 			}
 		}
 
@@ -321,7 +306,6 @@ namespace UnityEngine.UIElements
 		}
 
 		public void RemoveFromClassList(string className) => m_ClassList.Remove(className);
-		public void ClearClassList() => m_ClassList.Clear();
 		public bool ClassListContains(string className) => m_ClassList.Contains(className);
 		public IEnumerable<string> GetClasses() => m_ClassList.ToArray();
 
