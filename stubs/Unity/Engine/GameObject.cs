@@ -194,8 +194,9 @@ namespace UnityEngine
 		{
 			if (m_Destroyed) return;
 			foreach (Transform child in m_Transform.m_Children.ToArray()) child.gameObject.DestroyNow();
-			foreach (Component c in m_Components.ToArray()) c.DestroyNow();
+			foreach (Component c in m_Components.ToArray()) if (!(c is Transform)) c.DestroyNow();
 			m_Destroyed = true;
+			m_Transform.m_Destroyed = true;
 			m_Transform.SetParentRaw(null);
 			m_Scene.Data.roots.Remove(m_Transform);
 			s_All.Remove(this);

@@ -49,6 +49,7 @@ namespace UnityEngine
 			Application.ResetEvents();
 			IsQuitting = false;
 			Time.Reset();
+			InputSystem.InputSystem.Reset();
 			SceneManager.Reset();
 		}
 
@@ -308,7 +309,7 @@ namespace UnityEngine
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (t.Assembly == s_Engine) { list.Add(f); continue; }
-					if (f.IsInitOnly || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
 					if (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) list.Add(f);
 				}
 			return s_Fields[type] = list.ToArray();
@@ -342,7 +343,7 @@ namespace UnityEngine
 				foreach (object item in (IList)value) list.Add(Copy(item, map, depth + 1, engineField));
 				return list;
 			}
-			if (engineField || type.IsValueType || !type.IsSerializable) return value;
+			if (engineField || type.IsValueType || !type.IsDefined(typeof(SerializableAttribute), false)) return value;
 			object target;
 			try { target = Activator.CreateInstance(type, true); }
 			catch (MissingMethodException) { target = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type); }
