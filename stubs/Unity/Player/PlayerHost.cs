@@ -1,0 +1,150 @@
+// Stand-in for the Unity player and its window (see README "The player"): it creates the project's start object on an
+// empty scene, runs frames on virtual time and takes the user's input as typed lines on standard input, one command a line.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine.Player
+{
+	public static class PlayerHost
+	{
+		/// <summary>The project's start: the one MonoBehaviour of WorldBuilder.dll that the player creates, as Unity loads the
+		/// first scene. Until that class exists the player runs an empty scene.</summary>
+		public const string StartClassName = "WorldBuilder.Core.WorldBuilderStart";
+
+		/// <summary>Frames always run after a command, and the cap (in virtual seconds) on the frames run while Busy answers true.</summary>
+		public const int SettleFrames = 10;
+		public const float BusyCapSeconds = 120f;
+
+		/// <summary>Whether the program is still working on the last command (frames keep running while it is). The process
+		/// framework joins in here (a running Process keeps the player busy); until then: pending asynchronous operations.</summary>
+		public static Func<bool> Busy = () => PlayerLoop.HasPendingOperations;
+
+		public static int Main(string[] args)
+		{
+			Run(args.Length > 0 ? args[0] : AppContext.BaseDirectory);
+			return 0;
+		}
+
+		/// <summary>Runs the player in playerFolder (it becomes the working directory) with the commands of the string, and
+		/// answers everything the player and the program printed.</summary>
+		public static string RunScript(string playerFolder, string commands)
+		{
+			TextReader oldIn = Console.In;
+			TextWriter oldOut = Console.Out;
+			var output = new StringWriter();
+			try
+			{
+				Console.SetIn(new StringReader(commands));
+				Console.SetOut(output);
+				Run(playerFolder);
+			}
+			finally
+			{
+				Console.SetIn(oldIn);
+				Console.SetOut(oldOut);
+			}
+			return output.ToString();
+		}
+
+		/// <summary>Runs the player in playerFolder, reading commands from Console.In until quit or the end of input.</summary>
+		public static void Run(string playerFolder)
+		{
+			string oldDirectory = Directory.GetCurrentDirectory();
+			playerFolder = Path.GetFullPath(playerFolder);
+			Directory.SetCurrentDirectory(playerFolder);
+			try
+			{
+				PlayerLoop.Reset(playerFolder);
+				StartScene();
+				Settle();
+				while (!PlayerLoop.IsQuitting)
+				{
+					string line = Console.ReadLine();
+					if (line == null) { Application.Quit(); break; }
+					line = line.Trim();
+					if (line.Length == 0 || line.StartsWith("#")) continue;
+					string answer;
+					try { answer = Execute(line); }
+					catch (Exception e) { Debug.LogException(e); answer = null; }
+					if (!string.IsNullOrEmpty(answer)) Console.Out.WriteLine(answer);
+					if (!PlayerLoop.IsQuitting) Settle();
+				}
+			}
+			finally
+			{
+				PlayerLoop.Reset(playerFolder);
+				Directory.SetCurrentDirectory(oldDirectory);
+			}
+		}
+
+		static void StartScene()
+		{
+			Type start = Assembly.Load("WorldBuilder").GetType(StartClassName);
+			if (start == null || !typeof(MonoBehaviour).IsAssignableFrom(start))
+			{
+				Debug.Log("Player: no start class " + StartClassName + " in WorldBuilder.dll; running an empty scene");
+				return;
+			}
+			new GameObject(start.Name).AddComponent(start);
+		}
+
+		/// <summary>Runs the frames that follow a command: a few always, then on while the program is busy, up to the cap.</summary>
+		static void Settle()
+		{
+			PlayerLoop.RunFrames(SettleFrames);
+			double until = Time.timeAsDouble + BusyCapSeconds;
+			while (!PlayerLoop.IsQuitting && Busy() && Time.timeAsDouble < until) PlayerLoop.RunFrame();
+		}
+
+		static string Execute(string line)
+		{
+			string[] parts = line.Split(new[] { ' ', '\t' }, 3, StringSplitOptions.RemoveEmptyEntries);
+			string command = parts[0].ToLowerInvariant();
+			string arg1 = parts.Length > 1 ? parts[1] : null;
+			string rest = parts.Length > 2 ? parts[2] : null;
+			switch (command)
+			{
+				case "click": return arg1 == null ? Usage("click <element>") : UI("Click", arg1);
+				case "type": return arg1 == null ? Usage("type <element> <text>") : UI("Type", arg1, rest ?? "");
+				case "toggle": return arg1 == null ? Usage("toggle <element>") : UI("Toggle", arg1);
+				case "select": return arg1 == null || rest == null ? Usage("select <element> <index or text>") : UI("Select", arg1, rest);
+				case "dump": return UI("Dump", arg1 == null ? null : (rest == null ? arg1 : arg1 + " " + rest));
+				case "key":
+					if (arg1 == null) return Usage("key <combo>");
+					int performed = InputSystem.InputSystem.PressKeys(arg1.Split('+'));
+					PlayerLoop.RunFrame();
+					InputSystem.InputSystem.ReleaseKeys();
+					return performed == 0 ? "key " + arg1 + ": no action bound" : null;
+				case "frames":
+					if (!int.TryParse(arg1, out int n) || n < 0) return Usage("frames <n>");
+					PlayerLoop.RunFrames(n);
+					return null;
+				case "wait":
+					if (!float.TryParse(arg1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float seconds) || seconds < 0) return Usage("wait <seconds>");
+					double end = Time.timeAsDouble + seconds;
+					while (!PlayerLoop.IsQuitting && Time.timeAsDouble < end) PlayerLoop.RunFrame();
+					return null;
+				case "quit":
+					Application.Quit();
+					return null;
+				default:
+					return "unknown command: " + command + " (commands: click, type, toggle, select, key, frames, wait, dump, quit)";
+			}
+		}
+
+		static string Usage(string usage) => "usage: " + usage;
+
+		/// <summary>The UI commands are the UI Toolkit stand-in's (UnityEngine.UIElements.PlayerUICommands).</summary>
+		static string UI(string method, params string[] args)
+		{
+			MethodInfo m = typeof(PlayerLoop).Assembly.GetType("UnityEngine.UIElements.PlayerUICommands")?.GetMethod(method, args.Select(a => typeof(string)).ToArray());
+			if (m == null) return "no UI: " + method.ToLowerInvariant() + " is not available";
+			try { return (string)m.Invoke(null, args.Cast<object>().ToArray()); }
+			catch (TargetInvocationException e) { throw e.InnerException ?? e; }
+		}
+	}
+}
