@@ -99,6 +99,18 @@ namespace UnityEngine
 		}
 	}
 
+	/// <summary>Unity's engine comes as several module assemblies (UnityEngine.CoreModule, ...); here one assembly holds
+	/// them all, so loading a module by name gives this assembly.</summary>
+	static class EngineModules
+	{
+		[System.Runtime.CompilerServices.ModuleInitializer]
+		internal static void Register()
+		{
+			AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+				new System.Reflection.AssemblyName(args.Name).Name.StartsWith("UnityEngine.") ? typeof(Object).Assembly : null;
+		}
+	}
+
 	public static class Time
 	{
 		static double s_Time, s_Unscaled;

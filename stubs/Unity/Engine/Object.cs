@@ -73,7 +73,7 @@ namespace UnityEngine
 			clone.m_Name = sourceObject.m_Name + "(Clone)";
 			foreach (var pair in map)
 				if (pair.Key is Component c && !(c is Transform))
-					Serialization.CopyFields(c, pair.Value, map);
+					FieldCopier.CopyFields(c, pair.Value, map);
 			Transform t = clone.transform;
 			if (parent != null) t.SetParent(parent, worldSpace && position == null);
 			if (position != null) { t.position = position.Value; t.rotation = rotation.Value; }
@@ -108,7 +108,7 @@ namespace UnityEngine
 		internal protected virtual Object CloneObject()
 		{
 			Object copy = (Object)Activator.CreateInstance(GetType(), true);
-			Serialization.CopyFields(this, copy, new Dictionary<Object, Object> { { this, copy } });
+			FieldCopier.CopyFields(this, copy, new Dictionary<Object, Object> { { this, copy } });
 			return copy;
 		}
 

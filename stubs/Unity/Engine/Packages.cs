@@ -1,6 +1,7 @@
 // Stand-ins for the smaller Unity packages the code uses (see README "Stand-ins"): TextMeshPro's alignment enums,
 // the XR Interaction Toolkit sample's XRKnob and XRSlider (value, ranges and handle kept as data), URP's camera data,
-// Unity.Profiling markers, Unity.Mathematics' float3, and UnityEngine.Assertions.
+// Unity.Profiling markers, Unity.Mathematics' float3, UnityEngine.Assertions, and the namespaces the code imports without using
+// (UnityEngine.Serialization, .EventSystems, .UI, .Windows: one type each).
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -104,6 +105,42 @@ namespace Unity.Mathematics
 		public override bool Equals(object o) => o is float3 f && Equals(f);
 		public override int GetHashCode() => HashCode.Combine(x, y, z);
 		public override string ToString() => $"float3({x}f, {y}f, {z}f)";
+	}
+}
+
+namespace UnityEngine.Serialization
+{
+	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+	public class FormerlySerializedAsAttribute : Attribute
+	{
+		public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
+		public string oldName { get; }
+	}
+}
+
+namespace UnityEngine.EventSystems
+{
+	/// <summary>The uGUI event system: the UI here is UI Toolkit's, so nothing sends events through it.</summary>
+	public class EventSystem : MonoBehaviour
+	{
+		public static EventSystem current { get; set; }
+	}
+}
+
+namespace UnityEngine.UI
+{
+	/// <summary>uGUI canvas scaling: kept as data (the UI here is UI Toolkit's).</summary>
+	public class CanvasScaler : MonoBehaviour
+	{
+		public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
+	}
+}
+
+namespace UnityEngine.Windows
+{
+	public static class CrashReporting
+	{
+		public static string crashReportFolder => System.IO.Path.Combine(Application.temporaryCachePath, "Crashes");
 	}
 }
 

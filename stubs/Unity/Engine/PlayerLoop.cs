@@ -22,7 +22,6 @@ namespace UnityEngine
 		static readonly List<Invocation> s_Invokes = new List<Invocation>();
 		static readonly Dictionary<(Type, string, int), MethodInfo> s_Methods = new Dictionary<(Type, string, int), MethodInfo>();
 		static readonly object s_EndOfFrame = new object();
-		static Action s_UIUpdate;
 
 		class Invocation { public MonoBehaviour target; public string method; public double time; public float repeat; }
 
@@ -72,12 +71,7 @@ namespace UnityEngine
 			RunStarts();
 			foreach (MonoBehaviour mb in s_Enabled.ToArray())
 				if (mb.m_OnEnabled && mb.m_Started) Send(mb, "LateUpdate");
-			if (s_UIUpdate == null)
-			{
-				MethodInfo ui = Type.GetType("UnityEngine.UIElements.PlayerUICommands")?.GetMethod("Update", BindingFlags.Public | BindingFlags.Static, Type.EmptyTypes);
-				s_UIUpdate = ui != null ? (Action)Delegate.CreateDelegate(typeof(Action), ui) : () => { };
-			}
-			Guard(() => { s_UIUpdate(); return true; }, true);
+			Guard(() => { UIElements.PlayerUICommands.Update(); return true; }, true);
 			ResumeCoroutines(true);
 			foreach (var d in s_Destroy.ToArray())
 			{
@@ -296,7 +290,7 @@ namespace UnityEngine
 
 	/// <summary>Copies fields as Unity's serializer does when it clones objects: public or [SerializeField] fields, deep copies of
 	/// serializable values and collections, references to cloned objects remapped to their clones.</summary>
-	internal static class Serialization
+	internal static class FieldCopier
 	{
 		static readonly Dictionary<Type, FieldInfo[]> s_Fields = new Dictionary<Type, FieldInfo[]>();
 		static readonly Assembly s_Engine = typeof(Object).Assembly;

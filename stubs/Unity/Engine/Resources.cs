@@ -4,8 +4,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
+using UnityEngine.UIElements;
+using UnityEngine.Video;
 
 namespace UnityEngine
 {
@@ -25,17 +26,17 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>();
 
-		/// <summary>File extensions Resources.Load looks for, by the type asked for (the UI types' loaders are the UI Toolkit stand-in's FromFile).</summary>
-		static readonly (string type, string[] extensions)[] s_Kinds =
+		/// <summary>File extensions Resources.Load looks for, by the type asked for, and the reader of each.</summary>
+		static readonly (Type type, string[] extensions, Func<string, Object> read)[] s_Kinds =
 		{
-			("UnityEngine.TextAsset", new[] { ".txt", ".json", ".csv", ".bytes", ".xml", ".html", ".htm", ".yaml", ".md" }),
-			("UnityEngine.Texture2D", new[] { ".png", ".jpg", ".jpeg" }),
-			("UnityEngine.Sprite", new[] { ".png", ".jpg", ".jpeg" }),
-			("UnityEngine.AudioClip", new[] { ".wav", ".ogg", ".mp3" }),
-			("UnityEngine.Video.VideoClip", new[] { ".mp4", ".webm", ".mov" }),
-			("UnityEngine.UIElements.VisualTreeAsset", new[] { ".uxml" }),
-			("UnityEngine.UIElements.ThemeStyleSheet", new[] { ".tss" }),
-			("UnityEngine.UIElements.StyleSheet", new[] { ".uss" }),
+			(typeof(TextAsset), new[] { ".txt", ".json", ".csv", ".bytes", ".xml", ".html", ".htm", ".yaml", ".md" }, f => new TextAsset(File.ReadAllBytes(f))),
+			(typeof(Texture2D), new[] { ".png", ".jpg", ".jpeg" }, ReadTexture),
+			(typeof(Sprite), new[] { ".png", ".jpg", ".jpeg" }, f => ReadTexture(f) is Texture2D t ? Sprite.Create(t, new Rect(0, 0, t.width, t.height), new Vector2(0.5f, 0.5f)) : null),
+			(typeof(AudioClip), new[] { ".wav", ".ogg", ".mp3" }, AudioClip.FromFile),
+			(typeof(VideoClip), new[] { ".mp4", ".webm", ".mov" }, VideoClip.FromFile),
+			(typeof(VisualTreeAsset), new[] { ".uxml" }, VisualTreeAsset.FromFile),
+			(typeof(ThemeStyleSheet), new[] { ".tss" }, ThemeStyleSheet.FromFile),
+			(typeof(StyleSheet), new[] { ".uss" }, StyleSheet.FromFile),
 		};
 
 		public static string ResourcesPath => Path.Combine(Application.dataPath, "Resources");
@@ -46,15 +47,14 @@ namespace UnityEngine
 		{
 			foreach (var kind in s_Kinds)
 			{
-				Type kindType = FindType(kind.type);
-				if (kindType == null || !systemTypeInstance.IsAssignableFrom(kindType)) continue;
+				if (!systemTypeInstance.IsAssignableFrom(kind.type)) continue;
 				foreach (string ext in kind.extensions)
 				{
 					string file = Path.Combine(ResourcesPath, path + ext);
 					if (!File.Exists(file)) continue;
-					string key = kind.type + "|" + Path.GetFullPath(file);
+					string key = kind.type.Name + "|" + Path.GetFullPath(file);
 					if (s_Cache.TryGetValue(key, out Object cached) && cached) return cached;
-					Object asset = Read(file, kindType);
+					Object asset = kind.read(file);
 					if (asset == null) continue;
 					asset.name = Path.GetFileName(path);
 					return s_Cache[key] = asset;
@@ -90,23 +90,10 @@ namespace UnityEngine
 			return op;
 		}
 
-		static Type FindType(string fullName) => typeof(Object).Assembly.GetType(fullName);
-
-		static Object Read(string file, Type type)
+		static Object ReadTexture(string file)
 		{
-			switch (type.FullName)
-			{
-				case "UnityEngine.TextAsset": return new TextAsset(File.ReadAllBytes(file));
-				case "UnityEngine.Texture2D":
-				case "UnityEngine.Sprite":
-					var texture = new Texture2D(2, 2);
-					if (!texture.LoadImage(File.ReadAllBytes(file))) return null;
-					texture.name = Path.GetFileNameWithoutExtension(file);
-					return type == typeof(Texture2D) ? texture : Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
-				default:
-					MethodInfo fromFile = type.GetMethod("FromFile", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, new[] { typeof(string) });
-					return (Object)fromFile?.Invoke(null, new object[] { file });
-			}
+			var texture = new Texture2D(2, 2);
+			return texture.LoadImage(File.ReadAllBytes(file)) ? texture : null;
 		}
 	}
 }

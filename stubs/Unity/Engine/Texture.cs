@@ -142,6 +142,13 @@ namespace UnityEngine
 			if (m_Pixels != null) Array.Copy(colors, m_Pixels, m_Pixels.Length);
 			else for (int i = 0; i < m_FloatPixels.Length; i++) m_FloatPixels[i] = colors[i];
 		}
+		public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
+		{
+			CheckReadable();
+			for (int j = 0; j < blockHeight; j++)
+				for (int i = 0; i < blockWidth; i++)
+					SetPixel(x + i, y + j, colors[j * blockWidth + i]);
+		}
 		public byte[] GetRawTextureData()
 		{
 			CheckReadable();
@@ -277,6 +284,7 @@ namespace UnityEngine
 		public RenderTextureFormat format { get; set; }
 		public int antiAliasing { get; set; } = 1;
 		public bool useMipMap { get; set; }
+		public bool autoGenerateMips { get; set; } = true;
 		public bool enableRandomWrite { get; set; }
 		public bool IsCreated() => m_Pixels != null;
 		public bool Create() { _ = Pixels; return true; }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using UnityEngine.SceneManagement;
+using UnityEngine.UIElements;
 
 namespace UnityEngine.Player
 {
@@ -108,17 +108,14 @@ namespace UnityEngine.Player
 			string rest = parts.Length > 2 ? parts[2] : null;
 			switch (command)
 			{
-				case "click": return arg1 == null ? Usage("click <element>") : UI("Click", arg1);
-				case "type": return arg1 == null ? Usage("type <element> <text>") : UI("Type", arg1, rest ?? "");
-				case "toggle": return arg1 == null ? Usage("toggle <element>") : UI("Toggle", arg1);
-				case "select": return arg1 == null || rest == null ? Usage("select <element> <index or text>") : UI("Select", arg1, rest);
-				case "dump": return UI("Dump", arg1 == null ? null : (rest == null ? arg1 : arg1 + " " + rest));
-				case "key":
-					if (arg1 == null) return Usage("key <combo>");
-					int performed = InputSystem.InputSystem.PressKeys(arg1.Split('+'));
-					PlayerLoop.RunFrame();
-					InputSystem.InputSystem.ReleaseKeys();
-					return performed == 0 ? "key " + arg1 + ": no action bound" : null;
+				case "click": return arg1 == null ? Usage("click <element>") : PlayerUICommands.Click(arg1);
+				case "type": return arg1 == null ? Usage("type <element> <text>") : PlayerUICommands.Type(arg1, rest ?? "");
+				case "toggle": return arg1 == null ? Usage("toggle <element>") : PlayerUICommands.Toggle(arg1);
+				case "select": return arg1 == null || rest == null ? Usage("select <element> <index or text>") : PlayerUICommands.Select(arg1, rest);
+				case "dump":
+					string tree = PlayerUICommands.Dump(arg1 == null ? null : (rest == null ? arg1 : arg1 + " " + rest));
+					return string.IsNullOrEmpty(tree) ? "(nothing shown)" : tree;
+				case "key": return arg1 == null ? Usage("key <combo>") : Key(arg1);
 				case "frames":
 					if (!int.TryParse(arg1, out int n) || n < 0) return Usage("frames <n>");
 					PlayerLoop.RunFrames(n);
@@ -138,13 +135,46 @@ namespace UnityEngine.Player
 
 		static string Usage(string usage) => "usage: " + usage;
 
-		/// <summary>The UI commands are the UI Toolkit stand-in's (UnityEngine.UIElements.PlayerUICommands).</summary>
-		static string UI(string method, params string[] args)
+		/// <summary>Presses the keys of a combo such as ctrl+s: through the Input System (the actions bound to them are
+		/// performed), and to the focused UI element; they are released after one frame.</summary>
+		static string Key(string combo)
 		{
-			MethodInfo m = typeof(PlayerLoop).Assembly.GetType("UnityEngine.UIElements.PlayerUICommands")?.GetMethod(method, args.Select(a => typeof(string)).ToArray());
-			if (m == null) return "no UI: " + method.ToLowerInvariant() + " is not available";
-			try { return (string)m.Invoke(null, args.Cast<object>().ToArray()); }
-			catch (TargetInvocationException e) { throw e.InnerException ?? e; }
+			string[] keys = combo.Split('+', StringSplitOptions.RemoveEmptyEntries);
+			int performed = InputSystem.InputSystem.PressKeys(keys);
+			EventModifiers modifiers = EventModifiers.None;
+			KeyCode main = KeyCode.None;
+			foreach (string key in keys.Select(InputSystem.InputSystem.KeyName))
+			{
+				switch (key)
+				{
+					case "ctrl": modifiers |= EventModifiers.Control; break;
+					case "shift": modifiers |= EventModifiers.Shift; break;
+					case "alt": modifiers |= EventModifiers.Alt; break;
+					case "meta": modifiers |= EventModifiers.Command; break;
+					default: main = ToKeyCode(key); break;
+				}
+			}
+			string ui = main == KeyCode.None ? null : PlayerUICommands.Key(main, modifiers);
+			PlayerLoop.RunFrame();
+			InputSystem.InputSystem.ReleaseKeys();
+			return performed == 0 && ui == null ? "key " + combo + ": nothing took it" : ui;
+		}
+
+		static KeyCode ToKeyCode(string key)
+		{
+			if (key.Length == 1 && char.IsLetter(key[0])) return KeyCode.A + (char.ToLowerInvariant(key[0]) - 'a');
+			if (key.Length == 1 && char.IsDigit(key[0])) return KeyCode.Alpha0 + (key[0] - '0');
+			switch (key)
+			{
+				case "enter": return KeyCode.Return;
+				case "up": case "uparrow": return KeyCode.UpArrow;
+				case "down": case "downarrow": return KeyCode.DownArrow;
+				case "left": case "leftarrow": return KeyCode.LeftArrow;
+				case "right": case "rightarrow": return KeyCode.RightArrow;
+				case "pageup": return KeyCode.PageUp;
+				case "pagedown": return KeyCode.PageDown;
+			}
+			return Enum.TryParse(key, true, out KeyCode code) ? code : KeyCode.None;
 		}
 	}
 }

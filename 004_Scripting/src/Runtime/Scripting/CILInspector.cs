@@ -20,7 +20,7 @@ public class CILInspector
         var assembly = Assembly.LoadFrom(assemblyPath);
         foreach (var type in assembly.GetTypes())
         {
-            foreach (var method in type.GetMethods())
+            foreach (var method in type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly))
             {
                 var ilBytes = method.GetMethodBody()?.GetILAsByteArray();
                 if (ilBytes == null)
@@ -30,10 +30,10 @@ public class CILInspector
                 for (int i = 0; i < ilBytes.Length; i++)
                 {
                     byte opcode = ilBytes[i];
-                    if (opcode == 0x28 || opcode == 0x6F)  // Call opcodes
+                    if ((opcode == 0x28 || opcode == 0x6F) && i + 4 < ilBytes.Length)  // Call opcodes
                     {
                         int token = BitConverter.ToInt32(ilBytes, i + 1);
-                        var calledMethod = method.Module.ResolveMethod(token);
+                        MethodBase calledMethod; try { calledMethod = method.Module.ResolveMethod(token); } catch (ArgumentException) { continue; }
 
                         // Check if the called method is forbidden
                         foreach (var forbiddenNamespace in forbiddenNamespaces)

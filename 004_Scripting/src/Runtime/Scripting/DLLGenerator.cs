@@ -16,6 +16,8 @@ public class DLLGenerator
         "UnityEngine.CoreModule",
         "netstandard",
         "mscorlib",
+        "System.Runtime",
+        "System.Private.CoreLib",
     };
 
     public static void GenerateDLL(string assemblyName, List<string> sourceFilePaths, string outputDllPath)
