@@ -94,11 +94,12 @@ namespace UnityEngine
 		{
 			if (type == typeof(string)) { w.WriteStringValue((string)value ?? ""); return; }
 			if (type == typeof(bool)) { w.WriteBooleanValue((bool)value); return; }
-			if (type == typeof(float)) { WriteFloat(w, (float)value, ((float)value).ToString("R", CultureInfo.InvariantCulture)); return; }
-			if (type == typeof(double)) { WriteFloat(w, (double)value, ((double)value).ToString("R", CultureInfo.InvariantCulture)); return; }
+			if (type == typeof(float)) { float f = (float)value; if (float.IsFinite(f)) w.WriteNumberValue(f); else WriteNonFinite(w, f); return; }
+			if (type == typeof(double)) { double d = (double)value; if (double.IsFinite(d)) w.WriteNumberValue(d); else WriteNonFinite(w, d); return; }
 			if (type == typeof(char)) { w.WriteNumberValue((int)(char)value); return; }
-			if (type.IsEnum) { w.WriteNumberValue(Convert.ToInt64(value)); return; }
-			if (type.IsPrimitive || type == typeof(decimal)) { w.WriteRawValue(Convert.ToString(value, CultureInfo.InvariantCulture)); return; }
+			if (type == typeof(ulong)) { w.WriteNumberValue((ulong)value); return; }
+			if (type == typeof(decimal)) { w.WriteNumberValue((decimal)value); return; }
+			if (type.IsEnum || type.IsPrimitive) { w.WriteNumberValue(Convert.ToInt64(value)); return; }
 			if (typeof(Object).IsAssignableFrom(type))
 			{
 				w.WriteStartObject();
@@ -117,11 +118,7 @@ namespace UnityEngine
 			WriteObject(w, value, value?.GetType() ?? type, depth);
 		}
 
-		static void WriteFloat(Utf8JsonWriter w, double value, string text)
-		{
-			if (double.IsNaN(value) || double.IsInfinity(value)) w.WriteStringValue(double.IsNaN(value) ? "NaN" : value > 0 ? "Infinity" : "-Infinity");
-			else w.WriteRawValue(text);
-		}
+		static void WriteNonFinite(Utf8JsonWriter w, double value) => w.WriteStringValue(double.IsNaN(value) ? "NaN" : value > 0 ? "Infinity" : "-Infinity");
 
 		#endregion
 
