@@ -1,0 +1,7 @@
+namespace WorldBuilder.Licensing
+{
+    /// <summary>Keeps the installed licence files (LicenseManager).</summary>
+    public interface ILicenseManager
+    {
+    }
+}

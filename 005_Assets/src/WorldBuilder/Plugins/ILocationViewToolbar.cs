@@ -1,0 +1,7 @@
+namespace WorldBuilder.Plugins
+{
+    /// <summary>The location view's top toolbar (UITopToolBar).</summary>
+    public interface ILocationViewToolbar
+    {
+    }
+}

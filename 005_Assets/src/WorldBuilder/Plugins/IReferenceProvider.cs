@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using WorldBuilder.Core.Commands;
+using WorldBuilder.Core.Localization;
+using WorldBuilder.AssetManagment;
+using WorldBuilder.Editor;
+using WorldBuilder.Hopper;
+using WorldBuilder.Licensing;
+using WorldBuilder.Parameter;
+using WorldBuilder.Settings;
+using UnityEngine;
+using UnityEngine.UIElements;
+
+namespace WorldBuilder.Plugins
+{
+    /// <summary>The systems of the program, as the plugins, commands and controllers reach them (implemented by ReferenceProvider).</summary>
+    public interface IReferenceProvider
+    {
+        ISettingsSystem BuilderSettings { get; }
+        IParameterSystem GlobalParameters { get; }
+        ILocalizationSystem LocalizationSystem { get; }
+        IPluginProvider PluginProvider { get; }
+        IMouseHandler MouseHandler { get; }
+        IWorldEditor WorldEditor { get; }
+        ICommandMapper CommandMapper { get; }
+        IHopperReference HopperReference { get; }
+        Dictionary<string, string> HopperParameters { get; }
+        IPlacingManager PlacingManager { get; }
+        ILicenseManager LicenseManager { get; }
+        Transform HiddenVisualObjectsParent { get; }
+        IHopperReference HopperRef { get; }
+
+        IUICreateProjectScreenController CreateProjectScreenController { get; }
+        IUIAssetManagerController AssetManagerController { get; }
+        IUIExportPageController ExportPageController { get; }
+        IUIInspectorController InspectorController { get; }
+        ICameraController CameraController { get; }
+        VisualElement StartUIRoot { get; }
+        VisualElement HUD_UIRoot { get; }
+        ILocationViewToolbar LocationViewToolbar { get; }
+        Vector2Int ReferenceResolution { get; }
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine.UIElements;
+
+namespace WorldBuilder.Plugins
+{
+    /// <summary>The create-project screen; plugins add buttons to its button bar.</summary>
+    public interface IUICreateProjectScreenController
+    {
+        VisualElement ButtonBar { get; }
+
+        void Show();
+    }
+}
