@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using WorldBuilder.Core;
 using WorldBuilder.Core.Commands;
 using WorldBuilder.Core.Localization;
 using WorldBuilder.AssetManagment;
@@ -15,10 +17,15 @@ namespace WorldBuilder.Plugins
     /// <summary>The systems of the program, as the plugins, commands and controllers reach them (implemented by ReferenceProvider).</summary>
     public interface IReferenceProvider
     {
+        event Action<IProject> OnProjectLoaded;
+        event Action<ILocation> OnLocationLoaded;
+
         ISettingsSystem BuilderSettings { get; }
         IParameterSystem GlobalParameters { get; }
         ILocalizationSystem LocalizationSystem { get; }
         IPluginProvider PluginProvider { get; }
+        IProject Project { get; }
+        ILocation LoadedLocation { get; }
         IMouseHandler MouseHandler { get; }
         IWorldEditor WorldEditor { get; }
         ICommandMapper CommandMapper { get; }
