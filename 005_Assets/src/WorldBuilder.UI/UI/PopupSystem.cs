@@ -111,7 +111,7 @@ namespace WorldBuilder.UI
             ShowOkPopup(LocalizationSystem.Localize(titleKey), LocalizationSystem.Localize(textKey));
         }
 
-        public void ShowYesNoPopup(String title, String text, Action onYes, Action onNo)
+        public void ShowYesNoPopup(String title, String text, Action onYes, Action onNo = null)
         {
             var yesButton = new PopupButton()
             {

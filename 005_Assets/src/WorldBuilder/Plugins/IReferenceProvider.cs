@@ -8,7 +8,10 @@ using WorldBuilder.Editor;
 using WorldBuilder.Hopper;
 using WorldBuilder.Licensing;
 using WorldBuilder.Parameter;
+using WorldBuilder.Plugins.Themes;
+using WorldBuilder.Plugins.UI;
 using WorldBuilder.Settings;
+using WorldBuilder.UI;
 using UnityEngine;
 using UnityEngine.UIElements;
 
@@ -36,10 +39,18 @@ namespace WorldBuilder.Plugins
         Transform HiddenVisualObjectsParent { get; }
         IHopperReference HopperRef { get; }
 
+        IUIThemeLoader ThemeLoader { get; }
+        IIconProvider IconProvider { get; }
+        IUIAnimator UIAnimator { get; }
+        IPopupSystem PopupSystem { get; }
+        IMenu MainMenu { get; }
+        ISubMenu SettingsMenu { get; }
+        ISubMenu WorldMenu { get; }
         IUICreateProjectScreenController CreateProjectScreenController { get; }
         IUIAssetManagerController AssetManagerController { get; }
         IUIExportPageController ExportPageController { get; }
         IUIInspectorController InspectorController { get; }
+        ICursorController CursorController { get; }
         ICameraController CameraController { get; }
         VisualElement StartUIRoot { get; }
         VisualElement HUD_UIRoot { get; }

@@ -26,5 +26,23 @@ namespace WorldBuilder.UI
         MediumSizeText = 1 << 6,
         /// <summary> This labels node editor options. </summary>
         NodeEditor = 1 << 7,
+        /// <summary> A small label, e.g. for inspector entries. </summary>
+        Small = 1 << 8,
+        Bold = 1 << 9,
+        TextAlignCenter = 1 << 10,
+        Flat = 1 << 11,
+        Black = 1 << 12,
+        Left = 1 << 13,
+        VisuallyHidden = 1 << 14,
+
+        // The same styles as the callers spell them.
+        Standard = Default, DEFAULT = Default, standard = Default, Normal = Default, DROPDOWN = Default, TextElement = Default, Type1 = Default,
+        Window = WindowTitle, Heading1 = WindowTitle, Headline = WindowTitle, Header = WindowTitle, heading = WindowTitle, PopupTitle = WindowTitle, defaultTitle = WindowTitle, Title1 = WindowTitle, kH3Left = WindowTitle,
+        Title = SectionTitle, Heading2 = SectionTitle, SubHeader = SectionTitle, subHeading1 = SectionTitle, SectionHeader = SectionTitle, LabelHeader = SectionTitle, H3 = SectionTitle, h5 = SectionTitle,
+        FancySmallLine = LabelFancy,
+        MediumSize = MediumSizeText, Medium = MediumSizeText, InspectorEntryTitleMedium = MediumSizeText,
+        SmallLabel = Small, InspectorLabel = Small, INSPECTOR = Small, Information = Small, Explanation = Small, BlackboardDescriptionLabel = Small,
+        kBold = Bold, BoldParagraph = Bold,
+        HorizontalCenter = TextAlignCenter,
     }
 }

@@ -22,5 +22,11 @@ namespace WorldBuilder.UI
         Error,
         /// <summary> A popup button that starts the help experience </summary>
         Help,
+
+        // The same types as the callers spell them (PopupSystem styles a button by this index).
+        Ok = Primary, ok = Primary, Positive = Primary, Normal = Primary, Add = Primary, Change = Primary,
+        Cancel = Secondary, Negative = Secondary,
+        Success = Confirm,
+        Delete = Error, Danger = Error, Critical = Error,
     }
 }

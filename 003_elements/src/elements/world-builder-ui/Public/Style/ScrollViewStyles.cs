@@ -16,5 +16,11 @@ namespace WorldBuilder.UI
         Default   = 1 << 0,
         /// <summary> This scroll view has a darker background and a white border. </summary>
         Framed = 1 << 1,
+        Thin = 1 << 2,
+        Dark = 1 << 3,
+        Center = 1 << 4,
+        noBorder = 1 << 5,
+        scollViewVeryHighBorder = 1 << 6,
+        Standard = Default, DEFAULT = Default,
     }
 }

@@ -12,5 +12,6 @@ namespace WorldBuilder.UI
         Standard,
         /// <summary> Bigger size for a window selection icon. </summary>
         Large,
+        Default = Standard, Small = Standard,
     }
 }

@@ -14,5 +14,6 @@ namespace WorldBuilder.UI
         None = 0,
         /// <summary> The default style for Sliders. </summary>
         Default   = 1 << 0,
+        DEFAULT = Default, Labeled = Default,
     }
 }

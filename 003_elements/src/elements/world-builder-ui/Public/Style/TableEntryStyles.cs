@@ -20,5 +20,9 @@ namespace WorldBuilder.UI
         NoPadding = 1 << 2,
         /// <summary> The margin between the cells is removed. </summary>
         NoCellMargin = 1 << 3,
+        Secondary = 1 << 4,
+        Standard = Default, DEFAULT = Default, Localized = Default, Clickable = Default, SquaredEntry = Default, BrowserList = Default, kIndentSelected = Default,
+        Draggable = DraggableTable,
+        HorizontalOnly = NoCellMargin,
     }
 }

@@ -14,5 +14,6 @@ namespace WorldBuilder.UI
         None = 0,
         /// <summary> The default style for Labels. </summary>
         Default   = 1 << 0,
+        Standard = Default, DEFAULT = Default, Localized = Default, Header = Default, CornerNonInteractable = Default, BrowserList = Default, kAlignLeft = Default,
     }
 }

@@ -18,5 +18,8 @@ namespace WorldBuilder.UI
         OnlyEntries = 1 << 1,
         /// <summary> The scrollbars of the table are hidden. </summary>
         HiddenScrollbars = 1 << 2,
+        Outlined = 1 << 3,
+        Standard = Default, DEFAULT = Default, Localized = Default, Header = Default, BrowserList = Default, kIndentSelected = Default,
+        AlwaysShowScrollbar = HiddenScrollbars,
     }
 }

@@ -34,5 +34,28 @@ namespace WorldBuilder.UI
         NodeEditorMargin = 1 << 9,
         /// <summary> TextField that will not allow special characters and sanitize the string before firing input events. </summary>
         FolderName = 1 << 10,
+        Flat = 1 << 11,
+        Secondary = 1 << 12,
+        Localized = 1 << 13,
+        LabeledSecondary = 1 << 14,
+        TitleCenter = 1 << 15,
+        Short = 1 << 16,
+        Primary = 1 << 17,
+        Small = 1 << 18,
+        Large = 1 << 19,
+        PrimaryFlat = 1 << 20,
+        PopupTextField = 1 << 21,
+        PlaceholderText = 1 << 22,
+        Multiline = 1 << 23, MultiLine = Multiline,
+        FillLabel = 1 << 24,
+        DragDropText = 1 << 25,
+        DisplayAndEdit = 1 << 26,
+        CustomCallback = 1 << 27,
+        BackgroundInContainer = 1 << 28,
+        Create = 1 << 29,
+
+        // The same styles as the callers spell them.
+        Standard = Default, Basic = Default, DEFAULT = Default, A = Default,
+        NotNullOrEmpty = NotEmpty, IsEmail = Email, IsPassword = Password, IsValidFolderName = FolderName,
     }
 }

@@ -17,6 +17,10 @@ namespace WorldBuilder.UI
         /// <summary> This Toggle has a more fancy design for settings menus. </summary>
         Fancy = 1 << 1,
         /// <summary> This Toggle's label is left aligned, instead of the standard middle alignment (and not attached seemlessly to the toggle itself). </summary>
-        Left = Default | 1 << 1
+        Left = 1 << 2,
+        Green = 1 << 3,
+        RightSide_LowText = 1 << 4,
+        InspectorToggleMedium = 1 << 5,
+        Standard = Default, Basic = Default, DEFAULT = Default,
     }
 }

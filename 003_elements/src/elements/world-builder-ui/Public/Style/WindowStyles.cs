@@ -28,6 +28,25 @@ namespace WorldBuilder.UI
         HeaderPadding = 1 << 6,
         /// <summary> Flags the footer with padding. If this flag is not used with <see cref="WindowStyles.Footer"/>, the padding flag will be ignored.</summary>
         FotterPadding = 1 << 7,
-        DarkenedBlockingLayer = 1 << 9
+        DarkenedBlockingLayer = 1 << 9,
+        /// <summary> The standard window look. </summary>
+        Standard = 1 << 10,
+        /// <summary> The content container scrolls, so it gets no fixed content style. </summary>
+        Scrollable = 1 << 11,
+        Maximize = 1 << 12,
+        Tooltip = 1 << 13,
+        AlignCenter = 1 << 14,
+        Orange = 1 << 15,
+        OpenOnStart = 1 << 16,
+        CloseOnEscape = 1 << 17,
+
+        // The same styles as the callers spell them.
+        NONE = Default, kDefault = Default,
+        Regular = Standard, Help = Standard, Buttons = Standard, Component = Standard, StyleSection = Standard, WindowContainer_placingToolbar = Tooltip,
+        Max = Maximize,
+        /// <summary> A window with header, content and footer areas. </summary>
+        Canvas = Header | Footer,
+        /// <summary> A window with a header (for its close button) and a content area. </summary>
+        kCloseable = Header,
     }
 }

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UIElements;
-using static WorldBuilder.UI.Popup;
+using static WorldBuilder.UI.PopupSystem;
 
 namespace WorldBuilder.UI
 {

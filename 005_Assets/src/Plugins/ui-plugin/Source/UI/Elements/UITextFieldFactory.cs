@@ -80,20 +80,20 @@ namespace WorldBuilder.UI
             // Bind validation to the text field.
             if (IsStyle(TextFieldStyles.NotNullOrEmpty, styles))
             {
-                ValidatorBinder.BindValidationToTextField(textField, Validator.IsNotNullAndEmpty);
+                UIHelper.BindValidationToTextField(textField, Validator.IsNotNullAndEmpty);
             }
             else if (IsStyle(TextFieldStyles.IsEmail, styles))
             {
-                ValidatorBinder.BindValidationToTextField(textField, Validator.IsValidEmail);
+                UIHelper.BindValidationToTextField(textField, Validator.IsValidEmail);
             }
             else if (IsStyle(TextFieldStyles.IsPassword, styles))
             {
                 textField.isPasswordField = true;
-                ValidatorBinder.BindValidationToTextField(textField, Validator.IsPassword);
+                UIHelper.BindValidationToTextField(textField, Validator.IsPassword);
             }
             else if (IsStyle(TextFieldStyles.IsValidFolderName, styles))
             {
-                ValidatorBinder.BindValidationToTextField(textField, Validator.IsValidFolderName);
+                UIHelper.BindValidationToTextField(textField, Validator.IsValidFolderName);
             }
 
             // Add the specified styles to the text field.

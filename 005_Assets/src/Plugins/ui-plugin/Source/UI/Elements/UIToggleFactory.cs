@@ -34,7 +34,7 @@ namespace WorldBuilder.UI
                     toggle.AddToClassList(LEFT_TOGGLE_STYLE_NAME);
                 }
             }
-            else if (IsStyle(ToggleStyles.Standard, styles))
+            else if (IsStyle(ToggleStyles.Fancy, styles))
             {
                 toggle.AddToClassList(FANCY_TOGGLE_STYLE_NAME);
             }

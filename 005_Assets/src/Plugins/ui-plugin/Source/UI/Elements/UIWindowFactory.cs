@@ -65,7 +65,7 @@ namespace WorldBuilder.UI
                 headerElement.name = "header";
                 headerElement.AddToClassList(HEADER_STYLE_NAME);
 
-                if (IsStyle(WindowStyles.Header, styles))
+                if (IsStyle(WindowStyles.HeaderPadding, styles))
                 {
                     headerElement.AddToClassList(HEADER_PADDING_STYLE_NAME);
                 }
@@ -101,7 +101,7 @@ namespace WorldBuilder.UI
                 footerElement.name = "footer";
                 footerElement.AddToClassList(FOOTER_STYLE_NAME);
 
-                if (IsStyle(WindowStyles.Footer, styles))
+                if (IsStyle(WindowStyles.FotterPadding, styles))
                 {
                     footerElement.AddToClassList(FOOTER_PADDING_STYLE_NAME);
                 }

@@ -376,7 +376,7 @@ namespace WorldBuilder.UI
 
         void OnAlphaValueChanged(bool updateHexField)
         {
-            OnColorChanged(false, false, true, updateColorSliders: false);
+            OnColorChanged(false, false, updateHexField, updateColorSliders: false);
         }
 
 
