@@ -170,7 +170,7 @@ namespace WorldBuilder.UI
 
             foreach (var child in children)
             {
-                child.RemoveFromClassList(SELECTED_STYLE_NAME);
+                UnselectLine(child);
             }
 
             SelectLine(selectOnlyThisLine);

@@ -13,9 +13,10 @@ namespace WorldBuilder.UI
         public enum Selectability
         {
             Disabled, NONE = Disabled,
-            Single,
+            /// <summary> Selecting a line unselects the others. </summary>
             Exclusive,
-            Multiple,
+            /// <summary> Each line is selected and unselected on its own. </summary>
+            Multiple, Single = Multiple,
         }
 
         event Action<VisualElement, IUITableEntry.SelectedStates> onSelectionStatusChanged;

@@ -131,7 +131,7 @@ namespace WorldBuilder.UI
         {
             m_DraggableTable?.Root?.RemoveFromHierarchy();
 
-            m_DraggableTable = m_ReferenceProvider.ElementFactory.CreateTable(m_Parent, widths: m_DraggedFromTable.Widths, tableStyle: IUITable.TableStyles.Outlined, entryStyle: IUITable.TableEntryStyles.Secondary);
+            m_DraggableTable = m_ReferenceProvider.ElementFactory.CreateTable(m_Parent, null, m_DraggedFromTable.Widths, TableStyles.Outlined | TableStyles.OnlyEntries, entryStyle: TableEntryStyles.Secondary);
 
             m_DraggedElementsInDraggedFromTable = new List<VisualElement>();
             

@@ -75,7 +75,7 @@ namespace WorldBuilder.UI
             return m_ContainerFactory.CreateContainer(parent, styles, name, tooltip);
         }
 
-        public ScrollView CreateScrollView(VisualElement parent, ScrollViewMode scrollViewMode, ScrollViewStyles style = ScrollViewStyles.DEFAULT, string name = "", string tooltip = "")
+        public ScrollView CreateScrollView(VisualElement parent, ScrollViewMode scrollViewMode = ScrollViewMode.Vertical, ScrollViewStyles style = ScrollViewStyles.DEFAULT, string name = "", string tooltip = "")
         {
             return m_ScrollViewFactory.CreateScrollView(parent, scrollViewMode, style, name, tooltip);
         }
@@ -361,12 +361,12 @@ namespace WorldBuilder.UI
 
         public IUIHierarchyTreeView CreateHierachyTreeView(VisualElement parent, SelectionType selectionType, Func<ObjectIdentifierData, IManipulator> addManipulator, bool isReorderable = false)
         {
-            return m_HierachyTreeViewFactory.CreateHierachyTreeView(this, parent, selectionType, addManipulator);
+            return m_HierachyTreeViewFactory.CreateHierachyTreeView(this, parent, selectionType, addManipulator, isReorderable);
         }
 
         public IUIHierarchyTreeView CreateHierachyTreeView(VisualElement parent, SelectionType selectionType, bool isReorderable)
         {
-            return m_HierachyTreeViewFactory.CreateHierachyTreeView(this, parent, selectionType, isReorderable: isReorderable);
+            return m_HierachyTreeViewFactory.CreateHierachyTreeView(this, parent, selectionType, null, isReorderable);
         }
 
         public IUITagSection CreateTagSection(VisualElement parent, HashSet<string> tags)
