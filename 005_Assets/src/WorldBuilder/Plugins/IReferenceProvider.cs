@@ -46,6 +46,7 @@ namespace WorldBuilder.Plugins
         IMenu MainMenu { get; }
         ISubMenu SettingsMenu { get; }
         ISubMenu WorldMenu { get; }
+        IUIProjectsScreenController ProjectsScreenController { get; }
         IUICreateProjectScreenController CreateProjectScreenController { get; }
         IUIAssetManagerController AssetManagerController { get; }
         IUIExportPageController ExportPageController { get; }
