@@ -38,6 +38,8 @@ namespace UnityEngine.UIElements
 			VisualElement target = Find(element, out string error);
 			if (target == null)
 				return error;
+			if (target is Label && target.parent is ITypedField)
+				target = target.parent; // a field is named by its label too
 			if (target is not ITypedField field)
 				return Describe(target) + " takes no text";
 			if (!target.enabledInHierarchy)

@@ -5,6 +5,7 @@ using UnityEngine.UIElements;
 using WorldBuilder.Plugins;
 using WorldBuilder.UI;
 using WorldBuilder.Misc;
+using WorldBuilder.Plugins.UI;
 
 namespace CyvaZo.AssetManagment
 {
