@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using Nuro.Processes;
+using Daltavio.Processes;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

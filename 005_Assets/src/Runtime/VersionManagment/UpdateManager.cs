@@ -1,4 +1,4 @@
-using Nuro.Processes;
+using Daltavio.Processes;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -115,7 +115,7 @@ namespace WorldBuilder.UI
                 var loadProcess = new DownloadImageWebRequestProcess("Load Loading Screen Image", path, null);
                 loadProcess.onFinished += (status) =>
                 {
-                    if (status == Nuro.Processes.Process.ProcessStatus.Completed)
+                    if (status == Daltavio.Processes.Process.ProcessStatus.Completed)
                     {
                         m_LoadingScreenBackgroundImages.Add(loadProcess.ResultTexture);
                     }

@@ -6,7 +6,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Newtonsoft.Json;
-using Nuro.Processes;
+using Daltavio.Processes;
 using WorldBuilder.Core.Projects;
 using WorldBuilder.Core.Vrml;
 using WorldBuilder.Plugins;

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using Nuro.Processes;
+using Daltavio.Processes;
 using WorldBuilder.Core;
 using WorldBuilder.Core.Processes;
 using EllaRa.BackendCalls;

@@ -1,6 +1,6 @@
 using System.IO;
 using UnityEngine;
-using Nuro.Processes;
+using Daltavio.Processes;
 using WorldBuilder.Plugins;
 using WorldBuilder.Core.Processes;
 using EllaRa.BackendCalls;

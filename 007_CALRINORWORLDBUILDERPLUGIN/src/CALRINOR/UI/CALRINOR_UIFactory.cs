@@ -3,7 +3,7 @@ using UnityEngine.UIElements;
 using WorldBuilder.Plugins;
 using WorldBuilder.UI;
 using EllaRa.BackendCalls;
-using Nuro.Processes;
+using Daltavio.Processes;
 
 namespace EllaRa.UI
 {

@@ -1,4 +1,4 @@
-using Nuro.Processes;
+using Daltavio.Processes;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -266,10 +266,10 @@ namespace WorldBuilder.UI
                     ContainerProcess publishingPipelineProcess = new("Publishing processes");
                     List<PublishingTarget> publishingTargets = GetSelectedTargets(project);
 
-                    Nuro.Processes.Process previousProcess = null;
+                    Daltavio.Processes.Process previousProcess = null;
                     foreach (PublishingTarget publishingTarget in publishingTargets)
                     {
-                        Nuro.Processes.Process publishProcess = PublishingHelper.GetPublishingPluginForPublishingTarget(m_ReferenceProvider, publishingTarget)?.CreatePublishProcess(export, publishingTarget);
+                        Daltavio.Processes.Process publishProcess = PublishingHelper.GetPublishingPluginForPublishingTarget(m_ReferenceProvider, publishingTarget)?.CreatePublishProcess(export, publishingTarget);
                         publishingPipelineProcess.Add(publishProcess, previousProcess);
                         previousProcess = publishProcess;
                     }

@@ -1,6 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using Nuro.Processes;
+using Daltavio.Processes;
 
 namespace WorldBuilder.AssetManagment
 {

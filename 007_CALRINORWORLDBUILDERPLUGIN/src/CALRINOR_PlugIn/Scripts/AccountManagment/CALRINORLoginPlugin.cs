@@ -1,5 +1,5 @@
 using System.Reflection;
-using Nuro.Processes;
+using Daltavio.Processes;
 using Nuro.Web;
 using CyvaZo.AccountManagment;
 using UnityEngine;

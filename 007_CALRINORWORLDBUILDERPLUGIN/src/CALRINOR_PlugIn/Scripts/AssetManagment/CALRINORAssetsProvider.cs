@@ -5,7 +5,7 @@ using Nuro;
 using WorldBuilder.AssetManagment;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Nuro.Processes;
+using Daltavio.Processes;
 using CyvaZo.AssetManagment;
 using UnityEngine;
 using WorldBuilder.Core;

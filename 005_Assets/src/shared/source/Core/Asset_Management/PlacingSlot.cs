@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using WorldBuilder.Core;
 using WorldBuilder.Plugins;
-using Nuro.Processes;
+using Daltavio.Processes;
 using UnityEngine;
 
 namespace WorldBuilder.AssetManagment

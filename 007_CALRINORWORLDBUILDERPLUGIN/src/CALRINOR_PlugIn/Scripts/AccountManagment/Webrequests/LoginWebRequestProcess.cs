@@ -1,6 +1,6 @@
 using System;
 using Newtonsoft.Json;
-using Nuro.Processes;
+using Daltavio.Processes;
 using Nuro.Web;
 using UnityEngine;
 using EllaRa.BackendCalls;

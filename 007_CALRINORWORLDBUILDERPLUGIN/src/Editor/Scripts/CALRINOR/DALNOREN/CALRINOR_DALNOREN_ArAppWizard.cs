@@ -1,5 +1,5 @@
 using WorldBuilder.Plugins;
-using Nuro.Processes;
+using Daltavio.Processes;
 using UnityEngine.UIElements;
 using System;
 using UC = UnityEngine;

@@ -1,7 +1,7 @@
 using WorldBuilder.UI;
 using WorldBuilder.Plugins;
 using UnityEngine.UIElements;
-using Nuro.Processes;
+using Daltavio.Processes;
 using Nuro;
 using UC = UnityEngine;
 using System.Collections.Generic;

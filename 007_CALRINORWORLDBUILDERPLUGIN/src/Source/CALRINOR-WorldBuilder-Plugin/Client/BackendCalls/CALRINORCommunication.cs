@@ -1,5 +1,5 @@
 using UnityEngine;
-using Nuro.Processes;
+using Daltavio.Processes;
 using UnityEngine.Networking;
 
 namespace EllaRa.BackendCalls

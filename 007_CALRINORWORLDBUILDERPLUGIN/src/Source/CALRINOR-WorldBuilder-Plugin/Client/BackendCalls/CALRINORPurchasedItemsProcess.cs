@@ -1,4 +1,4 @@
-using Nuro.Processes;
+using Daltavio.Processes;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using UnityEngine;

@@ -21,7 +21,7 @@ using Debug = UnityEngine.Debug;
 using Daltavio.Process;
 using WorldBuilderModelImport;
 using WorldBuilderModelImport.AssimpNetImplementation;
-using WorldBuilder.Scripts.Serialization;
+using Scripts.Serialization;
 
 namespace WorldBuilder.AssetManagment
 {

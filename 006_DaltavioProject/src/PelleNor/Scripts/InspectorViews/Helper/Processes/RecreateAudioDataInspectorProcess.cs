@@ -2,7 +2,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UIElements;
 using WorldBuilder.Core.Components;
-using Nuro.Processes;
+using Daltavio.Processes;
 
 namespace CyvaZo.InspectorViews.Helper
 {

@@ -1,5 +1,5 @@
 using Nuro.Platform.Common;
-using Nuro.Processes;
+using Daltavio.Processes;
 using CyvaZo.AccountManagment;
 using CyvaZo.Common;
 using System.Reflection;

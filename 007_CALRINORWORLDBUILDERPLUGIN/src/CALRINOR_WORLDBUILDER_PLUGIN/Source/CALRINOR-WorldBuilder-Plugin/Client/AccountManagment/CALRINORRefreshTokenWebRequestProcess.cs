@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
-using Nuro.Processes;
+using Daltavio.Processes;
 using WorldBuilder.Plugins;
 
 namespace EllaRa.AccountManagment

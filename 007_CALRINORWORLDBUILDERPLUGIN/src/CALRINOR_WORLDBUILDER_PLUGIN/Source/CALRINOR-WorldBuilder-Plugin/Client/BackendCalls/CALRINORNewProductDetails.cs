@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.Networking;
-using Nuro.Processes;
+using Daltavio.Processes;
 using Newtonsoft.Json;
 
 namespace EllaRa.BackendCalls

@@ -1,6 +1,6 @@
 using UnityEngine.Networking;
 using Nuro.Platform.Common;
-using Nuro.Processes;
+using Daltavio.Processes;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UIElements;

@@ -1,0 +1,4 @@
+// Namespaces that first-commit files import but use nothing from; declared so that their using lines compile.
+namespace Daltavio.Helpers { }
+namespace Daltavio.Process { }
+namespace Daltavio.Utility { }
