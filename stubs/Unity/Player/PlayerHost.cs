@@ -19,9 +19,9 @@ namespace UnityEngine.Player
 		public const int SettleFrames = 10;
 		public const float BusyCapSeconds = 120f;
 
-		/// <summary>Whether the program is still working on the last command (frames keep running while it is). The process
-		/// framework joins in here (a running Process keeps the player busy); until then: pending asynchronous operations.</summary>
-		public static Func<bool> Busy = () => PlayerLoop.HasPendingOperations;
+		/// <summary>Whether the program is still working on the last command (frames keep running while it is): a started
+		/// Process of the program has not finished, or asynchronous operations are pending.</summary>
+		public static Func<bool> Busy = () => Daltavio.Processes.ProcessManager.IsAnyProcessRunning || PlayerLoop.HasPendingOperations;
 
 		public static int Main(string[] args)
 		{

@@ -12,6 +12,7 @@ using WorldBuilder.Plugins.Themes;
 using WorldBuilder.Plugins.UI;
 using WorldBuilder.Settings;
 using WorldBuilder.UI;
+using Scripts.Interfaces.References;
 using UnityEngine;
 using UnityEngine.UIElements;
 
@@ -23,6 +24,8 @@ namespace WorldBuilder.Plugins
         event Action<IProject> OnProjectLoaded;
         event Action<ILocation> OnLocationLoaded;
 
+        LoadProcessHooks LoadProcessHooks { get; }
+        SaveProcessHooks SaveProcessHooks { get; }
         ISettingsSystem BuilderSettings { get; }
         IParameterSystem GlobalParameters { get; }
         ILocalizationSystem LocalizationSystem { get; }

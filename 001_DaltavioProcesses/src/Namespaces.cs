@@ -2,3 +2,4 @@
 namespace Daltavio.Helpers { }
 namespace Daltavio.Process { }
 namespace Daltavio.Utility { }
+namespace WorldBuilder.Serialization { }

@@ -3,3 +3,4 @@
 namespace Nuro { }
 namespace Nuro.Web { }
 namespace Nuro.Platform.Common { }
+namespace CyvaZo.AssetManagement { }
