@@ -43,6 +43,7 @@ namespace WorldBuilder.Plugins
         IHopperReference HopperRef { get; }
 
         IUIThemeLoader ThemeLoader { get; }
+        IUIProgressScreen ProgressScreen { get; }
         IIconProvider IconProvider { get; }
         IUIAnimator UIAnimator { get; }
         IPopupSystem PopupSystem { get; }
