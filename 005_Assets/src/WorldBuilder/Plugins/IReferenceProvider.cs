@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using WorldBuilder.Core;
 using WorldBuilder.Core.Commands;
 using WorldBuilder.Core.Localization;
+using WorldBuilder.Core.Wizards;
 using WorldBuilder.AssetManagment;
 using WorldBuilder.Editor;
 using WorldBuilder.Hopper;
@@ -39,6 +40,7 @@ namespace WorldBuilder.Plugins
         Dictionary<string, string> HopperParameters { get; }
         IPlacingManager PlacingManager { get; }
         ILicenseManager LicenseManager { get; }
+        IWizardRunner WizardRunner { get; }
         Transform HiddenVisualObjectsParent { get; }
         IHopperReference HopperRef { get; }
 
@@ -61,5 +63,10 @@ namespace WorldBuilder.Plugins
         VisualElement HUD_UIRoot { get; }
         ILocationViewToolbar LocationViewToolbar { get; }
         Vector2Int ReferenceResolution { get; }
+
+        void SetBuilderSettingsSystem(SettingsSystem builderSettings);
+        void SetGlobalParameterSystem(ParameterSystem globalParameters);
+        void SetLocalizationSystem(LocalizationSystem localizationSystem);
+        void SetPluginProvider(PluginProvider pluginProvider);
     }
 }
