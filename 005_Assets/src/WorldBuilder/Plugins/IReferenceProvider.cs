@@ -32,6 +32,8 @@ namespace WorldBuilder.Plugins
         ILocalizationSystem LocalizationSystem { get; }
         IPluginProvider PluginProvider { get; }
         IProject Project { get; }
+        IAssetDatabase AssetDatabase { get; }
+        IAssetImporter AssetImporter { get; }
         ILocation LoadedLocation { get; }
         IMouseHandler MouseHandler { get; }
         IWorldEditor WorldEditor { get; }

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using PDFtoImage.Compatibility;
+using PDFtoImage;
 using SkiaSharp;
 using Superla.RadianceHDR;
 using UnityEngine;
@@ -25,7 +25,7 @@ using Scripts.Serialization;
 
 namespace WorldBuilder.AssetManagment
 {
-    public class AssetImport : IAssetImporter
+    public partial class AssetImport : IAssetImporter
     {
         private static WorldBuilderModelImport.AssimpNetImplementation.AssimpNetImporter m_AssimpNetImporter = new WorldBuilderModelImport.AssimpNetImplementation.AssimpNetImporter();
         private static Process m_ConvertionProcess;
