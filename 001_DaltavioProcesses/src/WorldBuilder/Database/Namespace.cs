@@ -1,7 +1,2 @@
-// A namespace that AssetImport imports but uses nothing from; a namespace exists only with a type in it.
-namespace WorldBuilder.Database
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
+// A namespace that AssetImport imports but uses nothing from; declared so that its using line compiles.
+namespace WorldBuilder.Database { }
