@@ -3,3 +3,4 @@ namespace Daltavio.Helpers { }
 namespace Daltavio.Process { }
 namespace Daltavio.Utility { }
 namespace WorldBuilder.Serialization { }
+namespace WorldBuilder.Database { }

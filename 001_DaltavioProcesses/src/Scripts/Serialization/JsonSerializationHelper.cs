@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using CyvaZo.Scripts.Serialization;
 using UnityEngine;
 using WorldBuilder.Core;
 
@@ -13,7 +14,7 @@ namespace Scripts.Serialization
         /// <summary>
         /// The settings of the location, asset and copy-paste files: only [JsonProperty] members are written,
         /// objects whose type differs from the declared one carry their type (data components), and Unity's
-        /// math structs are written as their fields.
+        /// math structs are written as their fields; material files (WBMaterial) go through the material converters.
         /// </summary>
         public static JsonSerializerSettings CreateJsonSerializerSettings()
         {
@@ -21,7 +22,7 @@ namespace Scripts.Serialization
             {
                 TypeNameHandling = TypeNameHandling.Auto,
                 ContractResolver = new JsonPropertyOnlyContractResolver(),
-                Converters = { new UnityStructConverter() }
+                Converters = { new UnityStructConverter(), new MaterialConverter(), new WBMaterialConverter() }
             };
         }
 
