@@ -2,14 +2,28 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using UnityEngine;
 using Xunit;
 
-// Jobs X2 (compile .cs files to a DLL) and X4 (refuse code that calls a forbidden namespace).
+// Jobs X1 (the C# console's interpreter), X2 (compile .cs files to a DLL), X3 (add a behaviour from a loaded assembly to
+// a GameObject) and X4 (refuse code that calls a forbidden namespace).
+[Collection("Player")]
 public class ScriptingTests : IDisposable
 {
 	readonly string m_Folder = Directory.CreateTempSubdirectory("wb-scripting-").FullName;
+	readonly List<(string, LogType)> m_Log = new List<(string, LogType)>();
 
-	public void Dispose() => Directory.Delete(m_Folder, true);
+	public ScriptingTests()
+	{
+		PlayerLoop.Reset(m_Folder);
+		Application.logMessageReceivedThreaded += (text, stack, type) => m_Log.Add((text, type));
+	}
+
+	public void Dispose()
+	{
+		PlayerLoop.Reset();
+		Directory.Delete(m_Folder, true);
+	}
 
 	string Compile(string name, string source)
 	{
@@ -45,5 +59,35 @@ public class ScriptingTests : IDisposable
 		var inspector = new CILInspector(new List<string> { "System.IO" });
 		Assert.True(inspector.InspectAssemblyForForbiddenAccess(Compile("DeleterScript", k_Deleter)));
 		Assert.False(inspector.InspectAssemblyForForbiddenAccess(Compile("SafeMoverScript", k_Mover)));
+	}
+
+	[Fact]
+	public void DynamicBehaviourLoader_adds_a_behaviour_of_a_compiled_file_that_then_runs()
+	{
+		var target = new GameObject("Target");
+		var loader = new GameObject("Loader").AddComponent<DynamicBehaviourLoader>();
+		loader.LoadAssemblyFromPath(Compile("MoverBehaviour", k_Mover));
+		loader.AddBehaviourToGameObject(target, "Mover");
+		PlayerLoop.RunFrames(60);
+
+		Assert.Equal("Mover", target.GetComponents<MonoBehaviour>()[0].GetType().Name);
+		Assert.InRange(target.transform.position.y, 0.9f, 1.1f);
+	}
+
+	[Fact]
+	public void CSharpRepl_runs_a_line_a_multi_line_block_and_a_Main_and_logs_compile_errors()
+	{
+		var repl = new CSharpRepl();
+		repl.Interpret("UnityEngine.Debug.Log(6 * 7);");
+		repl.Interpret(".multi-line");
+		repl.Interpret("int x = 5;");
+		repl.Interpret("UnityEngine.Debug.Log(\"x=\" + x * 2);");
+		Assert.DoesNotContain(("x=10", LogType.Log), m_Log);
+		repl.Interpret(".multi-line");
+		repl.Interpret("class Program { static void Main(string[] args) { UnityEngine.Debug.Log(args.Length + 1); } }");
+		repl.Interpret("UnityEngine.Debug.Log(undefinedName);");
+
+		Assert.Equal(new[] { "42", "x=10", "1" }, m_Log.FindAll(l => l.Item2 == LogType.Log).ConvertAll(l => l.Item1));
+		Assert.Contains(m_Log, l => l.Item2 == LogType.Error && l.Item1.Contains("CS0103"));
 	}
 }

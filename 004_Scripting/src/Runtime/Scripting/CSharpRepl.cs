@@ -26,6 +26,8 @@ public class CSharpRepl
         new AllowedReference("UnityEngine.CoreModule"),
         new AllowedReference("netstandard"),
         new AllowedReference("mscorlib"),
+        new AllowedReference("System.Runtime"),
+        new AllowedReference("System.Private.CoreLib"),
         // Add Allowed References to DaltavioSDK
         new AllowedReference("com.daltavio.world-builder.asset-management"),
     };
@@ -182,7 +184,8 @@ public class CSharpRepl
             if (!reference.IsFile)
             {
                 // Load each assembly that is allowed to run and add the reference to it
-                var assembly = Assembly.Load(new AssemblyName(reference.ReferenceName));
+                Assembly assembly = null;
+                try { assembly = Assembly.Load(new AssemblyName(reference.ReferenceName)); } catch (FileNotFoundException) { }
                 if (assembly != null) // if exist in loaded assemblies 
                 {
                     referenceName = assembly.Location;
@@ -190,7 +193,7 @@ public class CSharpRepl
                 }
                 else
                 {
-                    Debug.LogWarning("Could not load assembly: " + reference);
+                    Debug.LogWarning("Could not load assembly: " + reference.ReferenceName);
                 }
             }
             else // Files such as DLL (Unity calls it a plugin)
@@ -258,8 +261,8 @@ public class CSharpRepl
             bool hasNoParameters = !parameters.Any();
             bool hasStringArrayParameter = parameters.Count == 1
                 && parameters[0].Type is ArrayTypeSyntax arrayType
-                && arrayType.ElementType is IdentifierNameSyntax elementType
-                && elementType.Identifier.ValueText == "string";
+                && arrayType.ElementType is PredefinedTypeSyntax elementType
+                && elementType.Keyword.ValueText == "string";
 
             // Verify the conditions
             if (isStatic && (returnsVoid || returnsInt)
@@ -294,8 +297,8 @@ public class CSharpRepl
         }
         
         // Invoke the Main method to execute the interpreted code
-        var mainMethod = programType.GetMethod("Main", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
-        mainMethod?.Invoke(null, null);
+        var mainMethod = programType.GetMethod("Main", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        mainMethod?.Invoke(null, mainMethod.GetParameters().Length == 0 ? null : new object[] { new string[0] });
     }
 
     // HELPER FUNCTIONS
