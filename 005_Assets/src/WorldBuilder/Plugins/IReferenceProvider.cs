@@ -59,6 +59,7 @@ namespace WorldBuilder.Plugins
         IUIAssetManagerController AssetManagerController { get; }
         IUIExportPageController ExportPageController { get; }
         IUIInspectorController InspectorController { get; }
+        IUIAssetDataProvider AssetDataProvider { get; }
         ICursorController CursorController { get; }
         ICameraController CameraController { get; }
         VisualElement StartUIRoot { get; }
