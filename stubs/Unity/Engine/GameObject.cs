@@ -205,7 +205,7 @@ namespace UnityEngine
 
 	public class Component : Object
 	{
-		internal GameObject m_GameObject;
+		internal GameObject m_GameObject { get; set; }
 
 		public GameObject gameObject => m_GameObject;
 		public Transform transform => m_GameObject?.transform;
@@ -250,7 +250,7 @@ namespace UnityEngine
 
 	public class Behaviour : Component
 	{
-		internal bool m_Enabled = true;
+		internal bool m_Enabled { get; set; } = true;
 
 		public bool enabled
 		{

@@ -9,10 +9,10 @@ namespace UnityEngine
 {
 	public class MonoBehaviour : Behaviour
 	{
-		internal bool m_Awoken;
-		internal bool m_OnEnabled;
-		internal bool m_Started;
-		internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
+		internal bool m_Awoken { get; set; }
+		internal bool m_OnEnabled { get; set; }
+		internal bool m_Started { get; set; }
+		internal List<Coroutine> m_Coroutines { get; } = new List<Coroutine>();
 
 		public bool useGUILayout { get; set; } = true;
 

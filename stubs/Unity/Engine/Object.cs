@@ -18,8 +18,10 @@ namespace UnityEngine
 	{
 		static int s_NextInstanceId;
 		readonly int m_InstanceID = System.Threading.Interlocked.Decrement(ref s_NextInstanceId);
-		internal string m_Name = "";
-		internal bool m_Destroyed;
+		// engine state is kept in properties: reflection over a component's fields (DataComponentBaseExtensions.CopyFrom)
+		// sees only the script's own fields, as in Unity, where this state is native
+		internal string m_Name { get; set; } = "";
+		internal bool m_Destroyed { get; set; }
 
 		public HideFlags hideFlags { get; set; }
 
