@@ -156,7 +156,6 @@ namespace WorldBuilder.Core.Components
             m_SliderVisualsTransform.transform.localRotation = Quaternion.identity;
 
             m_XRSlider = AddOrGetComponent<XRSlider>()!;
-            m_XRSlider.onValueChange.AddListener(OnValueChanged);
             if (m_SliderType == SliderTypes.Asset)
             {
                 SetAsset(m_ModelAssetGuid);

@@ -72,7 +72,7 @@ namespace WorldBuilder.Core.Components
         [Serializable]
         public enum SnapBehaviors
         {
-            All,
+            All, ALL = All,
             TagsEqual,
             TagsAny,
             TagsContainedIn
@@ -157,6 +157,7 @@ namespace WorldBuilder.Core.Components
             rigidbody.useGravity = false;
             rigidbody.velocity = Vector3.zero;
             rigidbody.angularVelocity = Vector3.zero;
+            m_OccupyingObject.RigidbodyKinematicStateBeforeSnap = rigidbody.isKinematic;
             rigidbody.isKinematic = true;
 
             // trigger events
@@ -381,7 +382,7 @@ namespace WorldBuilder.Core.Components
 
                 bool isExposedChild = child.GetComponent<ObjectIdentifierData>() != null;
                 if (isExposedChild)
-                    return;
+                    continue;
 
                 MeshFilter originalMeshFilter = child.GetComponent<MeshFilter>();
                 GameObject clonedChild = new GameObject("SnapFieldVisual_" + child.name);

@@ -131,16 +131,12 @@ namespace WorldBuilder.Core.Components
                 Transform screen = transform.Find(SCREEN_GAME_OBJECT_NAME);
                 if (screen == null)
                 {
-                    screen = new GameObject(SCREEN_GAME_OBJECT_NAME).transform;
+                    screen = GameObject.CreatePrimitive(PrimitiveType.Quad).transform;
+                    screen.name = SCREEN_GAME_OBJECT_NAME;
                     screen.SetParent(transform, false);
-                    screen.gameObject.AddComponent<MeshFilter>().sharedMesh = Mesh.CreatePrimitive(PrimitiveType.Quad);
+                    screen.GetComponent<MeshRenderer>().sharedMaterial = MaterialHelper.CreateURPLitMaterial();
                 }
                 m_ScreenRenderer = screen.GetComponent<MeshRenderer>();
-                if (m_ScreenRenderer == null)
-                {
-                    m_ScreenRenderer = screen.gameObject.AddComponent<MeshRenderer>();
-                    m_ScreenRenderer.sharedMaterial = MaterialHelper.CreateURPLitMaterial();
-                }
             }
             return m_ScreenRenderer;
         }

@@ -80,18 +80,21 @@ namespace WorldBuilder.Core.Components
         /// <summary>A box of the zone's size under the zone, rendered only if the zone shows a renderer.</summary>
         protected GameObject CreateCube()
         {
-            GameObject cube = new GameObject(VISUAL_GAME_OBJECT_NAME);
+            GameObject cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            cube.name = VISUAL_GAME_OBJECT_NAME;
+            DestroyImmediate(cube.GetComponent<Collider>());
             cube.transform.SetParent(transform, false);
             cube.transform.localScale = new Vector3(m_Width, m_Height, m_Depth);
-            cube.AddComponent<MeshFilter>().sharedMesh = Mesh.CreatePrimitive(PrimitiveType.Cube);
-            if (HasRenderer)
+            MeshRenderer renderer = cube.GetComponent<MeshRenderer>();
+            if (!HasRenderer)
             {
-                MeshRenderer renderer = cube.AddComponent<MeshRenderer>();
-                renderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-                Material material = MaterialHelper.CreateURPLitMaterial();
-                MaterialHelper.SetSurfaceType(material, MaterialHelper.SurfaceType.Transparent);
-                renderer.sharedMaterial = material;
+                DestroyImmediate(renderer);
+                return cube;
             }
+            renderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+            Material material = MaterialHelper.CreateURPLitMaterial();
+            MaterialHelper.SetSurfaceType(material, MaterialHelper.SurfaceType.Transparent);
+            renderer.sharedMaterial = material;
             return cube;
         }
 

@@ -26,6 +26,7 @@ namespace WorldBuilder.Core.Components
 
         [JsonProperty("MaterialAssetGuid")] private string m_MaterialAssetGuid = "";
         [JsonIgnore] public string MaterialAssetGuid => m_MaterialAssetGuid;
+        [JsonIgnore] public Renderer Renderer => GetComponentInChildren<Renderer>();
 
         [JsonProperty("ObjectType")] private VisualObjectTypes m_ObjectType = VisualObjectTypes.SOLID;
         [JsonIgnore] public VisualObjectTypes ObjectType => m_ObjectType;
@@ -195,8 +196,7 @@ namespace WorldBuilder.Core.Components
 
         private void ApplyMaterial()
         {
-            object materialObject = GetObjectFromAssetGuid<object>(m_MaterialAssetGuid);
-            Material material = materialObject as Material ?? (materialObject as WBMaterial)?.Material;
+            Material material = GetObjectFromAssetGuid<Material>(m_MaterialAssetGuid);
             if (material == null)
             {
                 return;

@@ -143,7 +143,6 @@ public class KnobData : DataComponentBase
         m_XRKnob.value = m_Value;
 
         m_KnobVisualsTransform.localScale = m_ModelScale;
-        m_KnobVisualsTransform.localRotation = Quaternion.Euler(m_ModelRotation);
         m_KnobVisualsTransform.localPosition = m_ModelPosition;
     }
 
@@ -203,7 +202,7 @@ public class KnobData : DataComponentBase
     public void ChangeModelRotation(Vector3 newRotation)
     {
         if(newRotation.x < -180.0f || newRotation.x > 180.0f || newRotation.y < -180.0f || newRotation.y > 180.0f || newRotation.z < -180.0f || newRotation.z > 180.0f) return;
-        m_KnobVisualsTransform.localRotation = Quaternion.Euler(newRotation);
+        m_KnobHandleTransform.localRotation = Quaternion.Euler(newRotation);
         m_ModelRotation = newRotation;
     }
     public void ChangeModelScale(Vector3 newScale)
