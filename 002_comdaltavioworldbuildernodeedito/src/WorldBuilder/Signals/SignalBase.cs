@@ -111,7 +111,9 @@ namespace WorldBuilder.Signals
         [JsonIgnore] public ObjectIdentifierData DefaultValue => ObjectManager.Instance?.GetObjectIdentifierData(m_DefaultObjectGuid);
 
         [JsonIgnore] private ObjectIdentifierData m_Value;
-        [JsonIgnore] public ObjectIdentifierData Value => m_Value;
+        /// <summary>Until changed, the default object, looked up when read (signals load before the objects).</summary>
+        [JsonIgnore] private bool m_HasDefaultValue = true;
+        [JsonIgnore] public ObjectIdentifierData Value => m_HasDefaultValue ? DefaultValue : m_Value;
 
         public event Action<ObjectIdentifierData, ObjectIdentifierData> OnValueChanged;
 
@@ -121,12 +123,13 @@ namespace WorldBuilder.Signals
 
         public void SetDefaultValue(ObjectIdentifierData value) => m_DefaultObjectGuid = value == null ? "" : value.GuidString;
 
-        public override void SetToDefaultValue() => m_Value = DefaultValue;
+        public override void SetToDefaultValue() => m_HasDefaultValue = true;
 
         public void ChangeValue(ObjectIdentifierData value, bool notify = true)
         {
-            ObjectIdentifierData oldValue = m_Value;
+            ObjectIdentifierData oldValue = Value;
             m_Value = value;
+            m_HasDefaultValue = false;
             if (notify && (AlwaysInvoke || oldValue != value))
             {
                 OnValueChanged?.Invoke(oldValue, value);
