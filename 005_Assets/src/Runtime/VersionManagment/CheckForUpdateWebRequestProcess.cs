@@ -24,6 +24,9 @@ namespace WorldBuilder.VersionManagment
         public bool Beta => m_Beta;
         public bool Test => m_Test;
 
+        /// <summary>The version server's check page; the builder setting "versionCheckUrl" points it elsewhere (read at the start).</summary>
+        public static string VersionCheckUrl = "http://localhost/version-check.php";
+
         public List<UpdateData> ReleaseVersions => m_ReleaseVersions;
         public List<UpdateData> BetaVersions => m_BetaVersions;
         public List<UpdateData> TestVersions => m_TestVersions;
@@ -44,7 +47,7 @@ namespace WorldBuilder.VersionManagment
 
         private static string GenerateUrl(Guid productId, Guid versionId, bool beta, bool test)
         {
-            return string.Format("http://localhost/version-check.php?product-id={0}&version-id={1}&beta={2}&test={3}", productId.ToString(), versionId.ToString(), beta, test);
+            return string.Format("{0}?product-id={1}&version-id={2}&beta={3}&test={4}", VersionCheckUrl, productId.ToString(), versionId.ToString(), beta, test);
         }
 
         protected override void OnSuccess(string requestResult)
