@@ -6,13 +6,17 @@ using System.Linq;
 using System.Text;
 using CyvaZo.Scripts.Serialization;
 using Newtonsoft.Json;
+using Scripts.Processes;
+using Scripts.Serialization;
+using WorldBuilder.Core.Processes;
+using WorldBuilder.Plugins.Serialization;
 using SkiaSharp;
 using UnityEngine;
 using WorldBuilder.AssetManagment;
 using Xunit;
 
 // Jobs: import images, audio, models, PDF pages and materials (AssetImport, through asset files and their load
-// process); find assets written with their meta file in the asset database.
+// process); find assets written with their meta file in the asset database; save a location's asset archive and load it back.
 [Collection("Player")]
 public class AssetTests : IDisposable
 {
@@ -209,5 +213,42 @@ public class AssetTests : IDisposable
 		Assert.Equal(2, database.Search(new List<AssetTypes> { AssetTypes.Image | AssetTypes.Audio }, "BRICK").Count);
 		Assert.Empty(database.Search(new List<AssetTypes> { AssetTypes.Audio }, "wall"));
 		Assert.True(database.IsDirty());
+	}
+
+	class TestAssetsProvider : IAssetsProvider
+	{
+		public string Name() => "TestAssetsProvider";
+		public void Refresh() { }
+	}
+
+	[Fact]
+	public void A_locations_asset_archive_is_saved_from_its_export_list_and_loaded_back_into_assets()
+	{
+		var database = new GameObject("AssetDatabase").AddComponent<AssetDatabase>();
+		var exportList = new AssetExportList();
+		foreach (var (type, file, data) in new[] { (AssetTypes.Image, "photo.png", Encode(3, 2, SKEncodedImageFormat.Png)), (AssetTypes.Audio, "tone.wav", Wav(8000, 800)) })
+		{
+			var metaData = new AssetMetaData();
+			metaData.ChangeValues(Guid.NewGuid(), type, file, "");
+			string assetFile = Path.Combine(m_Folder, metaData.Id + AssetFileHandler.ASSET_FILE_EXTENSION);
+			AssetFileHandler.CreateWithBinary(assetFile, data, file);
+			database.AddAsset(new Asset(new TestAssetsProvider(), metaData, assetFile, null, null, null, null));
+			exportList.Assets.Add(new AssetExport { AssetType = type, AssetFilename = Path.GetFileName(assetFile), Guid = metaData.Id.ToString() });
+		}
+		string exportListFile = Write("Location.AssetExportListFile", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(exportList, JsonSerializationHelper.CreateJsonSerializerSettings())));
+		string archiveFile = Path.Combine(m_Folder, "Location.AssetArchiveFile");
+		Directory.CreateDirectory(Path.Combine(Application.dataPath, "Resources", "BuiltInAssets"));
+		File.WriteAllText(Path.Combine(Application.dataPath, "Resources", "BuiltInAssets", "BuiltInAssets.json"), "{\"m_Assets\":[]}");
+
+		var save = new SaveAssetArchiveProcess(archiveFile, exportListFile);
+		save.Start();
+		RunFramesUntil(save.IsFinished);
+		var load = new LoadAssetArchiveProcess(archiveFile, exportListFile, Path.Combine(m_Folder, "videos"));
+		load.Start();
+		RunFramesUntil(load.IsFinished);
+
+		Assert.Equal(2, load.LoadedAssets.Count);
+		Assert.Equal(2, ((TextureFrame)load.LoadedAssets[exportList.Assets[0].Guid].Object).Texture.height);
+		Assert.Equal(0.1f, ((AudioClip)load.LoadedAssets[exportList.Assets[1].Guid].Object).length, 3);
 	}
 }

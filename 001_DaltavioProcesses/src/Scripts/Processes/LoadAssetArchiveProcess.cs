@@ -12,7 +12,7 @@ using WorldBuilder.AssetManagment;
 using WorldBuilder.Core;
 using WorldBuilder.Core.Components;
 using WorldBuilder.Plugins;
-using WorldBuilder.Plugins.AssetManagment;
+using CyvaZo.AssetManagment;
 using WorldBuilder.Plugins.Serialization;
 using WorldBuilder.Serialization;
 

@@ -12,6 +12,10 @@ namespace WorldBuilder.AssetManagment
     {
         public event Action<Asset> OnAssetLoaded;
 
+        private const AssetTypes PLACEABLE_TYPES = AssetTypes.EmptyObject | AssetTypes.Light | AssetTypes.Text | AssetTypes.TriggerZone | AssetTypes.SnapField |
+            AssetTypes.Button | AssetTypes.Slider | AssetTypes.Knob | AssetTypes.Model | AssetTypes.Font | AssetTypes.Image | AssetTypes.ImageCollection |
+            AssetTypes.Audio | AssetTypes.Video;
+
         private readonly IAssetsProvider m_Provider;
         private readonly AssetMetaData m_MetaData;
         private readonly string m_LocalAssetPath;
@@ -91,6 +95,23 @@ namespace WorldBuilder.AssetManagment
         public object GetObject()
         {
             return m_Object;
+        }
+
+        /// <summary>Whether the asset has content that can be applied to an object's data component (special assets have none).</summary>
+        public bool CanBeApplied()
+        {
+            return m_LoadProcess != null && AssetTypeSettings.GetApplyComponentType(m_MetaData.AssetType) != null;
+        }
+
+        /// <summary>Whether placing the asset makes an object: the special assets, models and the assets shown on screens, text or audio objects.</summary>
+        public bool CanBePlaced()
+        {
+            return (m_MetaData.AssetType & PLACEABLE_TYPES) != 0;
+        }
+
+        public bool CanBeInADynamicSlot()
+        {
+            return CanBePlaced() || CanBeApplied();
         }
 
         private void OnLoadProcessFinished(Process.ProcessStatus status)
