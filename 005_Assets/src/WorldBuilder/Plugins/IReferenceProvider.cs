@@ -47,6 +47,7 @@ namespace WorldBuilder.Plugins
         IHopperReference HopperRef { get; }
 
         IUIThemeLoader ThemeLoader { get; }
+        IUIElementFactory ElementFactory { get; }
         IUIProgressScreen ProgressScreen { get; }
         IIconProvider IconProvider { get; }
         IUIAnimator UIAnimator { get; }
