@@ -1,7 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using Daltavio.Processes;
+using Scripts.Interfaces.References;
 using Scripts.Processes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -52,23 +52,6 @@ public class SceneDataTests : IDisposable
 		return identifier;
 	}
 
-	/// <summary>Rebuilds the objects as InstantiateSceneObjects does (it waits for LoadAssetArchiveProcess to compile).</summary>
-	static void Instantiate(List<ExportEntity> entities)
-	{
-		ObjectManager.Instance.ClearAllObjects();
-		foreach (ExportEntity entity in entities)
-		{
-			var go = new GameObject(entity.GetEntityIdentifier());
-			foreach (DataComponentBase saved in entity.GetDataComponents())
-			{
-				var component = (DataComponentBase)go.AddComponent(saved.GetType());
-				component.CopyFrom(saved);
-				component.AfterDeserialization();
-			}
-		}
-		foreach (ObjectIdentifierData identifier in ObjectManager.Instance.Objects) identifier.ReconstructParents();
-	}
-
 	T Signal<T>(T signal) where T : SignalBase
 	{
 		m_Signals.Add(signal);
@@ -104,12 +87,7 @@ public class SceneDataTests : IDisposable
 		Run(new SaveLocationDataProcess(dataFile, locationData));
 		Run(new SaveExportEntitiesProcess(locationFile, locationData));
 		m_Signals.SetSignals(null);
-		Run(new LoadSceneProcess("LocationScene"));
-		Run(new LoadLocationDataProcess(dataFile));
-		var loadLocationFile = new LoadLocationFileProcess(locationFile);
-		Run(loadLocationFile);
-		Instantiate(loadLocationFile.ExportEntities);
-		PlayerLoop.RunFrames(2);
+		Run(new LoadLocationProcess(new LoadProcessHooks(), dataFile, locationFile, Path.Combine(m_Folder, "AssetExportList.json"), null, Path.Combine(m_Folder, "Logic.wbl")));
 
 		Assert.Equal(new[] { "Range", "Entered", "Slid", "Turned" }, m_Signals.Signals.ConvertAll(s => s.Name));
 		Assert.Equal(4, m_Objects.Objects.Count);
