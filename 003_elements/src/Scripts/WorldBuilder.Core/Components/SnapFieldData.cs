@@ -73,9 +73,9 @@ namespace WorldBuilder.Core.Components
         public enum SnapBehaviors
         {
             All, ALL = All,
-            TagsEqual,
-            TagsAny,
-            TagsContainedIn
+            TagsEqual, TAGS_EQUAL = TagsEqual,
+            TagsAny, TAGS_ANY = TagsAny,
+            TagsContainedIn, TAGS_CONTAINIED_IN = TagsContainedIn
         }
 
         [JsonIgnore]
