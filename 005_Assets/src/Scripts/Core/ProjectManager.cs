@@ -138,7 +138,7 @@ namespace WorldBuilder.Core
 
 			//Write description textfile
 			string descriptionPath = Path.Combine(projectDirectory, "description.txt");
-			if (File.Exists(descriptionPath))
+			if (!File.Exists(descriptionPath))
 			{
 				File.WriteAllText(descriptionPath, template.Description);
 			}

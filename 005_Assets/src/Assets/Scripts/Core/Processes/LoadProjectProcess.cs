@@ -63,7 +63,7 @@ namespace WorldBuilder.Core.Processes
 
             yield return new WaitForSeconds(STEP_DURATION);
             BuilderProjectSettings builderProjectSettings = null;
-            if (!FileHelper.TryLoadJson<BuilderProjectSettings>(builderProjectSettingsPath, out builderProjectSettings))
+            if (!FileHelper.TryLoadJson<BuilderProjectSettings>(builderProjectSettingsPath, ref builderProjectSettings))
             {
                 builderProjectSettings = new BuilderProjectSettings();
             }
