@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
 using System.Runtime.CompilerServices;
+using WorldBuilder;
 using WorldBuilder.Nodes;
 
 namespace Worldbuilder.Nodes.Manipulators

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UIElements;
 using Worldbuilder.Nodes;
+using WorldBuilder;
 using WorldBuilder.Nodes;
 
 namespace Worldbuilder.Nodes.Manipulators

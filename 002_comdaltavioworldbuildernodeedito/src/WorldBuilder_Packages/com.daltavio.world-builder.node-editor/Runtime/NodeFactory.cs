@@ -227,6 +227,7 @@ namespace WorldBuilder.Nodes
         public enum VarType
         {
             Flow,
+            Exec = Flow,
             String,
             Bool,
             Vector2,

@@ -14,6 +14,7 @@ namespace WorldBuilder.Nodes
     {
         public static Guid INVALID_GUID = new Guid(INVALID_GUID_STRING);
         public const string INVALID_GUID_STRING = "00000000-0000-0000-0000-000000000000";
+        public const string CLASS_CONNECTOR_SYMBOL_GENERAL = "connector_symbol_filled_circle";
         
         public List<Comment> Comments { get { return m_Comments; } }
         public Dictionary<Guid, NodeBase> NodeList { get { return m_NodeList; } }
