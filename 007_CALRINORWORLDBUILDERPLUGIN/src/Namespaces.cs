@@ -4,3 +4,9 @@ namespace Nuro { }
 namespace Nuro.Web { }
 namespace Nuro.Platform.Common { }
 namespace CyvaZo.AssetManagement { }
+namespace CyvaZo.Common { }
+namespace WorldBuilder.Utillity { }
+namespace WorldBuilder.Architecture { }
+namespace WorldBuilder.Plugins.DesignTimePrefabs { }
+namespace WorldBuilder.Plugins.Project { }
+namespace WorldBuilder.Core.Projects { }

@@ -4,5 +4,6 @@ namespace WorldBuilder.Parameter
     public interface IParameterSystem
     {
         void WriteBool(string key, bool value);
+        bool ReadBool(string key, bool defaultValue = false);
     }
 }

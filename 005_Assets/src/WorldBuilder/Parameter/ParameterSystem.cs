@@ -11,5 +11,10 @@ namespace WorldBuilder.Parameter
         {
             m_Bools[key] = value;
         }
+
+        public bool ReadBool(string key, bool defaultValue = false)
+        {
+            return m_Bools.TryGetValue(key, out bool value) ? value : defaultValue;
+        }
     }
 }

@@ -168,7 +168,6 @@ namespace EllaRa.Publishing
             {
                 if (status == Process.ProcessStatus.success)
                 {
-                    target.ChangeBasic(getProductDetailesProcess.ProductDetail.name[0].value, getProductDetailesProcess.ProductDetail.shortDescription[0].value, target.Domain);
                     ReferenceProvider.Project.SavePublishingTargetList();
 
                     UpdateProduct(productGuid, getProductDetailesProcess.ProductDetail.id, target, getProductDetailesProcess.ProductDetail.files);

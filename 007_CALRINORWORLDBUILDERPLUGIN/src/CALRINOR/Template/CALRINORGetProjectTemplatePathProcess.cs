@@ -17,17 +17,17 @@ namespace EllaRa.Templates
 
         protected override IEnumerator ProcessFunc()
         {
-            CALRINORPurchasedItemsProcess purchasedItemsProcess = new CALRINORPurchasedItemsProcess();
+            CALRINORPurchasedItemsProcess purchasedItemsProcess = new CALRINORPurchasedItemsProcess("Get Purchased Items");
             yield return purchasedItemsProcess;
 
             ContainerProcess productDetailsContainerProcess = new ContainerProcess("Get Product Details");
             ContainerProcess createTemplateContainerProcess = new ContainerProcess("Create Project Template");
             productDetailsContainerProcess.onFinished += delegate (ProcessStatus status) { createTemplateContainerProcess.Start(); };
 
-            foreach (CALRINORPurchasedItemsProcess.OrderItem orderItem in purchasedItemsProcess.PurchasedItems)
+            foreach (CALRINORPurchasedItemsProcess.OrderItem orderItem in purchasedItemsProcess.OrderItems)
             {
-                string templatePath = GetTemplatePath() + orderItem.ProductId;
-                CALRINORProductDetailProcess productDetailProcess = new CALRINORProductDetailProcess(orderItem.ProductId);
+                string templatePath = Path.Combine(GetTemplatePath(), orderItem.productGuid);
+                CALRINORProductDetailProcess productDetailProcess = new CALRINORProductDetailProcess(orderItem.productGuid);
                 productDetailProcess.onFinished += delegate (ProcessStatus status)
                 {
                     if (status == ProcessStatus.success && IsTemplate(productDetailProcess.ProductDetail.categories))
@@ -40,6 +40,7 @@ namespace EllaRa.Templates
             }
 
             yield return productDetailsContainerProcess;
+            yield return createTemplateContainerProcess;
         }
 
         private Process CreateTemplate(string templatePath, CALRINORProductDetailProcess.CALRINOR_ProductDetail productDetail)
@@ -54,7 +55,7 @@ namespace EllaRa.Templates
             if (productDetail.shortDescription.Length > 0)
                 descriptionText = productDetail.shortDescription[0].value;
 
-            ContainerProcess containerProcess = new ContainerProcess($"Download Files for Project Template {productDetail.name}");
+            ContainerProcess containerProcess = new ContainerProcess($"Download Files for Project Template {productDetail.name[0].value}");
 
             Process previousDownloadFilesProcess = null;
             foreach (CALRINORPurchasedItemsProcess.CALRINOR_File poductFile in productDetail.files)

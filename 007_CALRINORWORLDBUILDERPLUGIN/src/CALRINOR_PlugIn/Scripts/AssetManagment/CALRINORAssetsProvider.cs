@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using Daltavio.Processes;
 using CyvaZo.AssetManagment;
 using UnityEngine;
+using UnityEngine.UIElements;
 using WorldBuilder.Core;
 using WorldBuilder.Core.Processes;
 using WorldBuilder.Plugins;
@@ -111,6 +112,7 @@ namespace EllaRa.AssetManagment
                             assetPath, null, null, null,
                             new LoadLocalAssetProcess(localMetaData, ReferenceProvider));
                         ReferenceProvider.AssetDatabase.AddAsset(asset);
+                        m_Assets.Add(asset);
                     }
                     continue;
                 }

@@ -28,7 +28,12 @@ namespace EllaRa.AccountManagment
                 Debug.Log($"Logged in as: {tokens.data.data.email} with id {tokens.data.data.id}");
             }
             else
+            {
+                m_ResultMessage = tokens?.message;
                 Debug.LogError("CALRINOR login failed to deserialize message: " + requestResult);
+                m_Status = ProcessStatus.Faild;
+                return;
+            }
             base.OnSuccess(requestResult);
         }
 

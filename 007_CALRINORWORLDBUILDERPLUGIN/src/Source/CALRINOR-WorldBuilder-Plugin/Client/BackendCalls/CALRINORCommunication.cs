@@ -6,7 +6,8 @@ namespace EllaRa.BackendCalls
 {
 	static class CALRINORCommunicationSettings
 	{
-        private const string URI_BASE = "https://marketplace.example/";
+        // The environment setting CALRINOR_URL points the plugin at another backend (e.g. the stand-in, stubs/CALRINORBackend).
+        private static readonly string URI_BASE = System.Environment.GetEnvironmentVariable("CALRINOR_URL") ?? "https://marketplace.example/";
         private static string m_AccessToken = "";
         private static string m_RefreshToken = "";
         private static int m_UserId = -1;

@@ -88,11 +88,11 @@ namespace EllaRa.BackendCalls
                 foreach (var file in purchasedArProduct.Item.files)
                 {
                     CALRINOR_DALNOREN_ArFile arFile = new CALRINOR_DALNOREN_ArFile();
-                    arFile.type = purchasedArProduct.Type;
-                    arFile.id_assetPack = file.guid;
-                    arFile.createdAt = purchasedArProduct.Item.createdAt;
-                    arFile.updatedAt = purchasedArProduct.Item.createdAt;
-                    arFile.name = file.originalFilename;
+                    arFile.Type = purchasedArProduct.Type;
+                    arFile.Guid = file.guid;
+                    arFile.Url = CALRINORCommunicationSettings.CreateUri("micro_file/file/" + file.guid);
+                    arFile.ProductName = purchasedArProduct.Item.name;
+                    arFile.Name = file.originalFilename;
 
                      m_ArFiles.Add(arFile);
                 }

@@ -7,7 +7,7 @@ namespace EllaRa.BackendCalls
 {
     public class CALRINORPatchProductProcess : CALRINORWebRequest
     {
-        public static readonly string BASE_URL = CALRINORCommunicationSettings.CreateUri("/micro_product/product/details/");
+        public static readonly string BASE_URL = CALRINORCommunicationSettings.CreateUri("micro_product/product/details/");
 
         static string GenerateURI(string productGuid, int productId)
         {

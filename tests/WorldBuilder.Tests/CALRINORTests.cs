@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text;
+using CyvaZo.AccountManagment;
+using Daltavio.Processes;
+using EllaRa.AccountManagment;
+using EllaRa.BackendCalls;
+using UnityEngine;
+using Xunit;
+
+// The CALRINOR plugin's backend (its stand-in, on a free port) for the whole test run: CALRINOR_URL points the plugin
+// at it before any plugin type reads it, so that no test reaches the marketplace host the code names.
+static class CALRINORBackendForTests
+{
+	public static CALRINORBackend Backend;
+
+	[ModuleInitializer]
+	internal static void Start()
+	{
+		Backend = new CALRINORBackend(0);
+		Environment.SetEnvironmentVariable("CALRINOR_URL", Backend.Url);
+	}
+}
+
+// Jobs C1-C3 through the plugin's request classes: account, login and password reset; products and their files;
+// the purchase list, which holds only what an order adds.
+[Collection("Player")]
+public class CALRINORTests : IDisposable
+{
+	readonly string m_Folder = Directory.CreateTempSubdirectory("wb-calrinor-").FullName;
+	readonly CALRINORBackend m_Backend = CALRINORBackendForTests.Backend;
+	readonly string m_Email = Guid.NewGuid().ToString("N") + "@example.org";
+
+	public CALRINORTests() => PlayerLoop.Reset(m_Folder);
+
+	public void Dispose()
+	{
+		PlayerLoop.Reset();
+		Directory.Delete(m_Folder, true);
+	}
+
+	static T Run<T>(T process) where T : Process
+	{
+		process.Start();
+		DateTime until = DateTime.Now.AddSeconds(30);
+		while (!process.IsFinished() && DateTime.Now < until) PlayerLoop.RunFrame();
+		Assert.True(process.IsFinished());
+		return process;
+	}
+
+	void LogIn()
+	{
+		Assert.Equal(Process.ProcessStatus.Success, Run(new CreateAccountProcess("Ada", "Lovelace", m_Email, "secret")).Status);
+		Assert.Equal(Process.ProcessStatus.Success, Run(new LoginWebRequestProcess(m_Email, "secret")).Status);
+	}
+
+	[Fact]
+	public void An_account_is_created_logged_in_with_and_its_password_reset_request_sent()
+	{
+		CreateAccountProcess twice = Run(new CreateAccountProcess("Ada", "Lovelace", m_Email, "secret"));
+		Assert.Equal(Process.ProcessStatus.Success, twice.Status);
+		twice = Run(new CreateAccountProcess("Ada", "Lovelace", m_Email, "other"));
+		Assert.Equal(Process.ProcessStatus.Faild, twice.Status);
+		Assert.Contains("exists", twice.ResultMessage);
+
+		LoginWebRequestProcess wrong = Run(new LoginWebRequestProcess(m_Email, "wrong"));
+		Assert.Equal(Process.ProcessStatus.Faild, wrong.Status);
+		Assert.Equal("Wrong e-mail address or password.", wrong.ResultMessage);
+
+		Assert.Equal(Process.ProcessStatus.Success, Run(new LoginWebRequestProcess(m_Email, "secret")).Status);
+		Assert.NotEqual(-1, CALRINORCommunicationSettings.UserId);
+		Assert.Equal(Process.ProcessStatus.Success, Run(new CALRINORPurchasedItemsProcess("Purchases")).Status);
+		Assert.Equal(Process.ProcessStatus.Success, Run(new LogoutWebRequestProcess()).Status);
+		Assert.Equal(Process.ProcessStatus.Faild, Run(new CALRINORPurchasedItemsProcess("Purchases")).Status);
+
+		Assert.Equal(Process.ProcessStatus.Success, Run(new ForgotPasswordWebRequest(m_Email)).Status);
+		Assert.Contains(m_Email, m_Backend.PasswordResets);
+	}
+
+	[Fact]
+	public void A_product_is_created_renamed_and_its_uploaded_file_deleted()
+	{
+		LogIn();
+		var details = new CALRINOR_NewProductDetails() { ownerId = CALRINORCommunicationSettings.UserId, productTypeId = 1, name = "World", shortDescription = "A world", fullDescription = "A world", vendorId = 1, categories = new[] { 10, 14 } };
+		string guid = Run(new CALRINORCreateProductProcess(details)).ProductGuid;
+		CALRINORProductDetailProcess detail = Run(new CALRINORProductDetailProcess(guid));
+		Assert.Equal("World", detail.ProductDetail.name[0].value);
+
+		string path = Path.Combine(m_Folder, "world.vrml");
+		File.WriteAllText(path, "#VRML V2.0 utf8");
+		CALRINORUploadFileProcess upload = Run(new CALRINORUploadFileProcess(path, detail.ProductDetail.id, 8));
+		Assert.Equal(Process.ProcessStatus.Success, upload.Status);
+		var rename = new CALRINOR_PatchProductDetails() { name = "Renamed", shortDescription = "Short", fullDescription = "Full", categories = new[] { 16 }, fileIds = new[] { upload.FileId } };
+		Assert.Equal(Process.ProcessStatus.Success, Run(new CALRINORPatchProductProcess(guid, detail.ProductDetail.id, rename)).Status);
+
+		detail = Run(new CALRINORProductDetailProcess(guid));
+		Assert.Equal(("Renamed", "Short", 16), (detail.ProductDetail.name[0].value, detail.ProductDetail.shortDescription[0].value, detail.ProductDetail.categories.Single()));
+		Assert.Equal("world.vrml", detail.ProductDetail.files.Single().originalFilename);
+		Assert.Equal("#VRML V2.0 utf8", Encoding.UTF8.GetString(m_Backend.FilesOf(guid).Single().Bytes));
+
+		Assert.Equal(Process.ProcessStatus.Success, Run(new CALRINORDeleteFileProcess(upload.FileGuid)).Status);
+		Assert.Empty(Run(new CALRINORProductDetailProcess(guid)).ProductDetail.files);
+	}
+
+	[Fact]
+	public void The_purchase_list_holds_only_what_an_order_adds()
+	{
+		LogIn();
+		string guid = m_Backend.AddProduct("Chair", "A chair", new[] { 10, 11 }, new[] { ("chair.obj", Encoding.UTF8.GetBytes("v 0 0 0"), (int)CALRINORFileContentTypes.CAD) });
+		Assert.Empty(Run(new CALRINORPurchasedItemsProcess("Purchases")).OrderItems);
+
+		m_Backend.AddOrder(m_Email, guid);
+		CALRINORPurchasedItemsProcess.OrderItem item = Run(new CALRINORPurchasedItemsProcess("Purchases")).OrderItems.Single();
+		Assert.Equal(("Chair", guid, "chair.obj"), (item.name, item.productGuid, item.files.Single().originalFilename));
+	}
+}
