@@ -4,3 +4,4 @@ namespace Daltavio.Process { }
 namespace Daltavio.Utility { }
 namespace WorldBuilder.Serialization { }
 namespace WorldBuilder.Database { }
+namespace Scripts.DLLLoading { }
