@@ -8,6 +8,7 @@ using Scripts.Serialization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using WorldBuilder.AssetManagment;
+using CyvaZo.AssetManagment;
 using WorldBuilder.Core.Components;
 using WorldBuilder.Nodes;
 using WorldBuilder.Plugins;

@@ -76,7 +76,7 @@ public class SaveAssetExportListProcess : Process
                 foreach (string assetId in assetIdsFromComponent)
                 {
                     // Make sure to iterate through all assets for models and prefabs and add their depdent assets such as textures and materials. These dependent assets will not be referenced.
-                    Asset asset2Add = AssetDatabase.Instance.Search(assetId);
+                    Asset asset2Add = AssetDatabase.Instance.Search(Guid.Parse(assetId));
                     if (asset2Add != null && asset2Add.DependantAssets != null)
                     {
                         foreach (string dependentAssetId in asset2Add.DependantAssets)
