@@ -3,8 +3,8 @@
 // <product-id>.json holds {"release":[...],"beta":[...],"test":[...]}, each version {version, installer, modified_date,
 // change_log}; beta and test versions go only to a request with beta=True / test=True; an installer named without a
 // host is served from the folder. Every other file of the folder is served as it is.
-// Run: VersionServer <folder> [port] (default 8080); the builder setting "versionCheckUrl" then points World Builder
-// at http://localhost:<port>/version-check.php.
+// Run: VersionServer <folder> [port] (default 8080); the environment setting
+// VERSION_CHECK_URL=http://localhost:<port>/version-check.php then points World Builder at it.
 using System;
 using System.IO;
 using System.Net;
@@ -19,7 +19,7 @@ public class VersionServer : IDisposable
 	readonly HttpListener m_Listener = new HttpListener();
 	readonly string m_Folder;
 
-	/// <summary>The check page, as the builder setting "versionCheckUrl" takes it.</summary>
+	/// <summary>The check page, as VERSION_CHECK_URL takes it.</summary>
 	public string VersionCheckUrl { get; }
 
 	/// <summary>Serves the folder on localhost at the port (0: a free one).</summary>

@@ -24,8 +24,8 @@ namespace WorldBuilder.VersionManagment
         public bool Beta => m_Beta;
         public bool Test => m_Test;
 
-        /// <summary>The version server's check page; the builder setting "versionCheckUrl" points it elsewhere (read at the start).</summary>
-        public static string VersionCheckUrl = "http://localhost/version-check.php";
+        // The version server's check page; the environment setting VERSION_CHECK_URL points it elsewhere (e.g. the stand-in, stubs/VersionServer).
+        public static string VersionCheckUrl = Environment.GetEnvironmentVariable("VERSION_CHECK_URL") ?? "http://localhost/version-check.php";
 
         public List<UpdateData> ReleaseVersions => m_ReleaseVersions;
         public List<UpdateData> BetaVersions => m_BetaVersions;
