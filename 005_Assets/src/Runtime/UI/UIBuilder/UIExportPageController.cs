@@ -116,16 +116,7 @@ namespace WorldBuilder.UI
 
         IUISelectionEntry CreateLocationEntry(Location location, ScrollView scrollView, Texture2D bannerTexture)
         {
-            return m_ElementFactory.CreateSelectionEntry(
-                scrollView: scrollView,
-                bannerTexture: bannerTexture,
-                isSelectable: true,
-                buttonStyles: ButtonStyles.None,
-                labelText: location.Name,
-                selectedLabelText: "SELECTED",
-                callback: null,
-                flexGrow: true
-                );
+            return m_ElementFactory.CreateSelectionEntry(scrollView, bannerTexture, false, ButtonStyles.None, location.Name, "SELECTED");
         }
 
         IEnumerator CreateEntries(ScrollView scrollView, Action<List<Entry>> onEntriesCreated)

@@ -118,7 +118,7 @@ namespace WorldBuilder.UI
                 var actionBox = new VisualElement();
                 actionBox.style.flexDirection = FlexDirection.Row;
 
-                var editButton = m_ElementFactory.CreateButton(actionBox, "", ButtonStyles.IconButton, "", m_ReferenceProvider.IconProvider.GetIconByName("Edit"));
+                var editButton = m_ElementFactory.CreateButton(actionBox, "", ButtonStyles.IconButton, "", "", m_ReferenceProvider.IconProvider.GetIconByName("Edit"));
                 editButton.clicked += () =>
                 {
                     var publishingPlugin = PublishingHelper.GetPublishingPluginForPublishingTarget(m_ReferenceProvider, publishingTarget);
@@ -128,7 +128,7 @@ namespace WorldBuilder.UI
                     }
                 };
 
-                var removeButton = m_ElementFactory.CreateButton(actionBox, "", ButtonStyles.IconButton, "", m_ReferenceProvider.IconProvider.GetIconByName("DeleteAsset"));
+                var removeButton = m_ElementFactory.CreateButton(actionBox, "", ButtonStyles.IconButton, "", "", m_ReferenceProvider.IconProvider.GetIconByName("DeleteAsset"));
                 removeButton.clicked += () =>
                 {
                     var command = new Core.Commands.AskForRemoveCommand(publishingTarget.Name, "Remove Publishing Target", () => 

@@ -67,7 +67,7 @@ namespace WorldBuilder.UI
                 var actionBox = new VisualElement();
                 actionBox.style.flexDirection = FlexDirection.Row;
 
-                var runButton = m_ElementFactory.CreateButton(actionBox, "", ButtonStyles.IconButton, "", m_ReferenceProvider.IconProvider.GetIconByName("Play"));
+                var runButton = m_ElementFactory.CreateButton(actionBox, "", ButtonStyles.IconButton, "", "", m_ReferenceProvider.IconProvider.GetIconByName("Play"));
                 runButton.clicked += () => 
                 {
                     m_ReferenceProvider.WizardRunner.RunWizard(wizard);

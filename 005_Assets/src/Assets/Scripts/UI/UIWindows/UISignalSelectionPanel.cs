@@ -74,7 +74,7 @@ namespace WorldBuilder.UI
 
 
             m_ElementFactory.CreateSpaceVertical(m_Window, 3);
-            m_SignalList = m_ElementFactory.CreateTable(m_Window, default, new int[1], TableStyles.Standard, TableLabelStyles.CornerNonInteractable, TableEntryStyles.SquaredEntry, "", IUITable.Selectability.Single);
+            m_SignalList = m_ElementFactory.CreateTable(m_Window, default, new int[1], TableStyles.Standard | TableStyles.OnlyEntries, TableLabelStyles.CornerNonInteractable, TableEntryStyles.SquaredEntry, "", IUITable.Selectability.Single);
             m_SignalList.Root.style.flexGrow = 1;
             m_SignalList.onSelectionStatusChanged += OnSelectionChanged;
             Button confirmButton = m_ElementFactory.CreateButton(m_Window, "Confirm", ButtonStyles.Confirm, "", "", null, null, "");

@@ -126,7 +126,7 @@ namespace WorldBuilder.UI
             m_ProjectsHUBScreen.ToggleInClassList("bottom-side-transition");
 
             Button profileButton = root.Q<Button>(PROFILE_BUTTON_NAME);
-            DropdownMenu dropdownMenu = m_ElementFactory.CreateDropdownMenu(profileButton);
+            IUIDropdownMenu dropdownMenu = m_ElementFactory.CreateDropdownMenu(profileButton);
             dropdownMenu.AddMenuItemsList(m_ProfileMenuItems);
 
             if (m_ProfileMenuItems.Count > 0)

@@ -85,14 +85,14 @@ namespace WorldBuilder.UI
             return m_LabelFactory.CreateLabel(parent, text, styles, name, tooltip);
         }
 
-        public Label CreateLabelLocalized(VisualElement parent, string labelKey, LabelStyles styles = LabelStyles.DEFAULT, string name = "", string tooltip = "")
+        public Label CreateLabelLocalized(VisualElement parent, string labelKey, LabelStyles style = LabelStyles.DEFAULT, string name = "", string tooltip = "")
         {
-            return m_LabelFactory.CreateLabel(parent, LocalizationSystem.Localize(labelKey), styles, name, tooltip);
+            return m_LabelFactory.CreateLabel(parent, LocalizationSystem.Localize(labelKey), style, name, tooltip);
         }
 
-        public UnityEngine.UIElements.Button CreateButton(VisualElement parent, string labelText, ButtonStyles styles = ButtonStyles.NONE, string name = "", string tooltip = "", Texture2D iconTexture = null, Sprite iconSprite = null, string subCaption = "")
+        public UnityEngine.UIElements.Button CreateButton(VisualElement parent, string labelText, ButtonStyles buttonStyles = ButtonStyles.NONE, string name = "", string tooltip = "", Texture2D icon = null, Sprite iconSprite = null, string subCaption = "")
         {
-            return m_ButtonFactory.CreateButton(parent, labelText, styles, name, tooltip, iconTexture, iconSprite, subCaption);
+            return m_ButtonFactory.CreateButton(parent, labelText, buttonStyles, name, tooltip, icon, iconSprite, subCaption);
         }
 
         public UnityEngine.UIElements.Button CreateButtonLocalized(VisualElement parent, string labelKey, ButtonStyles styles = ButtonStyles.NONE, string name = "", string tooltip = "", Texture2D iconTexture = null, Sprite iconSprite = null, string subCaption = "")
@@ -115,9 +115,9 @@ namespace WorldBuilder.UI
             return m_ToggleFactory.CreateToggle(parent, LocalizationSystem.Localize(labelKey), startValue, styles, name, tooltip);
         }
 
-        public TextField CreateTextField(VisualElement parent, string labelText, TextFieldStyles styles = TextFieldStyles.DEFAULT, string name = "", string tooltip = "")
+        public TextField CreateTextField(VisualElement parent = null, string labelText = "", TextFieldStyles style = TextFieldStyles.DEFAULT, string name = "", string tooltip = "")
         {
-            return m_TextFieldFactory.CreateTextField(parent, labelText, styles, name, tooltip);
+            return m_TextFieldFactory.CreateTextField(parent, labelText, style, name, tooltip);
         }
 
         public TextField CreateTextFieldLocalized(VisualElement parent, string labelKey, TextFieldStyles styles = TextFieldStyles.DEFAULT, string name = "", string tooltip = "")
@@ -135,9 +135,9 @@ namespace WorldBuilder.UI
             return m_TextFieldFactory.CreateIntegerField(parent, LocalizationSystem.Localize(labelKey), name, tooltip, styles);
         }
 
-        public FloatField CreateFloatField(VisualElement parent, string labelText, string name = "", string tooltip = "", TextFieldStyles styles = TextFieldStyles.DEFAULT)
+        public FloatField CreateFloatField(VisualElement parent, string labelText = "", string name = "", string tooltip = "", TextFieldStyles style = TextFieldStyles.DEFAULT)
         {
-            return m_TextFieldFactory.CreateFloatField(parent, labelText, name, tooltip, styles);
+            return m_TextFieldFactory.CreateFloatField(parent, labelText, name, tooltip, style);
         }
 
         public FloatField CreateFloatFieldLocalized(VisualElement parent, string labelKey, string name = "", string tooltip = "", TextFieldStyles styles = TextFieldStyles.DEFAULT)
@@ -186,9 +186,9 @@ namespace WorldBuilder.UI
             return m_TextFieldFactory.CreateInspectorVector3Field(parent, m_LabelFactory, LocalizationSystem.Localize(labelKey), startValue, valueChanged, unit, name, tooltip);
         }
 
-        public DropdownField CreateDropdownField(VisualElement parent, string labelText, List<string> entries, int startIndex, DropdownStyles styles = DropdownStyles.DEFAULT, LabelStyles labelStyles = LabelStyles.DEFAULT, string name = "", string tooltip = "")
+        public DropdownField CreateDropdownField(VisualElement parent, string label, List<string> entries, int index, DropdownStyles styles = DropdownStyles.DEFAULT, LabelStyles labelStyles = LabelStyles.DEFAULT, string name = "", string tooltip = "")
         {
-            return m_DropdownFactory.CreateDropdownField(parent, labelText, entries, startIndex, styles, labelStyles, name, tooltip);
+            return m_DropdownFactory.CreateDropdownField(parent, label, entries, index, styles, labelStyles, name, tooltip);
         }
 
         public DropdownField CreateDropdownFieldLocalized(VisualElement parent, string labelKey, List<string> entries, int startIndex, DropdownStyles styles = DropdownStyles.DEFAULT, LabelStyles labelStyles = LabelStyles.DEFAULT, string name = "", string tooltip = "")
@@ -359,7 +359,7 @@ namespace WorldBuilder.UI
             return m_SignalConnectorFactory.CreateInspectorSignalConnector(m_ReferenceProvider, m_LabelFactory, parent, signalConnector, label);
         }
 
-        public IUIHierarchyTreeView CreateHierachyTreeView(VisualElement parent, SelectionType selectionType, Func<ObjectIdentifierData, IManipulator> addManipulator, bool isReorderable = false)
+        public IUIHierarchyTreeView CreateHierachyTreeView(VisualElement parent, SelectionType selectionType = SelectionType.Multiple, Func<ObjectIdentifierData, IManipulator> addManipulator = null, bool isReorderable = false)
         {
             return m_HierachyTreeViewFactory.CreateHierachyTreeView(this, parent, selectionType, addManipulator, isReorderable);
         }
