@@ -52,6 +52,11 @@ namespace WorldBuilder.UI
             return thumbnails != null && thumbnails.Count > 0 ? thumbnails : null;
         }
 
+        public Texture2D GetThumbnailTexture(Asset asset)
+        {
+            return GetThumbnailTexture(asset, out _);
+        }
+
         /// <summary>The asset's first texture thumbnail, else its icon (wasIconLoaded says which); null without an asset.</summary>
         public Texture2D GetThumbnailTexture(Asset asset, out bool wasIconLoaded)
         {
