@@ -7,6 +7,7 @@ using WorldBuilder.AssetManagment;
 using WorldBuilder.Core.Localization;
 using WorldBuilder.Plugins;
 using WorldBuilder.UI;
+using UI = WorldBuilder.UI;
 using WorldBuilder.Vectors;
 
 namespace CyvaZo.AssetManagment

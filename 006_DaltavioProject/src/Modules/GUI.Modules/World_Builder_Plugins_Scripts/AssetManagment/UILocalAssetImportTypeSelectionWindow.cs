@@ -5,6 +5,7 @@ using WorldBuilder.Plugins;
 using WorldBuilder.Core;
 using WorldBuilder.AssetManagment;
 using WorldBuilder.Plugins.UI;
+using UI = WorldBuilder.UI;
 
 namespace CyvaZo.AssetManagment
 {

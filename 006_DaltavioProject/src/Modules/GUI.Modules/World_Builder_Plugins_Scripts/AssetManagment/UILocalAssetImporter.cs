@@ -12,6 +12,7 @@ using WorldBuilder.Core.Processes;
 using WorldBuilder.Plugins;
 using WorldBuilder.Settings;
 using WorldBuilder.UI;
+using UI = WorldBuilder.UI;
 using WorldBuilder.Vectors;
 
 namespace CyvaZo.AssetManagment
