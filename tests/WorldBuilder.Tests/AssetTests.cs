@@ -164,7 +164,7 @@ public class AssetTests : IDisposable
 	}
 
 	[Fact]
-	public void Imported_audio_model_image_and_material_files_load_as_clip_gameobject_tree_texture_frame_and_material()
+	public void Imported_audio_model_image_and_material_files_load_as_clip_gameobject_tree_texture_and_material()
 	{
 		var clip = (AudioClip)ImportAndLoad(AssetTypes.Audio, Write("tone.wav", Wav(8000, 4000)));
 		Assert.Equal(0.5f, clip.length, 3);
@@ -180,8 +180,8 @@ public class AssetTests : IDisposable
 		Assert.Equal(Color.red, model.transform.GetChild(0).GetComponent<MeshRenderer>().materials[0].GetColor("_BaseColor"));
 		Assert.NotNull(model.transform.GetChild(1).GetComponent<MeshCollider>());
 
-		var frame = (TextureFrame)ImportAndLoad(AssetTypes.Image, Write("photo.png", Encode(4, 4, SKEncodedImageFormat.Png)));
-		Assert.Equal(4, frame.Texture.width);
+		var texture = (Texture2D)ImportAndLoad(AssetTypes.Image, Write("photo.png", Encode(4, 4, SKEncodedImageFormat.Png)));
+		Assert.Equal(4, texture.width);
 
 		// a material file as the material creator writes it
 		var paint = new Material(Shader.Find("Universal Render Pipeline/Lit")) { color = new Color(0.2f, 0.4f, 0.6f, 0.5f) };
@@ -248,7 +248,7 @@ public class AssetTests : IDisposable
 		RunFramesUntil(load.IsFinished);
 
 		Assert.Equal(2, load.LoadedAssets.Count);
-		Assert.Equal(2, ((TextureFrame)load.LoadedAssets[exportList.Assets[0].Guid].Object).Texture.height);
+		Assert.Equal(2, ((Texture2D)load.LoadedAssets[exportList.Assets[0].Guid].Object).height);
 		Assert.Equal(0.1f, ((AudioClip)load.LoadedAssets[exportList.Assets[1].Guid].Object).length, 3);
 	}
 }

@@ -65,7 +65,7 @@ namespace WorldBuilder.AssetManagment
         }
 
         /// <summary>
-        /// Makes the asset's object from the files of its asset file: a TextureFrame for an image, a list of
+        /// Makes the asset's object from the files of its asset file: a Texture2D for an image, a list of
         /// TextureFrames for an image sequence or collection, an AudioClip, a model GameObject, a Material for a
         /// material or skybox, the file URL of a video (written to videoDirectory) or the text of a text asset.
         /// A material's texture asset is taken from the shallow assets when they are given, else from the asset database.
@@ -85,7 +85,7 @@ namespace WorldBuilder.AssetManagment
                 case AssetTypes.Ultimap:
                 case AssetTypes.SvgImage:
                 case AssetTypes.AvatarTexture:
-                    m_LoadedObject = importer.ImportImage(files[first], first)?.FirstOrDefault();
+                    m_LoadedObject = importer.ImportImage(files[first], first)?.FirstOrDefault()?.Texture;
                     break;
                 case AssetTypes.ImageSequence:
                 case AssetTypes.ImageCollection:
