@@ -1,4 +1,5 @@
-// Imported by UIProjectsScreenController and UISideBarController; nothing in them is used.
+// Imported by UIProjectsScreenController and UISideBarController (Daltavio.Utils by TestModeManager, Nuro.Managers by
+// UIExportPageController); nothing in them is used.
 namespace WorldBuilder.Runtime
 {
 }
@@ -12,5 +13,13 @@ namespace Daltavio.Nodes
 }
 
 namespace WorldBuilder.Utils
+{
+}
+
+namespace Daltavio.Utils
+{
+}
+
+namespace Nuro.Managers
 {
 }

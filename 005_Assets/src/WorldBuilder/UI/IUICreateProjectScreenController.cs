@@ -1,6 +1,6 @@
 using UnityEngine.UIElements;
 
-namespace WorldBuilder.Plugins
+namespace WorldBuilder.UI
 {
     /// <summary>The create-project screen; plugins add buttons to its button bar.</summary>
     public interface IUICreateProjectScreenController
