@@ -313,7 +313,8 @@ namespace UnityEngine
 		{
 			if (targetTexture == null || clearFlags == CameraClearFlags.Nothing || clearFlags == CameraClearFlags.Depth) return;
 			Texture2D px = targetTexture.Pixels;
-			px.SetPixels(Enumerable.Repeat(clearFlags == CameraClearFlags.SolidColor ? backgroundColor : Color.clear, px.width * px.height).ToArray());
+			Color clear = clearFlags == CameraClearFlags.SolidColor ? backgroundColor : Color.clear;
+			if (px.m_FloatPixels != null) Array.Fill(px.m_FloatPixels, clear); else Array.Fill(px.m_Pixels, (Color32)clear);
 		}
 
 		public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * transform.worldToLocalMatrix;

@@ -23,7 +23,7 @@ namespace WorldBuilder.Core
 		public static bool IsProjectLoaded => currentProject != null;
 		
 
-		private static string ProjectsFolder => System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + "\\Projects\\";
+		private static string ProjectsFolder => Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "Projects");
 
 		private static string ProjectListFilePath => Path.Combine(Application.persistentDataPath, "projects.json");
 

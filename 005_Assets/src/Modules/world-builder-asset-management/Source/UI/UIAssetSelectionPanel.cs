@@ -74,7 +74,7 @@ namespace WorldBuilder.UI
             m_ElementFactory.CreateLabel(m_RecentlyUsedAssetsContianer, "Recently used:", LabelStyles.BoldParagraph);
 
             m_ElementFactory.CreateLabel(m_Window, "Search for asset:", LabelStyles.BoldParagraph);
-            IUISelection assetTypeSelection = m_ElementFactory.CreateTabSelection(m_Window);
+            IUISelection assetTypeSelection = m_ElementFactory.CreateTabSelection(m_Window, true);
 
             foreach (var assetTypeValue in m_AssetDataProvider.SlotAllowedAssetTypes)
             {
