@@ -114,6 +114,29 @@ namespace WorldBuilder.Core
 
         #region Builder project settings
         /// <summary>Writes the placing slot choices (held in the builder project settings) to the project folder.</summary>
+        /// <summary>Loads the location (scene, data, objects, assets, logic) and makes it the current one; onLoaded runs once it
+        /// is. A location that fails to load leaves the current one as it is.</summary>
+        public void TryLoadLocation(Location location, Action onLoaded)
+        {
+            ReferenceProvider referenceProvider = UnityEngine.Object.FindAnyObjectByType<ReferenceProvider>();
+            LoadLocationProcess process = new LoadLocationProcess(referenceProvider.LoadProcessHooks, location.LocationDataFile, location.LocationFile,
+                location.AssetExportListFile, location.LocationAssetArchiveFile, location.LocationLogicFile, false, true);
+            process.onFinished += status =>
+            {
+                if (status != Process.ProcessStatus.Success)
+                {
+                    Debug.LogError("Failed to load the location " + location.Name);
+                    return;
+                }
+
+                m_BuilderProjectSettings.LastOpenLocation = location.Name;
+                LocationManager.ChangeCurrentLocation(location);
+                location.SetLocationData(process.LocationDataResult);
+                onLoaded?.Invoke();
+            };
+            process.Start();
+        }
+
         public void SavePlacingSlots()
         {
             SaveBuilderProjectSettings();
