@@ -312,9 +312,7 @@ namespace UnityEngine
 		public void Render()
 		{
 			if (targetTexture == null || clearFlags == CameraClearFlags.Nothing || clearFlags == CameraClearFlags.Depth) return;
-			Texture2D px = targetTexture.Pixels;
-			Color clear = clearFlags == CameraClearFlags.SolidColor ? backgroundColor : Color.clear;
-			if (px.m_FloatPixels != null) Array.Fill(px.m_FloatPixels, clear); else Array.Fill(px.m_Pixels, (Color32)clear);
+			targetTexture.Clear(clearFlags == CameraClearFlags.SolidColor ? backgroundColor : Color.clear);
 		}
 
 		public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * transform.worldToLocalMatrix;

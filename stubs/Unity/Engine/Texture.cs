@@ -274,6 +274,7 @@ namespace UnityEngine
 	public class RenderTexture : Texture
 	{
 		Texture2D m_Pixels;
+		Color? m_PendingClear;
 		public static RenderTexture active { get; set; }
 
 		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
@@ -299,9 +300,17 @@ namespace UnityEngine
 			get
 			{
 				if (m_Pixels == null || m_Pixels.width != m_Width || m_Pixels.height != m_Height) m_Pixels = new Texture2D(m_Width, m_Height, TextureFormat.RGBA32, false);
+				if (m_PendingClear is Color clear)
+				{
+					m_PendingClear = null;
+					if (m_Pixels.m_FloatPixels != null) Array.Fill(m_Pixels.m_FloatPixels, clear); else Array.Fill(m_Pixels.m_Pixels, (Color32)clear);
+				}
 				return m_Pixels;
 			}
 		}
+
+		/// <summary>A camera's clear: done when the pixels are next used (a camera renders every frame, and nothing reads most of them).</summary>
+		internal void Clear(Color clear) => m_PendingClear = clear;
 	}
 
 	public sealed class Sprite : Object
