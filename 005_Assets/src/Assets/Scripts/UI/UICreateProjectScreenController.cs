@@ -129,7 +129,7 @@ namespace WorldBuilder.UI
 				if (!Validator.IsNotNullAndEmpty(projectNameTextField.value))
 				{
 					// Show input invalid
-					m_PopupSystem.ShowInvalidInputPopup("first name");
+					m_PopupSystem.ShowInvalidInputPopup("project name");
 				}
 				else if (!Validator.IsNotNullAndEmpty(projectPathTextField.value))
 				{
