@@ -106,6 +106,14 @@ namespace UnityEngine.Player
 			string command = parts[0].ToLowerInvariant();
 			string arg1 = parts.Length > 1 ? parts[1] : null;
 			string rest = parts.Length > 2 ? parts[2] : null;
+			// an element named by words in quotes: click "Location Name"
+			int quote = line.IndexOf('"'), closing = quote < 0 ? -1 : line.IndexOf('"', quote + 1);
+			if (arg1 != null && arg1.StartsWith('"') && closing > quote)
+			{
+				arg1 = line.Substring(quote + 1, closing - quote - 1);
+				rest = line.Substring(closing + 1).Trim();
+				rest = rest.Length == 0 ? null : rest;
+			}
 			switch (command)
 			{
 				case "click": return arg1 == null ? Usage("click <element>") : PlayerUICommands.Click(arg1);

@@ -136,7 +136,7 @@ namespace UnityEngine.UIElements
 		#region Finding
 
 		/// <summary>Finds "name" or "name:n" (the n-th match, from 1) among the shown elements, the top document first;
-		/// an element without that name may be found by its text.</summary>
+		/// an element without that name may be found by its text, then by its tooltip.</summary>
 		static VisualElement Find(string spec, out string error)
 		{
 			string name = spec;
@@ -154,6 +154,8 @@ namespace UnityEngine.UIElements
 			List<VisualElement> matches = shown.Where(e => e.name == name).ToList();
 			if (matches.Count == 0)
 				matches = shown.Where(e => e.DumpText == name).ToList();
+			if (matches.Count == 0)
+				matches = shown.Where(e => e.tooltip == name).ToList();
 			error = matches.Count == 0 ? "no shown element '" + name + "'" : "only " + matches.Count + " shown elements '" + name + "'";
 			return number >= 1 && number <= matches.Count ? matches[number - 1] : null;
 		}
@@ -242,6 +244,8 @@ namespace UnityEngine.UIElements
 				text.Append(" \"").Append(value.Replace("\n", "\\n")).Append('"');
 			foreach (string className in element.GetClasses().Where(c => !c.StartsWith("unity-")))
 				text.Append(" .").Append(className);
+			if (!string.IsNullOrEmpty(element.tooltip))
+				text.Append(" ?").Append(element.tooltip);
 			if (element.ClassListContains("unity-collection-view__item--selected"))
 				text.Append(" (selected)");
 			if (!element.enabledSelf)

@@ -73,47 +73,6 @@ namespace WorldBuilder.Core
             return m_Locations.Find(x => x.Name == name);
         }
 
-        /// <summary>Creates an empty location and loads it; false if a location with this name exists.</summary>
-        public bool TryCreateLocation(string name)
-        {
-            string locationPath = IOPath.Combine(m_Path, LOCATIONS_FOLDER_NAME, name);
-            if (GetLocationByName(name) != null || Directory.Exists(locationPath))
-            {
-                return false;
-            }
-
-            Directory.CreateDirectory(locationPath);
-            LocationData locationData = new LocationData { LocationName = name };
-            File.WriteAllText(IOPath.Combine(locationPath, Location.LOCATION_DATA_FILE_NAME), JsonConvert.SerializeObject(locationData, Formatting.Indented, JsonSerializationHelper.CreateJsonSerializerSettings()));
-
-            Location location = new Location(locationPath);
-            m_Locations.Add(location);
-            return true;
-        }
-
-        /// <summary>Renames the location's folder; false if a location with the new name exists.</summary>
-        public bool TryRenameLocation(Location location, string newName)
-        {
-            string newPath = IOPath.Combine(IOPath.GetDirectoryName(location.LocationPath), newName);
-            if (GetLocationByName(newName) != null || Directory.Exists(newPath))
-            {
-                return false;
-            }
-
-            Directory.Move(location.LocationPath, newPath);
-            m_Locations[m_Locations.IndexOf(location)] = new Location(newPath);
-            return true;
-        }
-
-        public void DeleteLocation(Location location)
-        {
-            Directory.Delete(location.LocationPath, true);
-            m_Locations.Remove(location);
-        }
-        #endregion
-
-        #region Builder project settings
-        /// <summary>Writes the placing slot choices (held in the builder project settings) to the project folder.</summary>
         /// <summary>Loads the location (scene, data, objects, assets, logic) and makes it the current one; onLoaded runs once it
         /// is. A location that fails to load leaves the current one as it is.</summary>
         public void TryLoadLocation(Location location, Action onLoaded)
@@ -137,6 +96,55 @@ namespace WorldBuilder.Core
             process.Start();
         }
 
+        /// <summary>Creates an empty location and loads it; false if a location with this name exists.</summary>
+        public bool TryCreateLocation(string name)
+        {
+            string locationPath = IOPath.Combine(m_Path, LOCATIONS_FOLDER_NAME, name);
+            if (GetLocationByName(name) != null || Directory.Exists(locationPath))
+            {
+                return false;
+            }
+
+            Directory.CreateDirectory(locationPath);
+            WriteLocationData(locationPath, new LocationData { LocationName = name });
+
+            Location location = new Location(locationPath);
+            m_Locations.Add(location);
+            TryLoadLocation(location, null);
+            return true;
+        }
+
+        /// <summary>Renames the location (its folder and the name in its data); false if a location with the new name exists.</summary>
+        public bool TryRenameLocation(Location location, string newName)
+        {
+            string newPath = IOPath.Combine(IOPath.GetDirectoryName(location.LocationPath), newName);
+            if (GetLocationByName(newName) != null || Directory.Exists(newPath))
+            {
+                return false;
+            }
+
+            Directory.Move(location.LocationPath, newPath);
+            Location renamedLocation = new Location(newPath);
+            renamedLocation.LocationData.LocationName = newName;
+            WriteLocationData(newPath, renamedLocation.LocationData);
+            m_Locations[m_Locations.IndexOf(location)] = renamedLocation;
+            return true;
+        }
+
+        public void DeleteLocation(Location location)
+        {
+            Directory.Delete(location.LocationPath, true);
+            m_Locations.Remove(location);
+        }
+
+        private static void WriteLocationData(string locationPath, LocationData locationData)
+        {
+            File.WriteAllText(IOPath.Combine(locationPath, Location.LOCATION_DATA_FILE_NAME), JsonConvert.SerializeObject(locationData, Formatting.Indented, JsonSerializationHelper.CreateJsonSerializerSettings()));
+        }
+        #endregion
+
+        #region Builder project settings
+        /// <summary>Writes the placing slot choices (held in the builder project settings) to the project folder.</summary>
         public void SavePlacingSlots()
         {
             SaveBuilderProjectSettings();

@@ -1,0 +1,95 @@
+using System.IO;
+using System.Linq;
+using Daltavio.Processes;
+using Scripts.Interfaces.References;
+using Scripts.Processes;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using WorldBuilder.Core;
+using WorldBuilder.Core.Components;
+using WorldBuilder.Core.Processes;
+using WorldBuilder.Nodes;
+using WorldBuilder.Signals;
+using Xunit;
+
+// Jobs S2-S5, as a user runs them with the player: a project is created from the built-in template (an empty
+// name refused first) and opens with the loading screen, the side bar and its location.
+public class ProjectTests : System.IDisposable
+{
+	readonly PlayerRun m_Run = new PlayerRun();
+
+	string Projects => Path.Combine(m_Run.Documents, "Projects");
+	string Login => m_Run.Login;
+	string Play(string commands) => m_Run.Play(commands);
+
+	public void Dispose() => m_Run.Dispose();
+
+	[Fact]
+	public void A_project_is_created_from_the_built_in_template_and_opens_with_its_location()
+	{
+		string output = Play(Login + "click CreateProjectButton\nwait 2\nclick CreateButton\ndump PopupContainer\nclick Ok\nwait 1\n"
+			+ $"type ProjectNameTextField Moon Base\ntype ProjectPathTextField {Projects}\nclick CreateButton\ndump LoadingWindow\nwait 2\ndump HUD\n");
+
+		Assert.Contains("The value of project name is not valid.", output);
+		Assert.Contains("Label #LoadingLabel \"Finish loading project\"", output);
+		Assert.Contains("Button #LocationManager", output);
+		Assert.Contains("Label #LocationViewLocationNameLabel \"Main\"", output);
+		string project = Path.Combine(Projects, "Moon Base");
+		Assert.True(File.Exists(Path.Combine(project, "Locations", "Main", "LocationData.json")));
+		Assert.Equal("An empty project with one location to start from.", File.ReadAllText(Path.Combine(project, "description.txt")));
+		Assert.Contains($"\"name\":\"Moon Base\",\"path\":\"{project}\"", File.ReadAllText(Path.Combine(m_Run.PersistentDataPath, "projects.json")));
+	}
+}
+
+// Job L4: a location written as one zip by SerializeLocationProcess is downloaded from a local URL, extracted and
+// loaded again by LoadLocationFromZipProcess, with its objects and signals.
+[Collection("Player")]
+public class LocationZipTests : System.IDisposable
+{
+	readonly string m_Folder = Directory.CreateTempSubdirectory("wb-zip-").FullName;
+
+	public LocationZipTests() => PlayerLoop.Reset();
+
+	public void Dispose()
+	{
+		PlayerLoop.Reset();
+		Directory.Delete(m_Folder, true);
+	}
+
+	static void Run(Process process)
+	{
+		process.Start();
+		for (int i = 0; i < 1200 && !process.IsFinished(); i++) PlayerLoop.RunFrame();
+		Assert.Equal(Process.ProcessStatus.Success, process.Status);
+	}
+
+	[Fact]
+	public void A_location_zip_is_loaded_again_from_a_local_url()
+	{
+		var signals = new GameObject("SignalsManager").AddComponent<SignalsManager>();
+		var objects = new GameObject("ObjectManager").AddComponent<ObjectManager>();
+		_ = ProcessManager.Instance;
+		SceneManager.SetActiveScene(SceneManager.CreateScene("LocationScene"));
+		string locationPath = Path.Combine(m_Folder, "Harbour");
+		Directory.CreateDirectory(locationPath);
+		File.WriteAllText(Path.Combine(locationPath, Location.LOCATION_DATA_FILE_NAME), "{\"LocationName\": \"Harbour\"}");
+		signals.Add(new BoolSignal("Door", false));
+		var lamp = new GameObject("Lamp").AddComponent<ObjectIdentifierData>();
+		lamp.gameObject.AddComponent<TransformData>().ChangePosition(new Vector3(1, 2, 3));
+		lamp.ChangeName("Lamp");
+		objects.RegisterObject(lamp);
+		var logic = new GameObject("LogicRunner").AddComponent<LogicRunner>();
+		logic.enabled = false; // the location's logic only, without the program's reference provider
+		logic.LoadLogicFileLocal(Path.Combine(locationPath, "Logic.wbl"), null, out _);
+		string zip = Path.Combine(m_Folder, "Export", "Harbour.zip");
+		Directory.CreateDirectory(Path.GetDirectoryName(zip));
+
+		Run(new SerializeLocationProcess(new Location(locationPath), zip));
+		signals.SetSignals(null);
+		Run(new LoadLocationFromZipProcess(new LoadProcessHooks(), new System.Uri(zip).AbsoluteUri, Path.Combine(m_Folder, "Download", "Harbour.zip"), Path.Combine(m_Folder, "Extracted")));
+
+		Assert.Equal(new[] { "Door" }, signals.Signals.ConvertAll(s => s.Name));
+		ObjectIdentifierData loaded = Assert.Single(objects.Objects);
+		Assert.Equal(("Lamp", new Vector3(1, 2, 3)), (loaded.Name, loaded.transform.position));
+	}
+}
