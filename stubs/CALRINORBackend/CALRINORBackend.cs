@@ -70,13 +70,14 @@ public class CALRINORBackend : IDisposable
 					if (words.Length == 3 && words[0] == "order")
 						backend.AddOrder(words[1], words[2]);
 					else if (words.Length >= 3 && words[0] == "product")
-						Console.WriteLine("product " + backend.AddProduct(words[1], "", words[2].Split(',').Select(int.Parse).ToArray(),
+						Console.WriteLine("product " + backend.AddProduct(words[1], words[1], words[2].Split(',').Select(int.Parse).ToArray(),
 							words.Skip(3).Select(path => (Path.GetFileName(path), File.ReadAllBytes(path), 0)).ToArray()));
 					else if (words.Length > 0)
 						Console.WriteLine("commands: order <email> <product-guid> | product <name> <categories> <file>...");
 				}
 				catch (Exception e) { Console.WriteLine(e.Message); }
 			}
+			System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
 		}
 	}
 
