@@ -24,7 +24,7 @@ static class CALRINORBackendForTests
 	}
 }
 
-// Jobs C1-C3 through the plugin's request classes: account, login and password reset; products and their files;
+// Jobs C1-C3 through the plugin's request classes: an account and its token; products and their files;
 // the purchase list, which holds only what an order adds.
 [Collection("Player")]
 public class CALRINORTests : IDisposable
@@ -57,26 +57,17 @@ public class CALRINORTests : IDisposable
 	}
 
 	[Fact]
-	public void An_account_is_created_logged_in_with_and_its_password_reset_request_sent()
+	public void An_account_is_created_once_and_its_token_refused_after_logout()
 	{
-		CreateAccountProcess twice = Run(new CreateAccountProcess("Ada", "Lovelace", m_Email, "secret"));
-		Assert.Equal(Process.ProcessStatus.Success, twice.Status);
-		twice = Run(new CreateAccountProcess("Ada", "Lovelace", m_Email, "other"));
+		LogIn();
+		CreateAccountProcess twice = Run(new CreateAccountProcess("Ada", "Lovelace", m_Email, "other"));
 		Assert.Equal(Process.ProcessStatus.Faild, twice.Status);
 		Assert.Contains("exists", twice.ResultMessage);
 
-		LoginWebRequestProcess wrong = Run(new LoginWebRequestProcess(m_Email, "wrong"));
-		Assert.Equal(Process.ProcessStatus.Faild, wrong.Status);
-		Assert.Equal("Wrong e-mail address or password.", wrong.ResultMessage);
-
-		Assert.Equal(Process.ProcessStatus.Success, Run(new LoginWebRequestProcess(m_Email, "secret")).Status);
 		Assert.NotEqual(-1, CALRINORCommunicationSettings.UserId);
 		Assert.Equal(Process.ProcessStatus.Success, Run(new CALRINORPurchasedItemsProcess("Purchases")).Status);
 		Assert.Equal(Process.ProcessStatus.Success, Run(new LogoutWebRequestProcess()).Status);
 		Assert.Equal(Process.ProcessStatus.Faild, Run(new CALRINORPurchasedItemsProcess("Purchases")).Status);
-
-		Assert.Equal(Process.ProcessStatus.Success, Run(new ForgotPasswordWebRequest(m_Email)).Status);
-		Assert.Contains(m_Email, m_Backend.PasswordResets);
 	}
 
 	[Fact]
@@ -114,5 +105,30 @@ public class CALRINORTests : IDisposable
 		m_Backend.AddOrder(m_Email, guid);
 		CALRINORPurchasedItemsProcess.OrderItem item = Run(new CALRINORPurchasedItemsProcess("Purchases")).OrderItems.Single();
 		Assert.Equal(("Chair", guid, "chair.obj"), (item.name, item.productGuid, item.files.Single().originalFilename));
+	}
+}
+
+// Jobs C1-C7 as a user runs them: the player with the CALRINOR plugin, its windows and the projects screen.
+public class CALRINORPlayerTests : IDisposable
+{
+	readonly PlayerRun m_Run = new PlayerRun();
+
+	public void Dispose() => m_Run.Dispose();
+
+	[Fact]
+	public void A_wrong_password_is_refused_an_account_created_and_logged_in_with_logged_out_and_a_password_reset_sent()
+	{
+		string email = Guid.NewGuid().ToString("N") + "@example.org";
+		string output = m_Run.Play($"type LoginEmail {m_Run.Email}\ntype LoginPassword wrong\nclick LoginButton\ndump PopupText\nclick Ok\n" +
+			$"click CreateAccountButton\ntype CreateAccountFirstName Ada\ntype CreateAccountLastName Lovelace\ntype CreateAccountEmail {email}\n" +
+			"type CreateAccountPassword secret\ntoggle CreateAccountAcceptTerms\nclick CreateAccountSubmitButton\nclick Ok\n" +
+			"type LoginPassword secret\nclick LoginButton\ndump ProjectsHUBScreen\nclick ProfileButton\nclick Logout\nwait 2\ndump LoginWindow\n" +
+			$"click ForgotPasswordButton\ntype ResetPasswordEmail {email}\nclick ResetPasswordButton\n");
+
+		Assert.Contains("#PopupText \"<line-height=120%>Wrong e-mail address or password.", output);
+		int loggedIn = output.IndexOf("Logged in as: " + email);
+		Assert.True(output.IndexOf("Button #LoadButton", loggedIn) > loggedIn);
+		Assert.True(output.IndexOf("#LoginButton", output.IndexOf("clicked Button Logout")) > 0);
+		Assert.Contains(email, CALRINORBackendForTests.Backend.PasswordResets);
 	}
 }
