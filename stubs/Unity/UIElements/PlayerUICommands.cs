@@ -156,6 +156,8 @@ namespace UnityEngine.UIElements
 				matches = shown.Where(e => e.DumpText == name).ToList();
 			if (matches.Count == 0)
 				matches = shown.Where(e => e.tooltip == name).ToList();
+			if (matches.Count == 0)
+				matches = shown.Where(e => IconName(e) == name).ToList();
 			error = matches.Count == 0 ? "no shown element '" + name + "'" : "only " + matches.Count + " shown elements '" + name + "'";
 			return number >= 1 && number <= matches.Count ? matches[number - 1] : null;
 		}
@@ -232,6 +234,13 @@ namespace UnityEngine.UIElements
 
 		#endregion
 
+		/// <summary>The name of the element's background image (an icon button is found by its icon's name).</summary>
+		static string IconName(VisualElement element)
+		{
+			Background background = element.style.backgroundImage.value;
+			return background.texture != null ? background.texture.name : background.sprite != null ? background.sprite.name : null;
+		}
+
 		static void DumpElement(VisualElement element, int depth, StringBuilder text)
 		{
 			if (element.style.display.value == DisplayStyle.None || !element.visible)
@@ -250,6 +259,8 @@ namespace UnityEngine.UIElements
 				text.Append(" (selected)");
 			if (!element.enabledSelf)
 				text.Append(" (disabled)");
+			if (!string.IsNullOrEmpty(IconName(element)))
+				text.Append(" (icon ").Append(IconName(element)).Append(')');
 			text.Append('\n');
 			if (element is ProgressBar || element is ITypedField)
 				return;

@@ -28,6 +28,7 @@ public class CSharpRepl
         new AllowedReference("mscorlib"),
         new AllowedReference("System.Runtime"),
         new AllowedReference("System.Private.CoreLib"),
+        new AllowedReference("System.Collections"),
         // Add Allowed References to DaltavioSDK
         new AllowedReference("com.daltavio.world-builder.asset-management"),
     };

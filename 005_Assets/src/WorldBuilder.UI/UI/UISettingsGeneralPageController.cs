@@ -69,9 +69,9 @@ namespace WorldBuilder.UI
             {
                 var entry = m_ElementFactory.CreateSelectionEntry(languageContainer, languageData.Flag, languageData.Language == currentLanguage, ButtonStyles.SelectionEntryLarge, languageData.DisplayedName, "", selectionGroup);
                 entry.OnSelect += (_) => {
+                    ChangeLanguage(languageData.Language);
                     BuildPage(true, parent);
                     m_SettingsMenuController.Rebuild();
-                    ChangeLanguage(languageData.Language);
                 };
             }
         }
@@ -83,9 +83,7 @@ namespace WorldBuilder.UI
 
         private SystemLanguage GetCurrentLanguage()
         {
-            var storedValue = m_ReferenceProvider.BuilderSettings.ReadString("language");
-            Enum.TryParse<SystemLanguage>(storedValue, out SystemLanguage language);
-            return language;
+            return ((LocalizationSystem)m_ReferenceProvider.LocalizationSystem).Language;
         }
     }
 }

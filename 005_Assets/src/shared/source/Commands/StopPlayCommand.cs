@@ -9,7 +9,7 @@ namespace WorldBuilder.Core.Commands
         public override bool Do(IReferenceProvider referenceProvider)
         {
             // Kill eventually running servers
-            Object.FindObjectOfType<ExternalProcessManager>().EndExternalProcess("http_server");
+            Object.FindObjectOfType<ExternalProcessManager>().EndExternalProcess("http-server-process");
             return true;
         }
     }
