@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -130,5 +131,23 @@ public class CALRINORPlayerTests : IDisposable
 		Assert.True(output.IndexOf("Button #LoadButton", loggedIn) > loggedIn);
 		Assert.True(output.IndexOf("#LoginButton", output.IndexOf("clicked Button Logout")) > 0);
 		Assert.Contains(email, CALRINORBackendForTests.Backend.PasswordResets);
+	}
+
+	[Fact]
+	public void A_purchased_template_is_offered_on_the_create_project_screen_and_a_project_created_from_it()
+	{
+		var zip = new MemoryStream();
+		using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+			using (var writer = new StreamWriter(archive.CreateEntry("Project/Locations/Crater/LocationData.json").Open()))
+				writer.Write("{\"LocationName\": \"Crater\"}");
+		string guid = CALRINORBackendForTests.Backend.AddProduct("Moon Base", "A moon base with a crater.", new[] { 15 }, new[] { ("MoonBase.zip", zip.ToArray(), 0) });
+		CALRINORBackendForTests.Backend.AddOrder(m_Run.Email, guid);
+
+		string output = m_Run.Play(m_Run.Login + "click CreateProjectButton\nwait 2\ndump TemplateSelectionScrollView\nclick TemplateSelectionButton:2\n"
+			+ "type ProjectNameTextField Moon\nclick CreateButton\nwait 2\n");
+
+		Assert.Contains($"Label #TitleLabel \"{guid}\"", output);
+		Assert.Contains("Label #DescriptionLabel \"A moon base with a crater.\"", output);
+		Assert.True(File.Exists(Path.Combine(m_Run.Documents, "Projects", "Moon", "Locations", "Crater", "LocationData.json")));
 	}
 }
