@@ -60,7 +60,7 @@ public class AssetTests : IDisposable
 		return path;
 	}
 
-	static byte[] Encode(int width, int height, SKEncodedImageFormat format)
+	internal static byte[] Encode(int width, int height, SKEncodedImageFormat format)
 	{
 		using var bitmap = new SKBitmap(width, height);
 		bitmap.Erase(SKColors.Orange);
@@ -79,7 +79,7 @@ public class AssetTests : IDisposable
 		return data.ToArray();
 	}
 
-	static byte[] Wav(int frequency, int samples)
+	internal static byte[] Wav(int frequency, int samples)
 	{
 		var stream = new MemoryStream();
 		var writer = new BinaryWriter(stream);
@@ -91,7 +91,7 @@ public class AssetTests : IDisposable
 	}
 
 	/// <summary>A PDF with one empty page of 200 x 100 points.</summary>
-	static byte[] OnePagePdf()
+	internal static byte[] OnePagePdf()
 	{
 		string[] objects =
 		{

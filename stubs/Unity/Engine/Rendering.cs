@@ -183,7 +183,7 @@ namespace UnityEngine
 		public Color GetColor(int nameID) => GetColor(Shader.IdToName(nameID) ?? "");
 		public void SetFloat(string name, float value) => m_Properties[name] = value;
 		public void SetFloat(int nameID, float value) => SetFloat(Shader.IdToName(nameID), value);
-		public float GetFloat(string name) => Get(name, Get(name, 0));
+		public float GetFloat(string name) => Get<float>(name, Get(name, 0));
 		public float GetFloat(int nameID) => GetFloat(Shader.IdToName(nameID) ?? "");
 		public void SetInt(string name, int value) => m_Properties[name] = (float)value;
 		public int GetInt(string name) => (int)GetFloat(name);

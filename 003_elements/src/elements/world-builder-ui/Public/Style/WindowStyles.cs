@@ -42,8 +42,11 @@ namespace WorldBuilder.UI
 
         // The same styles as the callers spell them.
         NONE = Default, kDefault = Default,
-        Regular = Standard, Help = Standard, Buttons = Standard, Component = Standard, StyleSection = Standard, WindowContainer_placingToolbar = Tooltip,
-        Max = Maximize,
+        Regular = Standard, Help = Standard, Buttons = Standard, Component = Standard, WindowContainer_placingToolbar = Tooltip,
+        /// <summary> A standard window over a darkened blocking layer (closing it removes the layer). </summary>
+        StyleSection = Standard | DarkenedBlockingLayer,
+        /// <summary> A maximized window over a darkened blocking layer (closing it removes the layer). </summary>
+        Max = Maximize | DarkenedBlockingLayer,
         /// <summary> A window with header, content and footer areas. </summary>
         Canvas = Header | Footer,
         /// <summary> A window with a header (for its close button) and a content area. </summary>

@@ -68,9 +68,9 @@ namespace WorldBuilder.UI
 
             if (asset.IsLoaded == false)
             {
-                asset.Load();
                 asset.OnAssetLoaded += OnAssetLoadedShowInspector;
                 m_Inspector.ShowIcon(asset);
+                asset.Load();
             }
             else
             {

@@ -40,7 +40,7 @@ namespace WorldBuilder.UI
             m_RenderTexture = new RenderTexture(m_Width, m_Height, 24);
 
             m_Model = InstantiateModel(model, layer);
-            var renderers = model.GetComponentsInChildren<Renderer>();
+            var renderers = m_Model.GetComponentsInChildren<Renderer>();
             if (renderers == null || renderers.Length == 0) { return null; }
             m_ModelBounds = GetModelBounds(renderers);
             m_Model.transform.position = -m_ModelBounds.center;

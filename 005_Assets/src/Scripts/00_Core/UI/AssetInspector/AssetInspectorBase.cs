@@ -369,7 +369,7 @@ namespace WorldBuilder.UI
         protected void ShowNextContent(AssetManagment.Asset asset)
         {
             int nextIndex = m_ContentIndex + 1;
-            if (nextIndex <= 0 || nextIndex > m_Contents.Count || m_Contents == null)
+            if (nextIndex <= 0 || nextIndex >= m_Contents.Count || m_Contents == null)
             {
                 return;
             }

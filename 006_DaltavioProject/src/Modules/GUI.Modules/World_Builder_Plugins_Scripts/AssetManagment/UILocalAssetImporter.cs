@@ -87,12 +87,15 @@ namespace CyvaZo.AssetManagment
             DownloadImageWebRequestProcess assetIconLoadProcess = AddLoadImageProcessToContainerProcess("Load asset icon", importData.AssetIconPath, loadIconAndThumbnailsProcess);
             var thumbnailLoadProcesses = AddThumbnailLoadProcessesToContainerProcess("Load thumbnail", importData.ThumbnailPaths, loadIconAndThumbnailsProcess);
             DownloadImageWebRequestProcess creatorIconLoadProcess = AddLoadImageProcessToContainerProcess("Load creator icon", importData.CreatorIconPath, loadIconAndThumbnailsProcess);
-            CreateThumbnailsProcess createThumbnailsProcess = new CreateThumbnailsProcess(importData.ThumbnailPaths, thumbnailLoadProcesses, "Create Thumbnails Process");
 
             loadIconAndThumbnailsProcess.onFinished += (status) =>
             {
                 if (status == Process.ProcessStatus.completed)
                 {
+                    // The thumbnails are made from the loaded images, once they are loaded
+                    CreateThumbnailsProcess createThumbnailsProcess = new CreateThumbnailsProcess(importData.ThumbnailPaths, thumbnailLoadProcesses, "Create Thumbnails Process");
+                    createThumbnailsProcess.onFinished += (_) =>
+                    {
                     Texture2D assetIcon = assetIconLoadProcess?.ResultTexture;
                     Texture2D creatorIcon = creatorIconLoadProcess?.ResultTexture;
                     var thumbnails = createThumbnailsProcess?.CreatedThumbnails;
@@ -125,6 +128,8 @@ namespace CyvaZo.AssetManagment
                     settings.WriteString(ASSET_LICENSE_KEY, importData.License, false);
 
                     settings.Save();
+                    };
+                    createThumbnailsProcess.Start();
                 }
                 else
                 {

@@ -134,8 +134,8 @@ namespace CyvaZo.AssetCreation
                 }
                 else
                 {
-                    asset.Load();
                     asset.OnAssetLoaded += SetCurrentMaterial;
+                    asset.Load();
                 }
             }
         }

@@ -1,0 +1,69 @@
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using SkiaSharp;
+using Xunit;
+
+// Jobs A1-A6 as a user runs them in an opened project: the asset manager lists the built-in assets; an image, a model
+// (with a thumbnail) and a PDF are imported through the import panel (file dialogs answered on the console; a wrong file
+// type is refused), get meta files and thumbnails in the project's asset folder and are found by search; each one's
+// inspector shows its details; a material is created in the material creator and edited again; a script asset is created.
+public class AssetManagerTests : System.IDisposable
+{
+	readonly PlayerRun m_Run = new PlayerRun();
+
+	public void Dispose() => m_Run.Dispose();
+
+	[Fact]
+	public void Assets_are_imported_found_inspected_and_created_in_the_asset_manager()
+	{
+		string project = Path.Combine(m_Run.Documents, "Projects", "Moon Base");
+		string files = Directory.CreateDirectory(Path.Combine(m_Run.Home, "files")).FullName;
+		Directory.CreateDirectory(project);
+		File.WriteAllBytes(Path.Combine(files, "pic.png"), AssetTests.Encode(64, 48, SKEncodedImageFormat.Png));
+		File.WriteAllBytes(Path.Combine(files, "tone.wav"), AssetTests.Wav(8000, 4000));
+		File.WriteAllBytes(Path.Combine(files, "doc.pdf"), AssetTests.OnePagePdf());
+		File.WriteAllText(Path.Combine(files, "box.obj"), "o Box\nv 0 0 0\nv 2 0 0\nv 2 1 0\nv 0 1 3\nf 1 2 3\nf 1 3 4\n");
+		string Import(string type, string path, string more = "") => $"click Import\nclick \"{type}:2\"\n{more}click ...:4\n{path}\nclick Import\nwait 1\n";
+
+		string output = m_Run.Play(m_Run.Login + $"click LoadButton\n{project}\nclick Ok\nwait 1\nclick OpenProjectButton\nwait 2\nclick AssetManager\n" +
+			"dump AssetManagerParent\n" +
+			Import("Image", Path.Combine(files, "pic.png"), $"click ...:4\n{Path.Combine(files, "tone.wav")}\ntype Name Picture\n") +
+			Import("3D model", Path.Combine(files, "box.obj"), $"click ...:2\n{Path.Combine(files, "pic.png")}\n") +
+			Import("Image sequence", Path.Combine(files, "doc.pdf")) +
+			"type AssetSearchField pic\nkey enter\ndump AssetManagerParent\ntype AssetSearchField\nkey enter\n" +
+			"click Picture\ndump PopupContent\nclick Ok\nwait 1\nclick box\ndump PopupContent\nclick Ok\nwait 1\n" +
+			"click Silence\ndump PopupContent\nclick Ok\nwait 1\nclick doc\ndump PopupContent\nclick Ok\nwait 1\n" +
+			"click MaterialCreatorButton\ntype sliderMetallicity 0.25\nclick Add\nwait 1\nkey enter\ntype AssetSearchField\nkey enter\n" +
+			"click \"Edit Unnamed Material\"\nwait 1\ndump sliderMetallicity\ntype sliderMetallicity 0.75\nclick \"Save Changes\"\nwait 1\n" +
+			"click Import\nclick Script:2\nclick \"New script\"\ntype \"Script Asset Name\" Greeter\nclick Create\nwait 1\n");
+
+		// A4, A3: the built-in assets are listed; the wrong file type is refused; the imports are found by search
+		Assert.Contains("Button #White \"White\"", output);
+		Assert.Contains("Button #Silence \"Silence\"", output);
+		Assert.Contains("tone.wav can't be chosen here", output);
+		string found = output.Substring(output.IndexOf("key Return to TextField AssetSearchField"));
+		Assert.Contains("Button #Picture", found);
+		Assert.DoesNotContain("Button #box", found.Substring(0, found.IndexOf("clicked Button Picture")));
+
+		// A2: the inspectors' details (image size, model size, audio length, pages)
+		Assert.Contains("Image size: \t64 x 48 px", output);
+		Assert.Contains("Width: \t\t2.0 m\\nHeight: \t\t1.0 m\\nDepth: \t\t3.0 m", output);
+		Assert.Contains("Length: \t\t0:01 min", output);
+		Assert.Contains("Image: \t\t1 of 1", output);
+		Assert.DoesNotContain("[Exception]", output);
+
+		// A3, A5, A6: meta files with thumbnails (the image's own, the model's chosen one), the edited material, the script folder
+		string local = Path.Combine(project, "Assets", "Local");
+		var metas = Directory.GetFiles(local, "*.wbm").Select(file => JObject.Parse(File.ReadAllText(file))).ToList();
+		JObject Meta(string name) => metas.Single(meta => (string)meta["Name"] == name);
+		Assert.Equal(5, metas.Count);
+		Assert.NotEmpty(Meta("Picture")["Thumbnails"]);
+		Assert.NotEmpty(Meta("box")["Thumbnails"]);
+		Assert.Contains("Slider #sliderMetallicity \"0.25\"", output);
+		using (ZipArchive archive = ZipFile.OpenRead(Path.Combine(local, Meta("Unnamed Material")["Id"] + ".wbb")))
+			Assert.Contains("\"Metallic\":0.75", new StreamReader(archive.Entries.Single().Open()).ReadToEnd());
+		Assert.True(Directory.Exists(Path.Combine(local, (string)Meta("Greeter")["Id"])));
+	}
+}
