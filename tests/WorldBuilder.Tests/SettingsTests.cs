@@ -24,9 +24,12 @@ public class SettingsTests : IDisposable
 	{
 		string project = Path.Combine(m_Run.Documents, "Projects", "Moon Base");
 		Directory.CreateDirectory(project);
+		string script = Path.Combine(project, "Hello.cs");
+		File.WriteAllText(script, "UnityEngine.Debug.Log(\"Hello from \" + System.IO.Path.GetFileName(\"a/Hello.cs\"));");
 		string output = m_Run.Play(m_Run.Login + "click LoadButton\n" + project + "\nclick Ok\nwait 1\nclick OpenProjectButton\nwait 2\n" +
-			"click Settings\nclick Deutsch\ndump SettingsPage\ndump DeveloperDashboard\nkey ctrl+shift+d\n" +
+			"click Settings\nclick Deutsch\ndump SettingsPage\nclick Tastenkürzel\ndump SettingsPage\ndump DeveloperDashboard\nkey ctrl+shift+d\n" +
 			"type CommandTextField help\nclick CommandExecuteButton\ntype CommandTextField UnityEngine.Debug.Log(6 * 7);\nclick CommandExecuteButton\n" +
+			"click LoadScriptFileButton\n" + script + "\nclick CommandExecuteButton\n" +
 			"type CommandTextField UnityEngine.Debug.Log(undefinedName);\nclick CommandExecuteButton\ndump LogScrollView\n" +
 			"click ClearButton\ndump LogScrollView\n");
 
@@ -34,9 +37,12 @@ public class SettingsTests : IDisposable
 		Assert.Contains("Label \"Einstellungen\"", settings);
 		Assert.Contains("Label \"Allgemeine Einstellungen\"", settings);
 		Assert.Contains("Button \"Tastenkürzel\"", settings);
+		Assert.Contains("Label \"Rückgängig\" .table-standard-entry\n", output);
+		Assert.Contains("Label \"ctrl + z\" .table-standard-entry\n", output);
 		string log = Part(output, "ScrollView #LogScrollView", "clicked Button ClearButton");
 		Assert.Contains("Command list:", log);
 		Assert.Contains("Label #LogTypeLabel \"42\"", log);
+		Assert.Contains("Label #LogTypeLabel \"Hello from Hello.cs\"", log);
 		Assert.Contains("<color=red>(7,47): error CS0103", log);
 		Assert.Contains("clicked Button ClearButton\nScrollView #LogScrollView\n", output);
 		Assert.DoesNotContain("clicked Button ClearButton\nScrollView #LogScrollView\n ", output);
