@@ -154,7 +154,7 @@ namespace Worldbuilder.Nodes.FileIO
 
         private void SaveOutputValue(IO.OutputBase output)
         {
-            if (output is IO.ExportOutput)
+            if (output is IO.ExportOutput || output.GetType() == typeof(IO.OutputBase))
                 return;
 
             switch (output.Type)

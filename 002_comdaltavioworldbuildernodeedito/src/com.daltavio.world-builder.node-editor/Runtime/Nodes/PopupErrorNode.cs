@@ -72,7 +72,7 @@ namespace WorldBuilder.Nodes
 
     private void ShowPopup()
     {
-      NodeTree.ReferenceProvider.HopperReference.ShowInfoPopup(
+      NodeTree.ReferenceProvider.HopperReference.ShowErrorPopup(
         m_TitleInput.GetString(),
         m_MessageInput.GetString(),
         ("Ok", () => OnClickOK())

@@ -76,7 +76,7 @@ namespace WorldBuilder.Nodes
 
     private void ShowPopup()
     {
-      NodeTree.ReferenceProvider.HopperReference.ShowInfoPopup(
+      NodeTree.ReferenceProvider.HopperReference.ShowWarningPopup(
         m_TitleInput.GetString(),
         m_MessageInput.GetString(),
         ("Ok", () => OnClickOK()),

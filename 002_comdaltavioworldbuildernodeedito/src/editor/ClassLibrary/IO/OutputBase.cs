@@ -53,17 +53,17 @@ namespace WorldBuilder.Nodes.IO
             set { m_DisplayName = value; if (m_LabelVe != null) m_LabelVe.text = m_DisplayName; }
         }
 
-        public OutputBase(NodeTree nodeTree, Guid ownerGuid, Guid outputGuid, string displayName, NodeFactory.VarType varType, string symbolClass = "connector_symbol_filled_circle")
+        public OutputBase(NodeTree NodeTree, Guid OwnerId, Guid Identity, string DisplayName, NodeFactory.VarType type, string symbol = "connector_symbol_filled_circle")
         {
-            OwnerGuid = ownerGuid;
-            OutputGuid = outputGuid;
+            OwnerGuid = OwnerId;
+            OutputGuid = Identity;
             InputReference = NodeTree.INVALID_GUID;
-            Type = varType;
+            Type = type;
             LinkedInputReference = NodeTree.INVALID_GUID;
-            m_NodeTree = nodeTree;
-            m_DisplayName = displayName;
-            m_SymbolColor = NodeTree.VarTypeColor(varType);
-            m_SymbolClass = symbolClass;
+            m_NodeTree = NodeTree;
+            m_DisplayName = DisplayName;
+            m_SymbolColor = NodeTree.VarTypeColor(type);
+            m_SymbolClass = symbol;
         }
 
         public virtual void InsertVisual(NodeTreeVisualizer nodeTreeVisualizer, VisualElement outputBox)

@@ -70,6 +70,26 @@ namespace WorldBuilder.Nodes
 
         }
 
+        public WebRequestNode(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry)
+            : this(nodeTree, nodeFileEntry.Identity)
+        {
+            // The saved connectors and request replace the new ones.
+            Inputs.Clear();
+            Outputs.Clear();
+            MakeIO(NodeInstanceGuid,
+            nodeFileEntry.Inputs[0].Identity, nodeFileEntry.Inputs[0].ConnectionGuid,
+            nodeFileEntry.Inputs[1].Identity, nodeFileEntry.Inputs[1].ConnectionGuid,
+            nodeFileEntry.Inputs[2].Identity, nodeFileEntry.Inputs[2].ConnectionGuid,
+            nodeFileEntry.Outputs[0].Identity, nodeFileEntry.Outputs[0].ConnectionGuid,
+            nodeFileEntry.Outputs[1].Identity, nodeFileEntry.Outputs[1].ConnectionGuid,
+            nodeFileEntry.Outputs[2].Identity, nodeFileEntry.Outputs[2].ConnectionGuid,
+            nodeFileEntry.Outputs[3].Identity, nodeFileEntry.Outputs[3].ConnectionGuid);
+            if (nodeFileEntry.ExtraDataStringId != NodeTree.INVALID_GUID)
+            {
+                m_Params = JsonConvert.DeserializeObject<Params>(nodeFile.StringList[nodeFileEntry.ExtraDataStringId]);
+            }
+        }
+
         private void MakeIO(
             Guid nodeInstanceGuid,
             Guid flowInputId, Guid flowInputRef,

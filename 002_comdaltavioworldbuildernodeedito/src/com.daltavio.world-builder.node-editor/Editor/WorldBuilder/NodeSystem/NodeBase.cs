@@ -26,6 +26,7 @@ namespace WorldBuilder.Nodes
         public const string CLASS_INPUTCONNECTOR_LABEL = "inputconnector_label";
         public const string CLASS_INPUTCONNECTOR_SYMBOL = "inputconnector_symbol";
         public const string CLASS_NODE_SELECTED = "node_selected";
+        public static Guid INVALID_GUID => NodeTree.INVALID_GUID;
 
         public Guid GroupGuid { get; set; } = NodeTree.INVALID_GUID;
         public Guid NodeInstanceGuid { get; protected set; } 

@@ -43,6 +43,7 @@ namespace WorldBuilder.Nodes
             VariableMode = nodeFileEntry.VarMode;
             Title = nodeFileEntry.Title;
 
+            if ( IsSetter )
             MakeInputs( nodeFileEntry.Identity,
                 nodeFileEntry.Inputs[0].Identity, nodeFileEntry.Inputs[0].ConnectionGuid, // flow
                 nodeFileEntry.Inputs[1].Identity, nodeFileEntry.Inputs[1].ConnectionGuid, // go
@@ -313,6 +314,7 @@ namespace WorldBuilder.Nodes
 
                         var     objectIdentifierData = ObjectManager.Instance.GetObjectIdentifierData( m_GameObjectId );
                         Title = objectIdentifierData.name;
+                        go = objectIdentifierData.gameObject;
                     }
                 }
 

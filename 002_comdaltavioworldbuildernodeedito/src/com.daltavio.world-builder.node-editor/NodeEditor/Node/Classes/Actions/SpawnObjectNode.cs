@@ -21,7 +21,7 @@ public class SpawnObjectNode : NodeBase
 
     static List<NodeFactory.VarType> m_OutputTypes = new List<NodeFactory.VarType>()
     {
-
+        NodeFactory.VarType.Flow
     };
 
     InputBase m_FlowIn;
@@ -48,6 +48,18 @@ public class SpawnObjectNode : NodeBase
 
     public static List<NodeFactory.VarType> InputTypes { get { return m_InputTypes; } }
     public static List<NodeFactory.VarType> OutputTypes { get { return m_OutputTypes; } }
+
+    public SpawnObjectNode(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes)
+    {
+    }
+
+    public SpawnObjectNode(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry) : base(nodeTree, nodeFileEntry.Identity, nodeFileEntry, m_InputTypes, m_OutputTypes)
+    {
+        if (nodeFileEntry.ExtraDataStringId != INVALID_GUID)
+        {
+            m_AssetGuidString = nodeFile.StringList[nodeFileEntry.ExtraDataStringId];
+        }
+    }
 
     protected override void MakeIO()
     {

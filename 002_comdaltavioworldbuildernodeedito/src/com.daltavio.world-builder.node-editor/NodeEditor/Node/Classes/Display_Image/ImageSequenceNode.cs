@@ -146,6 +146,7 @@ public class ImageSequenceNode : NodeBase
         if (asset.IsLoaded)
         {
             GetImageCollectionScreenData()?.SetAsset(asset.MetaData.Id);
+            GetImageCollectionScreenData()?.SetAutoPlay(true);
         }
         else
         {
@@ -167,7 +168,7 @@ public class ImageSequenceNode : NodeBase
     }
     private void PreviousImage()
     {
-        GetImageCollectionScreenData()?.NextImage();
+        GetImageCollectionScreenData()?.PreviousImage();
     }
 
     private bool IsPlaying()
@@ -221,7 +222,7 @@ public class ImageSequenceNode : NodeBase
             }
             else
             {
-                m_AssetGuidString = string.Empty;
+                m_AssetGuidString = Guid.Empty.ToString();
             }
         }, true, "None", LabelStyles.Normal);
 

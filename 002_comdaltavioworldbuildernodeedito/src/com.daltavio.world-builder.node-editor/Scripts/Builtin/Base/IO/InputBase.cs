@@ -61,19 +61,19 @@ namespace WorldBuilder.Nodes.IO
 
         public virtual List<NodeFactory.VarType> CompatibleTypes { get; set; }
 
-        public InputBase(NodeTree nodeTree, System.Guid ownerGuid, System.Guid inputGuid, string displayName, NodeFactory.VarType varType, string symbolClass = "connector_symbol_filled_circle")
+        public InputBase(NodeTree NodeTree, System.Guid OwnerId, System.Guid Identity, string DisplayName, NodeFactory.VarType type, string symbol = "connector_symbol_filled_circle")
         {
-            OwnerGuid = ownerGuid;
-            InputGuid = inputGuid;
+            OwnerGuid = OwnerId;
+            InputGuid = Identity;
             OutputReference = NodeTree.INVALID_GUID;
-            Type = varType;
-            m_NodeTree = nodeTree;
-            m_DisplayName = displayName;
-            m_SymbolColor = NodeTree.VarTypeColor(varType);
-            m_SymbolClass = symbolClass;
-            if (varType == NodeFactory.VarType.Exec)
+            Type = type;
+            m_NodeTree = NodeTree;
+            m_DisplayName = DisplayName;
+            m_SymbolColor = NodeTree.VarTypeColor(type);
+            m_SymbolClass = symbol;
+            if (type == NodeFactory.VarType.Exec)
             {
-                var owner = nodeTree.FindNode(ownerGuid);
+                var owner = NodeTree.FindNode(OwnerId);
                 if (owner != null)
                 {
                     RunAction = owner.Run;
@@ -110,7 +110,7 @@ namespace WorldBuilder.Nodes.IO
                             return boolOutput.BoolValue;
                         }
                     }
-                    return true;
+                    return GetFloat() != 0;
                 case NodeFactory.VarType.Int:
                     if (HasValidConnection())
                     {
@@ -428,6 +428,7 @@ namespace WorldBuilder.Nodes.IO
                     Debug.LogWarning("looping flow is invalid!");
                     output.InputReference = oldOutputReference;
                     this.OutputReference = oldInputReference;
+                    return false;
                 }
             }
             else

@@ -40,6 +40,8 @@ public class VideoPlayerNode : NodeBase
         base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes)
     {
         VariableMode = VarMode.getter;
+        m_AssetGuidString = Guid.Empty.ToString();
+        m_VideoPath = "";
     }
 
     public VideoPlayerNode(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry) :
@@ -98,6 +100,7 @@ public class VideoPlayerNode : NodeBase
         Outputs[0].DisplayName = "Run";
 
         m_IsPlayingOutput = Outputs[1] as BoolOutput;
+        m_IsPlayingOutput.SetGetValueFunc(IsPlaying);
         m_IsPlayingOutput.DisplayName = "Is Playing";
     }
 

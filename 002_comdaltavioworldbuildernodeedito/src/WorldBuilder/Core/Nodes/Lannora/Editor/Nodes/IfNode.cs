@@ -84,7 +84,7 @@ namespace WorldBuilder.Nodes
                 var input = NodeTree.Inputs[m_IfTrueOutput.InputReference];
                 if (input != null)
                 {
-                    input.RunAction();
+                    input.ExcuteRunAction();
                     return;
                 }
 
@@ -94,7 +94,7 @@ namespace WorldBuilder.Nodes
                 var input = NodeTree.Inputs[m_IfFalseOutput.InputReference];
                 if (input != null)
                 {
-                    input.RunAction();
+                    input.ExcuteRunAction();
                     return;
                 }
 

@@ -1,0 +1,349 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Daltavio.Environments.Runtime;
+using Daltavio.Processes;
+using WorldBuilder.Core;
+using WorldBuilder.Core.Components;
+using WorldBuilder.Hopper;
+using WorldBuilder.Nodes;
+using WorldBuilder.Nodes.IO;
+using WorldBuilder.Plugins;
+using WorldBuilder.Signals;
+using WorldBuilder.UI;
+using Xunit;
+
+// Job N3: the node families compute what they should when the LogicRunner runs a location's logic: nodes made by the
+// node factory (as the search dialog makes them), connected as a dragged connection connects them, the flow started as
+// the simulation mode starts it.
+[Collection("Player")]
+public class LogicTests : IDisposable
+{
+	readonly string m_Folder = Directory.CreateTempSubdirectory("wb-logic-").FullName;
+	readonly Dictionary<string, object> m_Provided = new Dictionary<string, object> { ["get_HopperParameters"] = new Dictionary<string, string>() };
+	readonly List<string> m_Log = new List<string>();
+	readonly IHopperReference m_Hopper;
+	readonly LogicRunner m_Runner;
+	NodeTree m_Tree;
+
+	public LogicTests()
+	{
+		PlayerLoop.Reset();
+		var colors = new GameObject("UIStyleColorProvider");
+		UIDocument document = colors.AddComponent<UIDocument>();
+		SetField(colors.AddComponent<UIStyleColorProvider>(), "m_Document", document);
+		new GameObject("SignalsManager").AddComponent<SignalsManager>();
+		new GameObject("ObjectManager").AddComponent<ObjectManager>();
+		_ = ProcessManager.Instance;
+		IRig rig = Answering<IRig>(new Dictionary<string, object> { ["GetHeadPosition"] = new Vector3(1, 2, 3) });
+		m_Provided["get_HopperReference"] = m_Hopper = Answering<IHopperReference>(new Dictionary<string, object> { ["get_Rig"] = rig });
+		m_Provided["get_LoadedLocation"] = Answering<ILocation>(new Dictionary<string, object> { ["get_LogicPath"] = Path.Combine(m_Folder, "Logic.wbl") });
+		m_Runner = new GameObject("LogicRunner").AddComponent<LogicRunner>();
+		m_Runner.LoadLogicFileLocal(Path.Combine(m_Folder, "Logic.wbl"), Answering<IReferenceProvider>(m_Provided), out _);
+		m_Tree = m_Runner.LocationNodeTree;
+		Application.logMessageReceived += (message, stack, type) => m_Log.Add(message);
+	}
+
+	public void Dispose()
+	{
+		PlayerLoop.Reset();
+		Directory.Delete(m_Folder, true);
+	}
+
+	/// <summary>An interface whose members answer the given values by member name (e.g. "get_HopperReference").</summary>
+	public class Answers : DispatchProxy
+	{
+		public Dictionary<string, object> Values;
+		public List<string> Calls = new List<string>();
+		public Dictionary<string, object[]> Args = new Dictionary<string, object[]>();
+		protected override object Invoke(MethodInfo method, object[] args)
+		{
+			Args[method.Name] = args;
+			Calls.Add(method.Name + (args.Length > 0 ? " " + string.Join(" ", args.Take(2)) : ""));
+			return Values.TryGetValue(method.Name, out object value) ? value : method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+		}
+	}
+
+	static List<string> CallsOf(object answering) => ((Answers)answering).Calls;
+
+	static T Answering<T>(Dictionary<string, object> values)
+	{
+		T proxy = DispatchProxy.Create<T, Answers>();
+		((Answers)(object)proxy).Values = values;
+		return proxy;
+	}
+
+	static void SetField(object target, string name, object value) =>
+		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+
+	NodeBase Add(string name)
+	{
+		NodeFactory factory = m_Tree.NodeFactory;
+		NodeBase node = factory.CreateNode(m_Tree, factory.FilterTitles(name).First(description => description.name == name).create);
+		m_Tree.CompileIO();
+		return node;
+	}
+
+	/// <summary>A node that only its own creator makes (a signal's or an object's node), as NodeFactory.CreateVarNode makes it.</summary>
+	NodeBase AddVar(Type nodeType, Guid id)
+	{
+		NodeBase node = m_Tree.NodeFactory.CreateVarNode(m_Tree, id, Guid.Parse((string)nodeType.GetProperty("NODE_GUID").GetValue(null)));
+		m_Tree.CompileIO();
+		return node;
+	}
+
+	/// <summary>Connects as a connection dragged from the output to the input does.</summary>
+	static bool Connect(NodeBase from, int output, NodeBase to, int input)
+	{
+		OutputBase fromOutput = from.Outputs[output];
+		InputBase toInput = to.Inputs[input];
+		if (!toInput.TryConnectTo(fromOutput, true))
+			return false;
+		fromOutput.InputReference = toInput.InputGuid;
+		return true;
+	}
+
+	NodeBase Float(float value)
+	{
+		NodeBase node = Add("Float");
+		((FloatOutput)node.Outputs[0]).FloatValue = value;
+		return node;
+	}
+
+	NodeBase Text(string value)
+	{
+		NodeBase node = Add("Text");
+		((StringOutput)node.Outputs[0]).StringValue = value;
+		return node;
+	}
+
+	NodeBase Debug(NodeBase from, int output, NodeBase text, int textOutput)
+	{
+		NodeBase debug = Add("Debug");
+		Connect(from, output, debug, 0);
+		Connect(text, textOutput, debug, 1);
+		return debug;
+	}
+
+	static float FloatOf(NodeBase node, int output = 0) => ((FloatOutput)node.Outputs[output]).FloatValue;
+
+	[Fact]
+	public void Start_runs_through_an_if_to_a_debug_node_that_logs_the_computed_value()
+	{
+		NodeBase start = Add("Start"), ifNode = Add("If"), sum = Add("x?y"), compare = Add("Compare x ? y");
+		Connect(start, 0, ifNode, 0);
+		Connect(Float(1), 0, compare, 0);
+		Connect(Float(2), 0, compare, 1);
+		Connect(compare, 0, ifNode, 1);
+		Connect(Float(2), 0, sum, 0);
+		Connect(Float(3.5f), 0, sum, 1);
+		Debug(ifNode, 0, Text("true"), 0);
+		Debug(ifNode, 1, sum, 0);
+		NodeBase sine = Add("f(x)");
+		Connect(Float(30), 0, sine, 0);
+
+		m_Runner.SetRunTree(true);
+		Assert.Contains("5.5", m_Log);
+		Assert.DoesNotContain("true", m_Log);
+		Assert.Equal(0.5f, FloatOf(sine), 4);
+		// a flow connection back to where the flow came from is refused
+		Assert.False(Connect(ifNode, 0, ifNode, 0));
+		NodeBase loop = Add("Debug");
+		Assert.True(Connect(ifNode, 0, loop, 0));
+		Assert.False(Connect(loop, 0, ifNode, 0));
+		Assert.Equal(start.Outputs[0].OutputGuid, ifNode.Inputs[0].OutputReference);
+	}
+
+	[Fact]
+	public void Lerp_clamps_t_and_vectors_merge_and_split()
+	{
+		NodeBase lerp = Add("Lerp (x,y,t)"), t = Float(0.25f);
+		Connect(Float(0), 0, lerp, 0);
+		Connect(Float(10), 0, lerp, 1);
+		Connect(t, 0, lerp, 2);
+		Assert.Equal(2.5f, FloatOf(lerp));
+		((FloatOutput)t.Outputs[0]).FloatValue = 3;
+		Assert.Equal(10f, FloatOf(lerp));
+
+		NodeBase merge = Add("Merge (x,y,z)"), split = Add("Split (x,y,z)");
+		for (int i = 0; i < 3; i++)
+			Connect(Float(i + 1), 0, merge, i);
+		Connect(merge, 0, split, 0);
+		Assert.Equal((1f, 2f, 3f), (FloatOf(split, 0), FloatOf(split, 1), FloatOf(split, 2)));
+	}
+
+	[Fact]
+	public void Comparisons_and_bool_logic()
+	{
+		NodeBase compare = Add("Compare x ? y"), invert = Add("Invert Bool");
+		Connect(Float(2), 0, compare, 0);
+		Connect(Float(1), 0, compare, 1);
+		Connect(compare, 0, invert, 0);
+		Assert.True(((BoolOutput)compare.Outputs[0]).BoolValue);
+		Assert.False(((BoolOutput)invert.Outputs[0]).BoolValue);
+		// a number is true unless it is 0
+		NodeBase number = Add("Number");
+		Connect(number, 0, invert, 0);
+		Assert.True(((BoolOutput)invert.Outputs[0]).BoolValue);
+	}
+
+	[Fact]
+	public void Text_nodes_combine_and_format_time_and_guids()
+	{
+		NodeBase combine = Add("Combine Text"), number = Add("Number"), iso = Add("Seconds To ISO8601"), guid = Add("Generate GUID");
+		((IntOutput)number.Outputs[0]).IntValue = 7;
+		Connect(Text("Room "), 0, combine, 0);
+		Connect(number, 0, combine, 1);
+		Connect(Float(90), 0, iso, 0);
+		Assert.Equal("Room 7", ((StringOutput)combine.Outputs[0]).StringValue);
+		Assert.Equal("PT1M30S", ((StringOutput)iso.Outputs[0]).StringValue);
+		Assert.True(DateTime.Now - System.Xml.XmlConvert.ToDateTime(((StringOutput)Add("ISO Date and Time").Outputs[0]).StringValue, System.Xml.XmlDateTimeSerializationMode.Local) < TimeSpan.FromMinutes(1));
+		Assert.NotEqual(Guid.Parse(((StringOutput)guid.Outputs[0]).StringValue), Guid.Parse(((StringOutput)guid.Outputs[0]).StringValue));
+	}
+
+	/// <summary>Saves the location's logic with every node drawn in the editor (the file keeps their positions) and loads it again.</summary>
+	void SaveAndLoad()
+	{
+		foreach (NodeBase node in m_Tree.NodeList.Values)
+			SetField(node, "m_NodeBox", new VisualElement());
+		m_Runner.SaveNodeTrees();
+		m_Runner.LoadLogicFileLocal(Path.Combine(m_Folder, "Logic.wbl"), m_Tree.ReferenceProvider, out _);
+		m_Tree = m_Runner.LocationNodeTree;
+	}
+
+	NodeBase Only(string className) => m_Tree.NodeList.Values.Single(node => node.NodeClassName == className);
+
+	[Fact]
+	public void The_logic_is_saved_and_loads_again_the_same_with_a_web_request_that_runs()
+	{
+		using var server = new System.Net.HttpListener();
+		var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		port.Start();
+		string url = $"http://127.0.0.1:{((System.Net.IPEndPoint)port.LocalEndpoint).Port}/";
+		port.Stop();
+		server.Prefixes.Add(url);
+		server.Start();
+		server.BeginGetContext(result =>
+		{
+			var context = server.EndGetContext(result);
+			byte[] answer = System.Text.Encoding.UTF8.GetBytes("answered " + context.Request.HttpMethod + " " + new StreamReader(context.Request.InputStream).ReadToEnd());
+			context.Response.OutputStream.Write(answer);
+			context.Response.Close();
+		}, null);
+
+		NodeBase request = Add("Web Request");
+		((WebRequestNode.Params)request.GetType().GetField("m_Params", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(request)).Url = url; // as typed into its URL field
+		Connect(Add("Start"), 0, request, 0);
+		Connect(Text("hello"), 0, request, 2);
+		Debug(request, 1, request, 3);
+		ObjectIdentifierData lamp = new GameObject("Lamp").AddComponent<ObjectIdentifierData>();
+		lamp.ChangeName("Lamp");
+		ObjectManager.Instance.RegisterObject(lamp);
+		m_Tree.AddNode(new GameObjectNode(m_Tree, Guid.NewGuid(), lamp.Guid));
+		Add("Video Player");
+		AddVar(typeof(GroupNode), Guid.NewGuid());
+		string saved = JsonOf(m_Tree);
+
+		SaveAndLoad();
+		Assert.Equal(saved, JsonOf(m_Tree));
+		Assert.Equal(lamp.Guid, ((GameObjectOutput)Only("Scene Object").Outputs[1]).GameObjectValue);
+
+		m_Runner.SetRunTree(true);
+		for (int i = 0; i < 500 && !m_Log.Contains("answered POST hello"); i++, System.Threading.Thread.Sleep(10))
+			PlayerLoop.RunFrame();
+		Assert.Contains("answered POST hello", m_Log);
+	}
+
+	/// <summary>The tree's nodes (class, title), connections and literal values, in a comparable form.</summary>
+	static string JsonOf(NodeTree tree) => string.Join("\n", tree.NodeList.Values.OrderBy(node => node.NodeInstanceGuid).Select(node =>
+		$"{node.NodeClassName} {node.Title} " + string.Join(" ", node.Inputs.Select(input => input.InputGuid + ">" + input.OutputReference)) + " | "
+		+ string.Join(" ", node.Outputs.Select(output => output.OutputGuid + ">" + output.InputReference + (output is StringOutput text && output.Type == NodeFactory.VarType.String ? "=" + text.StringValue : "")))));
+
+	[Fact]
+	public void Signal_nodes_set_a_signal_and_run_when_it_changes()
+	{
+		var signal = new BoolSignal("Door open", false);
+		SignalsManager.Instance.Add(signal);
+		NodeBase set = AddVar(typeof(BoolSignalNode), signal.Id), changed = AddVar(typeof(BoolSignalEventNode), signal.Id), value = Add("Boolean");
+		((BoolOutput)value.Outputs[0]).BoolValue = true;
+		Connect(Add("Start"), 0, set, 0);
+		Connect(value, 0, set, 1);
+		Debug(changed, 0, changed, 2);
+
+		m_Runner.SetRunTree(true);
+		Assert.True(signal.Value);
+		Assert.True(((BoolOutput)set.Outputs[1]).BoolValue);
+		Assert.Contains("True", m_Log);
+	}
+
+	[Fact]
+	public void Update_drives_timer_and_delay_each_frame()
+	{
+		NodeBase update = Add("Update"), timer = Add("Timer"), delay = Add("Delay");
+		Connect(update, 0, timer, 0);
+		Connect(timer, 0, delay, 0);
+		Connect(Float(0.5f), 0, delay, 2);
+		Debug(delay, 1, Text("delayed"), 0);
+
+		m_Runner.SetRunTree(true);
+		PlayerLoop.RunFrames(20);
+		Assert.Equal(20 * Time.deltaTime, FloatOf(timer, 1), 3);
+		Assert.DoesNotContain("delayed", m_Log);
+		PlayerLoop.RunFrames(20);
+		Assert.Contains("delayed", m_Log);
+	}
+
+	[Fact]
+	public void A_scene_object_node_hands_its_object_to_a_text_display()
+	{
+		ObjectIdentifierData sign = new GameObject("Sign").AddComponent<ObjectIdentifierData>();
+		TextObjectData text = sign.gameObject.AddComponent<TextObjectData>();
+		ObjectManager.Instance.RegisterObject(sign);
+		NodeBase display = Add("Display Text"), signNode = new GameObjectNode(m_Tree, Guid.NewGuid(), sign.Guid);
+		m_Tree.AddNode(signNode);
+		m_Tree.CompileIO();
+		Connect(Add("Start"), 0, display, 0);
+		Connect(signNode, 1, display, 1);
+		Connect(Text("Welcome"), 0, display, 2);
+
+		m_Runner.SetRunTree(true);
+		Assert.Equal("Welcome", text.Text);
+	}
+
+	[Fact]
+	public void Popup_location_and_parameter_nodes_reach_the_player()
+	{
+		NodeBase start = Add("Start"), error = Add("Popup (Error)"), parameter = Add("System Parameter"), change = Add("Change Location");
+		Connect(start, 0, error, 0);
+		Connect(Text("Oops"), 0, error, 1);
+		Connect(error, 0, parameter, 0);
+		Connect(Text("on"), 0, parameter, 1);
+		SetField(parameter, "m_KeyString", "light"); // as typed into its key field
+		Connect(parameter, 0, change, 0);
+		SetField(change, "m_LocationPath", "Moon Base"); // as picked in its destination dropdown
+
+		m_Runner.SetRunTree(true);
+		Assert.Contains(CallsOf(m_Hopper), call => call.StartsWith("ShowErrorPopup Oops"));
+		(((Answers)(object)m_Hopper).Args["ShowErrorPopup"][2] as (string label, Action onClicked)[])[0].onClicked(); // the user clicks Ok
+		Assert.Equal("on", m_Tree.ReferenceProvider.HopperParameters["light"]);
+		Assert.Equal("on", ((StringOutput)parameter.Outputs[1]).StringValue);
+		Assert.Contains("ChangeLocation Moon Base", CallsOf(m_Hopper));
+		Assert.False(m_Runner.IsRunning);
+	}
+
+	[Fact]
+	public void Head_and_rig_nodes_read_and_move_the_rig()
+	{
+		NodeBase head = Add("Head"), rig = Add("Rig");
+		Connect(Add("Start"), 0, rig, 0);
+		Connect(head, 0, rig, 1);
+		Assert.Equal(new Vector3(1, 2, 3), ((Vector3Output)head.Outputs[0]).Vector3Value);
+
+		m_Runner.SetRunTree(true);
+		Assert.Contains("SetAvatarPosition (1.00, 2.00, 3.00) (0.00, 0.00, 0.00)", CallsOf(m_Hopper.Rig));
+	}
+}
