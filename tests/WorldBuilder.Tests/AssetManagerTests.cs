@@ -6,9 +6,10 @@ using SkiaSharp;
 using Xunit;
 
 // Jobs A1-A6 as a user runs them in an opened project: the asset manager lists the built-in assets; an image, a model
-// (with a thumbnail) and a PDF are imported through the import panel (file dialogs answered on the console; a wrong file
-// type is refused), get meta files and thumbnails in the project's asset folder and are found by search; each one's
-// inspector shows its details; a material is created in the material creator and edited again; a script asset is created.
+// (with a thumbnail), a PDF and a PowerPoint file (its slides made by the converter stand-in) are imported through the
+// import panel (file dialogs answered on the console; a wrong file type is refused), get meta files and thumbnails in the
+// project's asset folder and are found by search; each one's inspector shows its details; a material is created in the
+// material creator and edited again; a script asset is created.
 public class AssetManagerTests : System.IDisposable
 {
 	readonly PlayerRun m_Run = new PlayerRun();
@@ -24,6 +25,7 @@ public class AssetManagerTests : System.IDisposable
 		File.WriteAllBytes(Path.Combine(files, "pic.png"), AssetTests.Encode(64, 48, SKEncodedImageFormat.Png));
 		File.WriteAllBytes(Path.Combine(files, "tone.wav"), AssetTests.Wav(8000, 4000));
 		File.WriteAllBytes(Path.Combine(files, "doc.pdf"), AssetTests.OnePagePdf());
+		WritePresentation(Path.Combine(files, "deck.pptx"), "First", "Second");
 		File.WriteAllText(Path.Combine(files, "box.obj"), "o Box\nv 0 0 0\nv 2 0 0\nv 2 1 0\nv 0 1 3\nf 1 2 3\nf 1 3 4\n");
 		string Import(string type, string path, string more = "") => $"click Import\nclick \"{type}:2\"\n{more}click ...:4\n{path}\nclick Import\nwait 1\n";
 
@@ -31,10 +33,11 @@ public class AssetManagerTests : System.IDisposable
 			"dump AssetManagerParent\n" +
 			Import("Image", Path.Combine(files, "pic.png"), $"click ...:4\n{Path.Combine(files, "tone.wav")}\ntype Name Picture\n") +
 			Import("3D model", Path.Combine(files, "box.obj"), $"click ...:2\n{Path.Combine(files, "pic.png")}\n") +
-			Import("Image sequence", Path.Combine(files, "doc.pdf")) +
+			Import("Image sequence", Path.Combine(files, "doc.pdf")) + Import("Image sequence", Path.Combine(files, "deck.pptx")) +
 			"type AssetSearchField pic\nkey enter\ndump AssetManagerParent\ntype AssetSearchField\nkey enter\n" +
 			"click Picture\ndump PopupContent\nclick Ok\nwait 1\nclick box\ndump PopupContent\nclick Ok\nwait 1\n" +
 			"click Silence\ndump PopupContent\nclick Ok\nwait 1\nclick doc\ndump PopupContent\nclick Ok\nwait 1\n" +
+			"click deck\nclick ArrowRight\nclick ArrowRight\ndump PopupContent\nclick Ok\nwait 1\n" +
 			"click MaterialCreatorButton\ntype sliderMetallicity 0.25\nclick Add\nwait 1\nkey enter\ntype AssetSearchField\nkey enter\n" +
 			"click \"Edit Unnamed Material\"\nwait 1\ndump sliderMetallicity\ntype sliderMetallicity 0.75\nclick \"Save Changes\"\nwait 1\n" +
 			"click Import\nclick Script:2\nclick \"New script\"\ntype \"Script Asset Name\" Greeter\nclick Create\nwait 1\n");
@@ -52,18 +55,32 @@ public class AssetManagerTests : System.IDisposable
 		Assert.Contains("Width: \t\t2.0 m\\nHeight: \t\t1.0 m\\nDepth: \t\t3.0 m", output);
 		Assert.Contains("Length: \t\t0:01 min", output);
 		Assert.Contains("Image: \t\t1 of 1", output);
+		Assert.Contains("Image: \t\t2 of 2", output);
 		Assert.DoesNotContain("[Exception]", output);
 
 		// A3, A5, A6: meta files with thumbnails (the image's own, the model's chosen one), the edited material, the script folder
 		string local = Path.Combine(project, "Assets", "Local");
 		var metas = Directory.GetFiles(local, "*.wbm").Select(file => JObject.Parse(File.ReadAllText(file))).ToList();
 		JObject Meta(string name) => metas.Single(meta => (string)meta["Name"] == name);
-		Assert.Equal(5, metas.Count);
+		Assert.Equal(6, metas.Count);
 		Assert.NotEmpty(Meta("Picture")["Thumbnails"]);
 		Assert.NotEmpty(Meta("box")["Thumbnails"]);
 		Assert.Contains("Slider #sliderMetallicity \"0.25\"", output);
 		using (ZipArchive archive = ZipFile.OpenRead(Path.Combine(local, Meta("Unnamed Material")["Id"] + ".wbb")))
 			Assert.Contains("\"Metallic\":0.75", new StreamReader(archive.Entries.Single().Open()).ReadToEnd());
 		Assert.True(Directory.Exists(Path.Combine(local, (string)Meta("Greeter")["Id"])));
+	}
+
+	/// <summary>A PowerPoint file whose slides hold the texts.</summary>
+	static void WritePresentation(string path, params string[] texts)
+	{
+		using ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create);
+		void Add(string name, string xml) { using var writer = new StreamWriter(zip.CreateEntry(name).Open()); writer.Write(xml); }
+		const string p = "xmlns:p=\"http://schemas.openxmlformats.org/presentationml/2006/main\"", r = "xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\"";
+		Add("ppt/presentation.xml", $"<p:presentation {p} {r}><p:sldIdLst>{string.Concat(texts.Select((_, i) => $"<p:sldId r:id=\"rId{i}\"/>"))}</p:sldIdLst></p:presentation>");
+		Add("ppt/_rels/presentation.xml.rels", "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">" +
+			string.Concat(texts.Select((_, i) => $"<Relationship Id=\"rId{i}\" Target=\"slides/slide{i}.xml\"/>")) + "</Relationships>");
+		for (int i = 0; i < texts.Length; i++)
+			Add($"ppt/slides/slide{i}.xml", $"<p:sld {p} xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\"><a:p><a:r><a:t>{texts[i]}</a:t></a:r></a:p></p:sld>");
 	}
 }
