@@ -49,14 +49,17 @@ public class SettingsTests : IDisposable
 	}
 
 	[Fact]
-	public void The_licence_manager_lists_no_licence_refuses_a_broken_file_and_offers_to_quit_on_close()
+	public void The_licence_manager_lists_no_licence_refuses_a_broken_and_an_unsigned_file_and_offers_to_quit_on_close()
 	{
 		string broken = Path.Combine(m_Run.Home, "broken.license");
+		string unsigned = Path.Combine(m_Run.Home, "unsigned.license");
 		File.WriteAllText(broken, "{\"Product\": \"World Builder\",");
+		File.WriteAllText(unsigned, "{\"Product\": \"World Builder\", \"ExpirationDate\": \"2999-01-01T00:00:00\"}");
 		string output = m_Run.Play(m_Run.Login + "click ProfileButton\nclick \"License Manager\"\nclick \"Add License\"\n" + broken +
-			"\ndump LicenseManagerWindow-container\nclick Close2\ndump PopupContainer\nclick Yes\ndump\n");
+			"\nclick \"Add License\"\n" + unsigned + "\ndump LicenseManagerWindow-container\nclick Close2\ndump PopupContainer\nclick Yes\ndump\n");
 
 		Assert.Contains("Could not read the license file " + broken, output);
+		Assert.Contains("Could not verify the license file " + unsigned, output);
 		Assert.EndsWith("ScrollView .table-standard-scroll-view", Part(output, "TemplateContainer #LicenseManagerWindow-container", "clicked").TrimEnd());
 		Assert.False(Directory.Exists(Path.Combine(m_Run.PersistentDataPath, "Licenses")));
 		Assert.Contains("Do you want to leave the app?", output);

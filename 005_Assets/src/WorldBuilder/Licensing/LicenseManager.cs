@@ -89,7 +89,12 @@ namespace WorldBuilder.Licensing
             try
             {
                 LicenseData data = JsonConvert.DeserializeObject<LicenseData>(File.ReadAllText(path));
-                return data == null ? null : new LicenseFile(path, data);
+                if (data == null)
+                    return null;
+                // A licence is issued and signed by its maker; the maker's key is not part of this source, so no file
+                // can be verified here and none is taken: the licence check stays in force.
+                Debug.LogError($"Could not verify the license file {path}");
+                return null;
             }
             catch (Exception e) when (e is IOException || e is JsonException || e is UnauthorizedAccessException)
             {
