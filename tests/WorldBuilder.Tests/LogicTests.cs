@@ -208,8 +208,9 @@ public class LogicTests : IDisposable
 	/// <summary>Saves the location's logic with every node drawn in the editor (the file keeps their positions) and loads it again.</summary>
 	void SaveAndLoad()
 	{
+		int place = 0;
 		foreach (NodeBase node in m_Tree.NodeList.Values)
-			SetField(node, "m_NodeBox", new VisualElement());
+			SetField(node, "m_NodeBox", new VisualElement { style = { left = 150 * place, top = 80 * place++ } });
 		m_Runner.SaveNodeTrees();
 		m_Runner.LoadLogicFileLocal(Path.Combine(m_Folder, "Logic.wbl"), m_Tree.ReferenceProvider, out _);
 		m_Tree = m_Runner.LocationNodeTree;
@@ -345,5 +346,40 @@ public class LogicTests : IDisposable
 
 		m_Runner.SetRunTree(true);
 		Assert.Contains("SetAvatarPosition (1.00, 2.00, 3.00) (0.00, 0.00, 0.00)", CallsOf(m_Hopper.Rig));
+	}
+
+	// Jobs N1-N3 as a user runs them: a location's logic opens in the project's Logic page, runs in simulation mode and
+	// is saved with the location (it loads again the same, nodes where they were).
+	[Fact]
+	public void The_logic_page_shows_the_location_logic_which_runs_and_is_saved_with_the_location()
+	{
+		NodeBase start = Add("Start"), ifNode = Add("If"), sum = Add("x?y"), compare = Add("Compare x ? y");
+		Connect(start, 0, ifNode, 0);
+		Connect(Float(1), 0, compare, 0);
+		Connect(Float(2), 0, compare, 1);
+		Connect(compare, 0, ifNode, 1);
+		Connect(Float(2), 0, sum, 0);
+		Connect(Float(3.5f), 0, sum, 1);
+		Debug(ifNode, 0, Text("true"), 0);
+		Debug(ifNode, 1, sum, 0);
+		SaveAndLoad();
+		string saved = JsonOf(m_Tree), logicFile = File.ReadAllText(Path.Combine(m_Folder, "Logic.wbl"));
+		using var run = new PlayerRun();
+		string project = Path.Combine(run.Documents, "Projects", "Moon Base"), location = Path.Combine(project, "Locations", "Main");
+		Directory.CreateDirectory(location);
+		File.WriteAllText(Path.Combine(location, "LocationData.json"), "{\"LocationName\": \"Main\"}");
+		File.WriteAllText(Path.Combine(location, "Logic.wbl"), logicFile);
+
+		string output = run.Play(run.Login + $"click LoadButton\n{project}\nclick Ok\nwait 1\nclick OpenProjectButton\nwait 2\n" +
+			"click Logic\nwait 1\ndump LogicPage\nclick LocationView\nclick SimPlaying\nclick Logic\nwait 1\nkey ctrl+s\nwait 1\n");
+
+		Assert.Contains("TextField \"x?y: x?y\"", output);
+		Assert.Contains("TextField \"3.5\"", output);
+		Assert.Contains("\n5.5\n", output);
+		Assert.DoesNotContain("\ntrue\n", output);
+		File.Copy(Path.Combine(location, "Logic.wbl"), Path.Combine(m_Folder, "Logic.wbl"), true);
+		m_Runner.LoadLogicFileLocal(Path.Combine(m_Folder, "Logic.wbl"), m_Tree.ReferenceProvider, out string reloaded);
+		Assert.Equal(saved, JsonOf(m_Runner.LocationNodeTree));
+		Assert.Equal(Newtonsoft.Json.Linq.JObject.Parse(logicFile)["NodePosition"], Newtonsoft.Json.Linq.JObject.Parse(reloaded)["NodePosition"]);
 	}
 }

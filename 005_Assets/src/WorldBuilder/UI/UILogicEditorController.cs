@@ -23,6 +23,7 @@ namespace WorldBuilder.UI
             m_IsOpen = open;
             if (open)
             {
+                pageRoot.Clear(); // the editor is built anew each time the page opens
                 m_NodeTreeVisualizer.BuildPage(m_ReferenceProvider, m_LogicRunner.LocationNodeTree, m_LogicRunner.LocationNodeFile, pageRoot);
             }
             else

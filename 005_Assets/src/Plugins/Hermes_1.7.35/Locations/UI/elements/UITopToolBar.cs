@@ -70,6 +70,7 @@ namespace WorldBuilder.UI
 
             m_ElementFactory.CreateSpaceHorizontal(toolbarRoot);
             m_ObjectManipulatorTools.Setup(toolbarRoot);
+            m_LogicSimulationController.Setup(toolbarRoot);
 
             m_ElementFactory.CreateSpaceHorizontal(toolbarRoot);
             m_ToolbarRoot = toolbarRoot;
