@@ -9,7 +9,7 @@ using Xunit;
 // (with a thumbnail), a PDF and a PowerPoint file (its slides made by the converter stand-in) are imported through the
 // import panel (file dialogs answered on the console; a wrong file type is refused), get meta files and thumbnails in the
 // project's asset folder and are found by search; each one's inspector shows its details; a material is created in the
-// material creator and edited again; a script asset is created.
+// material creator and edited again; a script asset is created and one imported; an asset is renamed and one deleted.
 public class AssetManagerTests : System.IDisposable
 {
 	readonly PlayerRun m_Run = new PlayerRun();
@@ -25,6 +25,8 @@ public class AssetManagerTests : System.IDisposable
 		File.WriteAllBytes(Path.Combine(files, "pic.png"), AssetTests.Encode(64, 48, SKEncodedImageFormat.Png));
 		File.WriteAllBytes(Path.Combine(files, "tone.wav"), AssetTests.Wav(8000, 4000));
 		File.WriteAllBytes(Path.Combine(files, "doc.pdf"), AssetTests.OnePagePdf());
+		string scripts = Directory.CreateDirectory(Path.Combine(files, "Tools")).FullName;
+		File.WriteAllText(Path.Combine(scripts, "Tool.cs"), "public class Tool { }");
 		WritePresentation(Path.Combine(files, "deck.pptx"), "First", "Second");
 		File.WriteAllText(Path.Combine(files, "box.obj"), "o Box\nv 0 0 0\nv 2 0 0\nv 2 1 0\nv 0 1 3\nf 1 2 3\nf 1 3 4\n");
 		string Import(string type, string path, string more = "") => $"click Import\nclick \"{type}:2\"\n{more}click ...:4\n{path}\nclick Import\nwait 1\n";
@@ -40,7 +42,9 @@ public class AssetManagerTests : System.IDisposable
 			"click deck\nclick ArrowRight\nclick ArrowRight\ndump PopupContent\nclick Ok\nwait 1\n" +
 			"click MaterialCreatorButton\ntype sliderMetallicity 0.25\nclick Add\nwait 1\nkey enter\ntype AssetSearchField\nkey enter\n" +
 			"click \"Edit Unnamed Material\"\nwait 1\ndump sliderMetallicity\ntype sliderMetallicity 0.75\nclick \"Save Changes\"\nwait 1\n" +
-			"click Import\nclick Script:2\nclick \"New script\"\ntype \"Script Asset Name\" Greeter\nclick Create\nwait 1\n");
+			"click Import\nclick Script:2\nclick \"New script\"\ntype \"Script Asset Name\" Greeter\nclick Create\nwait 1\n" +
+			$"click Import\nclick Script:2\nclick \"Import scripts\"\nclick ...\n{scripts}\nclick Import\nwait 1\n" +
+			"type AssetSearchField\nkey enter\nclick \"Edit Picture\"\ntype Name Photo\nclick Save\nwait 1\nclick \"Delete doc\"\n");
 
 		// A4, A3: the built-in assets are listed; the wrong file type is refused; the imports are found by search
 		Assert.Contains("Button #White \"White\"", output);
@@ -58,17 +62,20 @@ public class AssetManagerTests : System.IDisposable
 		Assert.Contains("Image: \t\t2 of 2", output);
 		Assert.DoesNotContain("[Exception]", output);
 
-		// A3, A5, A6: meta files with thumbnails (the image's own, the model's chosen one), the edited material, the script folder
+		// A3, A5, A6: meta files with thumbnails (the image's own, the model's chosen one), the edited material, the script folders;
+		// the deleted PDF has neither meta nor asset file
 		string local = Path.Combine(project, "Assets", "Local");
 		var metas = Directory.GetFiles(local, "*.wbm").Select(file => JObject.Parse(File.ReadAllText(file))).ToList();
 		JObject Meta(string name) => metas.Single(meta => (string)meta["Name"] == name);
 		Assert.Equal(6, metas.Count);
-		Assert.NotEmpty(Meta("Picture")["Thumbnails"]);
+		Assert.NotEmpty(Meta("Photo")["Thumbnails"]);
 		Assert.NotEmpty(Meta("box")["Thumbnails"]);
 		Assert.Contains("Slider #sliderMetallicity \"0.25\"", output);
 		using (ZipArchive archive = ZipFile.OpenRead(Path.Combine(local, Meta("Unnamed Material")["Id"] + ".wbb")))
 			Assert.Contains("\"Metallic\":0.75", new StreamReader(archive.Entries.Single().Open()).ReadToEnd());
 		Assert.True(Directory.Exists(Path.Combine(local, (string)Meta("Greeter")["Id"])));
+		Assert.True(File.Exists(Path.Combine(local, (string)Meta("Tools")["Id"], "Tool.cs")));
+		Assert.Equal(metas.Count, Directory.GetFiles(local, "*.wbb").Length + 2);
 	}
 
 	/// <summary>A PowerPoint file whose slides hold the texts.</summary>
