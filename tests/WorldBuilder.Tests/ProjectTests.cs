@@ -12,8 +12,10 @@ using WorldBuilder.Nodes;
 using WorldBuilder.Signals;
 using Xunit;
 
-// Jobs S2-S5, as a user runs them with the player: a project is created from the built-in template (an empty
-// name refused first) and opens with the loading screen, the side bar and its location.
+// Jobs S2-S5 and L1-L3, as a user runs them with the player: a project is created from the built-in template (an empty
+// name refused first) and opens with the loading screen, the side bar and its location; in an opened project the
+// location manager creates, renames, switches and deletes locations, the save shortcut writes the location's files, and
+// the project opened again shows what was saved.
 public class ProjectTests : System.IDisposable
 {
 	readonly PlayerRun m_Run = new PlayerRun();
@@ -38,6 +40,30 @@ public class ProjectTests : System.IDisposable
 		Assert.True(File.Exists(Path.Combine(project, "Locations", "Main", "LocationData.json")));
 		Assert.Equal("An empty project with one location to start from.", File.ReadAllText(Path.Combine(project, "description.txt")));
 		Assert.Contains($"\"name\":\"Moon Base\",\"path\":\"{project}\"", File.ReadAllText(Path.Combine(m_Run.PersistentDataPath, "projects.json")));
+	}
+
+	[Fact]
+	public void Locations_are_created_renamed_switched_and_deleted_and_the_saved_location_is_loaded_again()
+	{
+		string project = Path.Combine(Projects, "Moon Base"), locations = Path.Combine(project, "Locations");
+		Directory.CreateDirectory(Path.Combine(locations, "Main"));
+		File.WriteAllText(Path.Combine(locations, "Main", "LocationData.json"), "{\"LocationName\": \"Main\"}");
+		string open = Login + "click LoadButton\n" + project + "\nclick Ok\nwait 1\nclick OpenProjectButton\nwait 2\n";
+
+		string output = Play(open + "click LocationManager\nclick #LOCATION_MANAGER_CREATE_LOCATION\nclick No\nwait 1\ntype \"Location Name\" Garden\nclick Create\nwait 1\n"
+			+ "dump LocationViewLocationNameLabel\nclick LocationManager\nclick #LOCATION_MANAGER_EDIT_LOCATION\ntype \"Location Name\" Lobby\nclick Edit\nwait 1\n"
+			+ "click Lobby\nclick No\nwait 1\ndump LocationViewLocationNameLabel\nclick LocationManager\nclick #LOCATION_MANAGER_DELETE_LOCATION\nclick Yes\nwait 1\n"
+			+ "dump LocationManagerPage\nclick LocationView\nclick View\nclick \"Edit Sun Settings\"\ntype Height 45\nkey ctrl+s\nwait 1\n");
+
+		Assert.Contains("Label #LocationViewLocationNameLabel \"Garden\"", output);
+		Assert.Contains("Label #LocationViewLocationNameLabel \"Lobby\"", output);
+		Assert.DoesNotContain("Garden", output.Substring(output.IndexOf("#LocationManagerPage")));
+		Assert.Equal(new[] { "Lobby" }, Directory.GetDirectories(locations).Select(Path.GetFileName));
+		Assert.Contains("\"x\": 45.0", File.ReadAllText(Path.Combine(locations, "Lobby", "LocationData.json")));
+		Assert.True(File.Exists(Path.Combine(locations, "Lobby", "Location.json")) && File.Exists(Path.Combine(locations, "Lobby", "Logic.wbl")));
+
+		output = Play(Login + "click OpenProjectButton\nwait 2\nclick View\nclick \"Edit Sun Settings\"\ndump SunDataEditor\n");
+		Assert.Contains("Slider \"Height: 45\"", output);
 	}
 }
 

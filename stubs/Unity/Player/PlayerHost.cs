@@ -92,12 +92,17 @@ namespace UnityEngine.Player
 			new GameObject(start.Name).AddComponent(start);
 		}
 
-		/// <summary>Runs the frames that follow a command: a few always, then on while the program is busy, up to the cap.</summary>
+		/// <summary>Runs the frames that follow a command: a few always, then on while the program is busy, up to the cap, and
+		/// a few again once it is no longer busy (a coroutine waiting for a finished process resumes in a later frame).</summary>
 		static void Settle()
 		{
 			PlayerLoop.RunFrames(SettleFrames);
 			double until = Time.timeAsDouble + BusyCapSeconds;
-			while (!PlayerLoop.IsQuitting && Busy() && Time.timeAsDouble < until) PlayerLoop.RunFrame();
+			while (!PlayerLoop.IsQuitting && Busy() && Time.timeAsDouble < until)
+			{
+				PlayerLoop.RunFrame();
+				if (!Busy()) PlayerLoop.RunFrames(SettleFrames);
+			}
 		}
 
 		static string Execute(string line)
