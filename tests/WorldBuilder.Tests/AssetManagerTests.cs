@@ -44,7 +44,8 @@ public class AssetManagerTests : System.IDisposable
 			"click \"Edit Unnamed Material\"\nwait 1\ndump sliderMetallicity\ntype sliderMetallicity 0.75\nclick \"Save Changes\"\nwait 1\n" +
 			"click Import\nclick Script:2\nclick \"New script\"\ntype \"Script Asset Name\" Greeter\nclick Create\nwait 1\n" +
 			$"click Import\nclick Script:2\nclick \"Import scripts\"\nclick ...\n{scripts}\nclick Import\nwait 1\n" +
-			"type AssetSearchField\nkey enter\nclick \"Edit Picture\"\ntype Name Photo\nclick Save\nwait 1\nclick \"Delete doc\"\n");
+			$"type AssetSearchField\nkey enter\nclick \"Edit Picture\"\ntype Name Photo\nclick ...\n{Path.Combine(files, "pic.png")}\nclick Save\nwait 1\n" +
+			"click \"Delete doc\"\ntype AssetSearchField o\nkey enter\ndump AssetManagerParent\n");
 
 		// A4, A3: the built-in assets are listed; the wrong file type is refused; the imports are found by search
 		Assert.Contains("Button #White \"White\"", output);
@@ -64,6 +65,10 @@ public class AssetManagerTests : System.IDisposable
 
 		// A3, A5, A6: meta files with thumbnails (the image's own, the model's chosen one), the edited material, the script folders;
 		// the deleted PDF has neither meta nor asset file
+		string last = output.Substring(output.LastIndexOf("VisualElement #AssetManagerParent"));
+		Assert.Single(System.Text.RegularExpressions.Regex.Matches(last, "Button #Photo "));
+		Assert.DoesNotContain("Button #doc ", last);
+
 		string local = Path.Combine(project, "Assets", "Local");
 		var metas = Directory.GetFiles(local, "*.wbm").Select(file => JObject.Parse(File.ReadAllText(file))).ToList();
 		JObject Meta(string name) => metas.Single(meta => (string)meta["Name"] == name);

@@ -68,6 +68,7 @@ namespace CyvaZo.AssetManagment
                     File.Delete(assetFilePath);
                 }
                 asset.Unload();
+                referenceProvider.AssetDatabase.RemoveAsset(asset);
                 AssetImportHandler.ImportAsset(referenceProvider, asset.MetaData.AssetType, assetFilePath, new System.Collections.Generic.List<string>() { assetPath }, asset.MetaData.Id, (id) => OnAssetImported(asset, id));
             }
         }
