@@ -12,8 +12,9 @@ using WorldBuilder.Nodes;
 using WorldBuilder.Signals;
 using Xunit;
 
-// Jobs S2-S5 and L1-L3, as a user runs them with the player: a project is created from the built-in template (an empty
-// name refused first) and opens with the loading screen, the side bar and its location; in an opened project the
+// Jobs S2-S5 and L1-L3, as a user runs them with the player: the create-project screen goes back to the projects screen;
+// a project is created from the built-in template (an empty name refused first), opens with the loading screen, the side
+// bar and its location, and exiting it shows it on the projects screen; in an opened project the
 // location manager creates, renames, switches and deletes locations, the save shortcut writes the location's files, and
 // the project opened again shows what was saved.
 public class ProjectTests : System.IDisposable
@@ -29,13 +30,17 @@ public class ProjectTests : System.IDisposable
 	[Fact]
 	public void A_project_is_created_from_the_built_in_template_and_opens_with_its_location()
 	{
-		string output = Play(Login + "click CreateProjectButton\nwait 2\nclick CreateButton\ndump PopupContainer\nclick Ok\nwait 1\n"
-			+ $"type ProjectNameTextField Moon Base\ntype ProjectPathTextField {Projects}\nclick CreateButton\ndump LoadingWindow\nwait 2\ndump HUD\n");
+		string output = Play(Login + "click CreateProjectButton\nwait 2\nclick BackButton\nwait 2\ndump ProjectsHUBScreen\nclick CreateProjectButton\nwait 2\n"
+			+ "click CreateButton\ndump PopupContainer\nclick Ok\nwait 1\n"
+			+ $"type ProjectNameTextField Moon Base\ntype ProjectPathTextField {Projects}\nclick CreateButton\ndump LoadingWindow\nwait 2\ndump HUD\n"
+			+ "click ExitProjectButton\nclick Yes\nwait 1\ndump ProjectsHUBScreen\n");
 
 		Assert.Contains("The value of project name is not valid.", output);
 		Assert.Contains("Label #LoadingLabel \"Finish loading project\"", output);
 		Assert.Contains("Button #LocationManager", output);
 		Assert.Contains("Label #LocationViewLocationNameLabel \"Main\"", output);
+		Assert.Contains("Button #CreateProjectButton", output.Substring(output.IndexOf("clicked Button BackButton")));
+		Assert.Contains("Label #ProjectTitleLabel \"Moon Base\"", output.Substring(output.IndexOf("clicked Button ExitProjectButton")));
 		string project = Path.Combine(Projects, "Moon Base");
 		Assert.True(File.Exists(Path.Combine(project, "Locations", "Main", "LocationData.json")));
 		Assert.Equal("An empty project with one location to start from.", File.ReadAllText(Path.Combine(project, "description.txt")));
