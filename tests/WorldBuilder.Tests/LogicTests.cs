@@ -32,7 +32,10 @@ public class LogicTests : IDisposable
 
 	public LogicTests()
 	{
-		PlayerLoop.Reset();
+		string folder = AppContext.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(folder, "build", "player", "WorldBuilder_Data")))
+			folder = Path.GetDirectoryName(folder);
+		PlayerLoop.Reset(Path.Combine(folder, "build", "player")); // the views are read from the player's Resources
 		var colors = new GameObject("UIStyleColorProvider");
 		UIDocument document = colors.AddComponent<UIDocument>();
 		SetField(colors.AddComponent<UIStyleColorProvider>(), "m_Document", document);
@@ -381,5 +384,70 @@ public class LogicTests : IDisposable
 		m_Runner.LoadLogicFileLocal(Path.Combine(m_Folder, "Logic.wbl"), m_Tree.ReferenceProvider, out string reloaded);
 		Assert.Equal(saved, JsonOf(m_Runner.LocationNodeTree));
 		Assert.Equal(Newtonsoft.Json.Linq.JObject.Parse(logicFile)["NodePosition"], Newtonsoft.Json.Linq.JObject.Parse(reloaded)["NodePosition"]);
+	}
+
+	static void Press(VisualElement target, int button)
+	{
+		Vector2 at = target.worldBound.center;
+		target.SendEvent(PointerDownEvent.GetPooled(PointerId.mousePointerId, button, at));
+		target.SendEvent(PointerUpEvent.GetPooled(PointerId.mousePointerId, button, at));
+	}
+
+	/// <summary>Picks a node in the open search dialog, as the user types its name and clicks it in the list.</summary>
+	static void Choose(string name)
+	{
+		PlayerUICommands.Type("TextField", name);
+		PlayerUICommands.Select("VarList", "0");
+		PlayerLoop.RunFrames(2);
+	}
+
+	// Job N1: in the logic editor as the start builds it, nodes are added through the search dialog (a right click on the
+	// workspace, or a connection dragged from a free connector, which connects the new node), copied, pasted and deleted.
+	[Fact]
+	public void Nodes_are_added_from_the_search_dialog_connected_copied_pasted_and_deleted()
+	{
+		m_Provided["get_CursorController"] = Answering<WorldBuilder.ICursorController>(new Dictionary<string, object>());
+		m_Provided["get_MouseHandler"] = Answering<WorldBuilder.Editor.IMouseHandler>(new Dictionary<string, object>());
+		GameObject prefabs = new GameObject("Prefabs"), dialog = new GameObject("SearchDialog"), editor = new GameObject("NodeEditor");
+		prefabs.SetActive(false);
+		editor.SetActive(false);
+		dialog.transform.SetParent(prefabs.transform);
+		var panel = ScriptableObject.CreateInstance<PanelSettings>();
+		UIDocument dialogDocument = dialog.AddComponent<UIDocument>(), editorDocument = editor.AddComponent<UIDocument>();
+		dialogDocument.panelSettings = editorDocument.panelSettings = panel;
+		dialogDocument.sortingOrder = 1;
+		dialogDocument.visualTreeAsset = Resources.Load<VisualTreeAsset>("Views/SearchDialog");
+		SetField(dialog.AddComponent<SearchDialog>(), "m_Document", dialogDocument);
+		var visualizer = editor.AddComponent<NodeTreeVisualizer>();
+		SetField(visualizer, "m_SearchDialogPrefab", dialog);
+		SetField(visualizer, "m_LogicController", editor);
+		SetField(visualizer, "m_LogicRunner", m_Runner);
+		editor.SetActive(true);
+		VisualElement page = editorDocument.rootVisualElement;
+		m_Provided["get_HUD_UIRoot"] = page;
+		visualizer.BuildPage(m_Tree.ReferenceProvider, m_Tree, m_Runner.LocationNodeFile, page);
+		PlayerLoop.RunFrames(2);
+
+		Press(visualizer.Workspace, 1);
+		Assert.Contains("Start", PlayerUICommands.Dump("VarList"));
+		Choose("Start");
+		NodeBase start = Only("Start");
+		visualizer.OnDragConnection(start.Outputs[0].ConnectorSymbol, new Vector2(400, 300)); // a connection dragged from the output to empty space
+		Choose("Debug");
+		NodeBase debug = Only("Debug");
+		Assert.Equal(start.Outputs[0].OutputGuid, debug.Inputs[0].OutputReference);
+		Assert.Equal(2, visualizer.Nodespace.childCount);
+
+		visualizer.NodeRoot.SendEvent(PointerEnterEvent.GetPooled(PointerId.mousePointerId, 0, Vector2.zero));
+		debug.Select(true);
+		Assert.True(new WorldBuilder.Core.Commands.CopyCommand().Do(m_Tree.ReferenceProvider));
+		debug.Select(false);
+		Assert.True(new WorldBuilder.Core.Commands.PasteCommand().Do(m_Tree.ReferenceProvider));
+		NodeBase pasted = m_Tree.NodeList.Values.Single(node => node.NodeClassName == "Debug" && node != debug);
+		Assert.True(pasted.IsSelected);
+		Assert.Equal(3, visualizer.Nodespace.childCount);
+
+		visualizer.NodeRoot.SendEvent(KeyDownEvent.GetPooled('\0', KeyCode.Delete, EventModifiers.None));
+		Assert.Equal(new[] { "Debug", "Start" }, m_Tree.NodeList.Values.Select(node => node.NodeClassName).OrderBy(name => name));
 	}
 }

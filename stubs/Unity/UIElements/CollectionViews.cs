@@ -35,8 +35,8 @@ namespace UnityEngine.UIElements
 			viewController = new CollectionViewController(this);
 		}
 
-		public Func<VisualElement> makeItem { get => m_MakeItem; set { m_MakeItem = value; Rebuild(); } }
-		public Action<VisualElement, int> bindItem { get => m_BindItem; set { m_BindItem = value; Rebuild(); } }
+		public Func<VisualElement> makeItem { get => m_MakeItem; set { if (value == m_MakeItem) return; m_MakeItem = value; Rebuild(); } }
+		public Action<VisualElement, int> bindItem { get => m_BindItem; set { if (value == m_BindItem) return; m_BindItem = value; Rebuild(); } }
 		public float fixedItemHeight { get; set; } = 22;
 		public SelectionType selectionType { get; set; } = SelectionType.Single;
 		public bool reorderable { get; set; }
