@@ -44,7 +44,7 @@ namespace CyvaZo.InspectorViews
         private void RegisterInspectorView<T>(string iconName) where T : DataComponentInspectorViewBase
         {
             Texture2D icon = ReferenceProvider.IconProvider.GetIconByName(iconName);
-            T view = (T) Activator.CreateInstance(typeof(T), icon); 
+            T view = (T) Activator.CreateInstance(typeof(T), new object[] { icon }); 
             ReferenceProvider.InspectorController.RegisterInspectorView(view);
         }
         #endregion
