@@ -123,6 +123,7 @@ namespace UnityEngine.Player
 			{
 				case "click": return arg1 == null ? Usage("click <element>") : PlayerUICommands.Click(arg1);
 				case "type": return arg1 == null ? Usage("type <element> <text>") : PlayerUICommands.Type(arg1, rest ?? "");
+				case "drag": return arg1 == null || rest == null ? Usage("drag <element> <element>") : PlayerUICommands.Drag(arg1, rest);
 				case "toggle": return arg1 == null ? Usage("toggle <element>") : PlayerUICommands.Toggle(arg1);
 				case "select": return arg1 == null || rest == null ? Usage("select <element> <index or text>") : PlayerUICommands.Select(arg1, rest);
 				case "dump":

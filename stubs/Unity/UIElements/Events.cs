@@ -282,7 +282,7 @@ namespace UnityEngine.UIElements
 		public void SendEvent(EventBase e)
 		{
 			CallbackEventHandler target = this;
-			if (e is IPointerEvent pointer && PointerCaptureHelper.GetCapturingElement(pointer.pointerId) is CallbackEventHandler capturing)
+			if (e is IPointerEvent pointer && e is not PointerEnterEvent && e is not PointerLeaveEvent && PointerCaptureHelper.GetCapturingElement(pointer.pointerId) is CallbackEventHandler capturing)
 				target = capturing;
 			e.target = target;
 			List<CallbackEventHandler> path = new List<CallbackEventHandler>();

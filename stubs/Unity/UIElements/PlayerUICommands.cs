@@ -58,6 +58,23 @@ namespace UnityEngine.UIElements
 			return "typed into " + Describe(target);
 		}
 
+		/// <summary>Presses the left button on one element, moves the pointer onto the other and releases it there.</summary>
+		public static string Drag(string element, string onto)
+		{
+			VisualElement source = Find(element, out string error);
+			VisualElement target = source == null ? null : Find(onto, out error);
+			if (target == null)
+				return error;
+			Vector2 position = source.worldBound.center;
+			Hover(source, position);
+			source.SendEvent(PointerDownEvent.GetPooled(PointerId.mousePointerId, 0, position));
+			position = target.worldBound.center;
+			target.SendEvent(PointerMoveEvent.GetPooled(PointerId.mousePointerId, 0, position));
+			Hover(target, position);
+			target.SendEvent(PointerUpEvent.GetPooled(PointerId.mousePointerId, 0, position));
+			return "dragged " + Describe(source) + " onto " + Describe(target);
+		}
+
 		/// <summary>Clicks a toggle, radio button or tree item toggle.</summary>
 		public static string Toggle(string element)
 		{
@@ -72,7 +89,7 @@ namespace UnityEngine.UIElements
 			return "toggled " + Describe(target);
 		}
 
-		/// <summary>Picks a choice of a dropdown, a row of a list or tree view, or a radio button of a group, by index (from 0) or text.</summary>
+		/// <summary>Picks a choice of a dropdown, a row of a list or tree view (or of the one in the element), or a radio button of a group, by index (from 0) or text.</summary>
 		public static string Select(string element, string indexOrText)
 		{
 			VisualElement target = Find(element, out string error);
@@ -91,7 +108,8 @@ namespace UnityEngine.UIElements
 				dropdown.index = index;
 				return "selected '" + dropdown.choices[index] + "' in " + Describe(target);
 			}
-			List<VisualElement> options = target is BaseVerticalCollectionView view ? view.Rows
+			BaseVerticalCollectionView view = target as BaseVerticalCollectionView ?? target.Q<BaseVerticalCollectionView>(); // or the list in a panel
+			List<VisualElement> options = view != null ? view.Rows
 				: target.Query<RadioButton>().Where(r => r.IsShown).ToList().Cast<VisualElement>().ToList();
 			if (options.Count == 0)
 				return Describe(target) + " has nothing to select";
@@ -136,7 +154,7 @@ namespace UnityEngine.UIElements
 		#region Finding
 
 		/// <summary>Finds "name" or "name:n" (the n-th match, from 1) among the shown elements, the top document first;
-		/// an element without that name may be found by its text, then by its tooltip.</summary>
+		/// an element without that name may be found by its text, then by its tooltip or icon; ".class" finds one by a USS class.</summary>
 		static VisualElement Find(string spec, out string error)
 		{
 			string name = spec;
@@ -158,6 +176,8 @@ namespace UnityEngine.UIElements
 				matches = shown.Where(e => e.tooltip == name).ToList();
 			if (matches.Count == 0)
 				matches = shown.Where(e => IconName(e) == name).ToList();
+			if (matches.Count == 0 && name.StartsWith('.'))
+				matches = shown.Where(e => e.ClassListContains(name.Substring(1))).ToList();
 			error = matches.Count == 0 ? "no shown element '" + name + "'" : "only " + matches.Count + " shown elements '" + name + "'";
 			return number >= 1 && number <= matches.Count ? matches[number - 1] : null;
 		}

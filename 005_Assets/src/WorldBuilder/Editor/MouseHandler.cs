@@ -24,12 +24,13 @@ namespace WorldBuilder.Editor
 
         public bool IsInLocationView => IsUnderCursor(LOCATION_VIEW_NAME);
 
-        public bool IsInLocationViewWorkSpace => IsUnderCursor(WORKSPACE_NAME);
+        public bool IsInLocationViewWorkSpace => m_ElementUnderCursor != null && m_ElementUnderCursor.name == WORKSPACE_NAME; // not on a window over it
 
         private void Start()
         {
             VisualElement root = m_HUDDocument.rootVisualElement;
             root.RegisterCallback<PointerMoveEvent>(evt => m_ElementUnderCursor = evt.target as VisualElement, TrickleDown.TrickleDown);
+            root.RegisterCallback<PointerEnterEvent>(evt => m_ElementUnderCursor = evt.target as VisualElement, TrickleDown.TrickleDown);
             root.RegisterCallback<PointerDownEvent>(evt =>
             {
                 m_ElementUnderCursor = evt.target as VisualElement;

@@ -10,10 +10,13 @@ namespace WorldBuilder.Core.Commands
 {
 	public class PasteCommand : UndoableCommand
 	{
+		private bool m_PastedNothing;
+
 		public override bool Do(IReferenceProvider referenceProvider)
 		{
 			if (IsInputFieldFocused(referenceProvider))
 			{
+				m_PastedNothing = true;
 				return true;
 			}
 
@@ -40,6 +43,10 @@ namespace WorldBuilder.Core.Commands
 
 		public override bool Undo(IReferenceProvider referenceProvider)
 		{
+			if (m_PastedNothing)
+			{
+				return true;
+			}
 			if (referenceProvider.MouseHandler.IsInLocationView)
 			{
 				WorldEditor worldEditor = referenceProvider.WorldEditor as WorldEditor;
