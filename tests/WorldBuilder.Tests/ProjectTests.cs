@@ -90,7 +90,8 @@ public class LocationZipTests : System.IDisposable
 	static void Run(Process process)
 	{
 		process.Start();
-		for (int i = 0; i < 1200 && !process.IsFinished(); i++) PlayerLoop.RunFrame();
+		System.DateTime until = System.DateTime.Now.AddSeconds(30); // the file reads run on threads: wall-clock time, not frames
+		while (!process.IsFinished() && System.DateTime.Now < until) PlayerLoop.RunFrame();
 		Assert.Equal(Process.ProcessStatus.Success, process.Status);
 	}
 
