@@ -405,7 +405,7 @@ namespace WorldBuilder.Nodes
             var input = NodeTree.FindInput(output.InputReference);
             if (input != null)
             {
-                input.RunAction();
+                input.ExcuteRunAction();
             }
             return;
         }

@@ -422,7 +422,7 @@ namespace WorldBuilder.Nodes
 
             var outputFlow = FindOutput(branch.OutputGuid);
             var inputFlow = NodeTree.FindInput(outputFlow.InputReference);
-            inputFlow?.RunAction.Invoke();
+            inputFlow?.ExcuteRunAction();
         }
     }
 }
