@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
+using SkiaSharp;
 using Xunit;
 
 // Jobs L5-L11 and the location-view commands of S6, as a user runs them with the player in a project created from
@@ -48,5 +50,29 @@ public class LocationViewTests : System.IDisposable
 		string[] dumps = output.Split("VisualElement #LocationObjectListPanel").Skip(1).ToArray();
 		Assert.Equal(new[] { 2, 1, 0 }, dumps.Select(d => Count(d, "Label \"Light (Copy)\"")));
 		Assert.All(dumps, d => Assert.Equal(1, Count(d, "Label \"Light\" ")));
+	}
+
+	[Fact]
+	public void Signals_are_created_renamed_and_deleted_a_component_sends_one_and_the_skybox_is_set_and_kept_after_reopening()
+	{
+		string sky = Path.Combine(m_Run.Home, "sky.png");
+		File.WriteAllBytes(sky, AssetTests.Encode(8, 8, SKEncodedImageFormat.Png));
+		const string Create = "click Create\ntype .text-field-signal-manager-create ";
+		string output = m_Run.Play(CreateProject + "click SignalsManager\ntype .text-field-signal-manager-create Door\n" + Create + "Lamp\n"
+			+ "click Create\nclick Create\ndump PopupContainer\nclick Ok\nwait 1\ntype Door Gate\nclick #REMOVE_ASSET:2\nclick Yes\nwait 1\n"
+			+ "click LocationView\ndrag #PLACING_TOOLBAR_FIXED_SLOT:2 LocationViewWorkSpace\nclick Visible\nclick OutgoingSignal\nclick Gate\nclick Confirm\n"
+			+ $"click AssetManager\nclick Import\nclick \"Skybox:2\"\nclick ...:4\n{sky}\nclick Import\nwait 1\n"
+			+ "click LocationView\nclick View\nclick \"Change Skybox\"\nclick sky\nwait 1\nkey ctrl+s\n");
+
+		Assert.Contains("Event with the name \"Lamp\" already exists.", output);
+		output = m_Run.Play(m_Run.Login + "click OpenProjectButton\nwait 2\nclick SignalsManager\ndump .table-standard\nkey ctrl+s\n");
+		Assert.Contains("TextField \"Gate\"", output);
+		JObject data = JObject.Parse(File.ReadAllText(Path.Combine(Location, "LocationData.json")));
+		JToken signal = Assert.Single(data["Signals"]);
+		Assert.Equal("Gate", (string)signal["Name"]);
+		string skybox = Directory.GetFiles(Path.Combine(m_Run.Documents, "Projects", "Moon Base", "Assets", "Local"), "*.wbm").Single();
+		Assert.Equal(Path.GetFileNameWithoutExtension(skybox), (string)data["SkyboxAssetId"]);
+		JToken visibility = JArray.Parse(File.ReadAllText(Path.Combine(Location, "Location.json"))).Single()["DataComponents"][1];
+		Assert.Equal((string)signal["Id"], (string)Assert.Single(visibility["IsVisibleSignalConnector"]["OutgoingSignalGuids"]));
 	}
 }

@@ -273,7 +273,7 @@ namespace WorldBuilder.UI
         private void AddSignalFromAddButton(Button addSignalButton)
         {
             List<SignalTypes> signalTypes = new List<SignalTypes>();
-            foreach (SignalTypes type in Enum.GetValues(typeof(SignalTypes)))
+            foreach (SignalTypes type in Enum.GetValues<SignalTypes>().Distinct()) // one entry a type, not one a name
             {
                 if(type == SignalTypes.None)
                     continue;

@@ -287,7 +287,7 @@ namespace WorldBuilder.Signals
 			m_TypeSelector.Root.style.flexGrow = 0;
 			
 
-			foreach (SignalTypes type in System.Enum.GetValues(typeof(SignalTypes)))
+			foreach (SignalTypes type in System.Linq.Enumerable.Distinct(System.Enum.GetValues<SignalTypes>())) // one entry a type, not one a name
             {
 				if (type == SignalTypes.undefined) continue;
                 m_TypeSelector.AddEntry(m_SignalTypeLabels[GetIndexForEventType(type)], type == m_CreateSignalType, contextObject: null, () => { SetCreateType(type); });
@@ -504,7 +504,7 @@ namespace WorldBuilder.Signals
 			{
 				foreach(ObjectIdentifierData data in m_ObjectManager.Objects)
                 {
-					if(data.name == evt.newValue)
+					if(data.Name == evt.newValue)
                     {
 						signal.SetDefaultValue(data);
 						signal.ChangeValue(data);

@@ -24,7 +24,7 @@ namespace WorldBuilder.AssetManagment
         public event Action<Asset> OnAssetAssignmentChanged;
 
         public bool IsAssignable { get { return m_IsAssignable; } }
-        public bool IsAssigned { get { return m_Assets != null; } }
+        public bool IsAssigned { get { return m_Assets.Count > 0; } }
 
         public Asset Asset { get { return m_Assets[m_SlotIndex]; } }
         public List<Asset> Assets { get { return m_Assets; } }
