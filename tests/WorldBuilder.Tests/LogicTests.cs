@@ -378,6 +378,7 @@ public class LogicTests : IDisposable
 
 		Assert.Contains("TextField \"x?y: x?y\"", output);
 		Assert.Contains("TextField \"3.5\"", output);
+		Assert.Contains("Toggle #CommentModeToggle", output);
 		Assert.Contains("\n5.5\n", output);
 		Assert.DoesNotContain("\ntrue\n", output);
 		File.Copy(Path.Combine(location, "Logic.wbl"), Path.Combine(m_Folder, "Logic.wbl"), true);
@@ -406,6 +407,18 @@ public class LogicTests : IDisposable
 	[Fact]
 	public void Nodes_are_added_from_the_search_dialog_connected_copied_pasted_and_deleted()
 	{
+		var localization = new WorldBuilder.Core.Localization.LocalizationSystem();
+		localization.Setup(new WorldBuilder.Settings.SettingsSystem());
+		var icons = ScriptableObject.CreateInstance<IconProvider>();
+		var references = new GameObject("ReferenceProvider").AddComponent<ReferenceProvider>();
+		SetField(references, "m_IconProvider", icons);
+		references.SetLocalizationSystem(localization);
+		var factory = new GameObject("UIElementFactory");
+		factory.SetActive(false);
+		SetField(factory.AddComponent<UIElementFactory>(), "m_ReferenceProvider", references);
+		factory.SetActive(true);
+		m_Provided["get_ElementFactory"] = factory.GetComponent<UIElementFactory>();
+		m_Provided["get_IconProvider"] = icons;
 		m_Provided["get_CursorController"] = Answering<WorldBuilder.ICursorController>(new Dictionary<string, object>());
 		m_Provided["get_MouseHandler"] = Answering<WorldBuilder.Editor.IMouseHandler>(new Dictionary<string, object>());
 		GameObject prefabs = new GameObject("Prefabs"), dialog = new GameObject("SearchDialog"), editor = new GameObject("NodeEditor");
@@ -449,5 +462,15 @@ public class LogicTests : IDisposable
 
 		visualizer.NodeRoot.SendEvent(KeyDownEvent.GetPooled('\0', KeyCode.Delete, EventModifiers.None));
 		Assert.Equal(new[] { "Debug", "Start" }, m_Tree.NodeList.Values.Select(node => node.NodeClassName).OrderBy(name => name));
+
+		// with the comment mode on (the page's toggle), a rectangle drawn on the workspace is a comment, saved with the logic
+		visualizer.ChangeCommentMode(true);
+		visualizer.NodeRoot.SendEvent(PointerDownEvent.GetPooled(PointerId.mousePointerId, 0, new Vector2(10, 10)));
+		visualizer.NodeRoot.SendEvent(PointerMoveEvent.GetPooled(PointerId.mousePointerId, 0, new Vector2(210, 110)));
+		visualizer.NodeRoot.SendEvent(PointerUpEvent.GetPooled(PointerId.mousePointerId, 0, new Vector2(210, 110)));
+		Vector2 size = Assert.Single(m_Tree.Comments).Size; // in the (zoomed) node space
+		Assert.True(size.x > size.y && size.y > 0);
+		SaveAndLoad();
+		Assert.Equal(size, Assert.Single(m_Tree.Comments).Size);
 	}
 }

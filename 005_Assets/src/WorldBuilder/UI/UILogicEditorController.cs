@@ -13,6 +13,8 @@ namespace WorldBuilder.UI
         [SerializeField] private LogicRunner m_LogicRunner;
         [SerializeField] private NodeTreeVisualizer m_NodeTreeVisualizer;
 
+        private const string COMMENT_MODE_TOGGLE_NAME = "CommentModeToggle";
+
         private bool m_IsOpen;
 
         public void BuildPage(bool open, VisualElement pageRoot)
@@ -25,6 +27,12 @@ namespace WorldBuilder.UI
             {
                 pageRoot.Clear(); // the editor is built anew each time the page opens
                 m_NodeTreeVisualizer.BuildPage(m_ReferenceProvider, m_LogicRunner.LocationNodeTree, m_LogicRunner.LocationNodeFile, pageRoot);
+
+                // While the comment mode is on, a rectangle drawn on the workspace becomes a comment; drawing one ends it.
+                Toggle commentMode = new Toggle("Comment mode") { name = COMMENT_MODE_TOGGLE_NAME };
+                commentMode.RegisterValueChangedCallback(evt => m_NodeTreeVisualizer.ChangeCommentMode(evt.newValue));
+                m_NodeTreeVisualizer.Commentator.OnCommentingFinished += () => commentMode.value = false;
+                pageRoot.Insert(0, commentMode);
             }
             else
             {
