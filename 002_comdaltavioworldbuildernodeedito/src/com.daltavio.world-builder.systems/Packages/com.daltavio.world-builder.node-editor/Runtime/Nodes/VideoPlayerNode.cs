@@ -148,7 +148,7 @@ public class VideoPlayerNode : NodeBase
         }
 
         m_WasPlayed = true;
-        if (m_VideoDropdown.index == 0)
+        if (m_VideoDropdown == null ? Guid.Parse(m_AssetGuidString) == Guid.Empty : m_VideoDropdown.index == 0)
         {
             data.ChangeVideoUrl(m_VideoPath);
             data.Play();
