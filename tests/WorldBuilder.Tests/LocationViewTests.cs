@@ -23,16 +23,18 @@ public class LocationViewTests : System.IDisposable
 	static int Count(string text, string part) => text.Split(part).Length - 1;
 
 	[Fact]
-	public void A_placed_light_shows_in_the_hierarchy_and_the_inspector_changes_it_and_it_is_there_after_reopening()
+	public void A_placed_light_shows_in_the_hierarchy_is_dragged_under_a_text_object_the_inspector_changes_it_and_it_is_there_after_reopening()
 	{
-		string output = m_Run.Play(CreateProject + "drag #PLACING_TOOLBAR_FIXED_SLOT:2 LocationViewWorkSpace\n" + ObjectList
-			+ "dump LocationObjectListPanel\nselect LocationObjectListPanel Light\ndump Inspector\nclick CoordinateSystem\ntype .text-field-inspector:1 1 2 3\nkey ctrl+s\n");
+		string output = m_Run.Play(CreateProject + "drag #PLACING_TOOLBAR_FIXED_SLOT:2 LocationViewWorkSpace\ndrag #PLACING_TOOLBAR_FIXED_SLOT:3 LocationViewWorkSpace\n"
+			+ ObjectList + "drag Light Text\ndump LocationObjectListPanel\nselect LocationObjectListPanel Light\ndump Inspector\nclick CoordinateSystem\ntype .text-field-inspector:1 1 2 3\nkey ctrl+s\n");
 
 		Assert.Contains("Label \"Light\" .object-hierarchy-entry-label", output);
 		Assert.Equal(4, Count(output, "Button .inspector-button")); // identifier, visibility, transform, light
 		string saved = File.ReadAllText(Path.Combine(Location, "Location.json"));
 		Assert.Contains("\"Name\": \"Light\"", saved);
 		Assert.Contains("LightData", saved);
+		JToken[] identifiers = JArray.Parse(saved).Select(entity => entity["DataComponents"][0]).ToArray(); // the light dragged onto the text
+		Assert.Equal((string)identifiers.Single(i => (string)i["Name"] == "Text")["Guid"], (string)identifiers.Single(i => (string)i["Name"] == "Light")["ParentGuid"]);
 
 		output = m_Run.Play(m_Run.Login + "click OpenProjectButton\nwait 2\n" + ObjectList
 			+ "dump LocationObjectListPanel\nselect LocationObjectListPanel Light\nclick CoordinateSystem\ndump InspectorWindow\n");
