@@ -150,4 +150,14 @@ public class CALRINORPlayerTests : IDisposable
 		Assert.Contains("Label #DescriptionLabel \"A moon base with a crater.\"", output);
 		Assert.True(File.Exists(Path.Combine(m_Run.Documents, "Projects", "Moon", "Locations", "Crater", "LocationData.json")));
 	}
+
+	[Fact]
+	public void The_theme_plugin_applies_its_theme_and_locks_the_theme_selection()
+	{
+		string output = m_Run.Play(m_Run.Login + "click CreateProjectButton\nwait 2\ntype ProjectNameTextField Moon\nclick CreateButton\nwait 2\nclick Settings\ndump SettingsPage\n");
+
+		Assert.Contains("Custom theme loaded: CALRINORTheme", output);
+		Assert.Contains("Button \"Tools\"", output);
+		Assert.DoesNotContain("Button \"Themes\"", output);
+	}
 }
