@@ -160,4 +160,31 @@ public class CALRINORPlayerTests : IDisposable
 		Assert.Contains("Button \"Tools\"", output);
 		Assert.DoesNotContain("Button \"Themes\"", output);
 	}
+
+	// The files a wizard run selected before come back from the project's Config.json (the player has no drag and drop).
+	[Fact]
+	public void The_AR_app_wizard_runs_at_project_open_and_creates_the_product_with_the_config_of_the_selected_files()
+	{
+		CALRINORBackend backend = CALRINORBackendForTests.Backend;
+		string talk = backend.AddProduct("Talk", "A talk", new[] { 10, 11 }, new[] { ("talk.pdf", Encoding.UTF8.GetBytes("%PDF-1.4"), (int)CALRINORFileContentTypes.ThirdPartyDocuments) });
+		backend.AddOrder(m_Run.Email, talk);
+		string project = Path.Combine(m_Run.Documents, "Projects", "AR");
+		Directory.CreateDirectory(Path.Combine(project, "Locations", "Main"));
+		File.WriteAllText(Path.Combine(project, "Locations", "Main", "LocationData.json"), "{\"LocationName\": \"Main\"}");
+		File.WriteAllText(Path.Combine(project, "builderProjectSettings.json"), "{\"WizardsToRunAtOpen\":[\"CALRINOR_DALNOREN_ArAppWizard\"]}");
+		string url = backend.Url + "micro_file/file/" + backend.FilesOf(talk).Single().Guid;
+		File.WriteAllText(Path.Combine(project, "Config.json"), $"{{\"PresentationsUrl\":\"{url}\"}}");
+
+		string output = m_Run.Play(m_Run.Login + $"click LoadButton\n{project}\nclick Ok\nclick OpenProjectButton\nwait 3\n"
+			+ "type \"Product Name: \" Moon AR\ntype \"Description Short: \" An AR talk\nclick \"Create/Update\"\nwait 2\nclick Ok\n"
+			+ "dump CALRINOR_DALNOREN_ArAppWizardWindow\nclick Close\nwait 2\ndump ProjectsHUBScreen\n");
+
+		string guid = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(project, "projectSettings.json")))["CALRINOR_PRODUCT_GUID"].ToString();
+		Assert.Equal(("Moon AR", "An AR talk"), (backend.FindProduct(guid).Name, backend.FindProduct(guid).ShortDescription));
+		CALRINORBackend.StoredFile config = backend.FilesOf(guid).Single();
+		Assert.Equal("Config.json", config.Name);
+		Assert.Contains(url, Encoding.UTF8.GetString(config.Bytes));
+		Assert.Contains("Label \"talk.pdf\"", output);
+		Assert.True(output.IndexOf("Button #LoadButton", output.IndexOf("Create/Update")) > 0);
+	}
 }
