@@ -187,4 +187,21 @@ public class CALRINORPlayerTests : IDisposable
 		Assert.Contains("Label \"talk.pdf\"", output);
 		Assert.True(output.IndexOf("Button #LoadButton", output.IndexOf("Create/Update")) > 0);
 	}
+
+	[Fact]
+	public void A_purchased_image_is_downloaded_into_the_project_and_listed_as_an_asset()
+	{
+		byte[] png = new Texture2D(2, 2).EncodeToPNG();
+		string guid = CALRINORBackendForTests.Backend.AddProduct("Poster", "A poster", new[] { 10 }, new[] { ("poster.png", png, (int)CALRINORFileContentTypes.Image) });
+		CALRINORBackendForTests.Backend.AddOrder(m_Run.Email, guid);
+
+		string output = m_Run.Play(m_Run.Login + "click CreateProjectButton\nwait 2\ntype ProjectNameTextField Moon\nclick CreateButton\nwait 2\n"
+			+ "click AssetManager\nwait 3\nclick \"Image\"\ndump AssetManagerParent\n");
+
+		string assets = Path.Combine(m_Run.Documents, "Projects", "Moon", "Assets");
+		string file = CALRINORBackendForTests.Backend.FilesOf(guid).Single().Guid + ".png";
+		Assert.Equal(png, File.ReadAllBytes(Path.Combine(assets, "Products", file)));
+		Assert.True(File.Exists(Path.Combine(assets, "CALRINOR", guid + ".wbm")));
+		Assert.Contains("Button #Poster \"Poster\"", output);
+	}
 }
