@@ -71,7 +71,7 @@ public class CALRINORBackend : IDisposable
 						backend.AddOrder(words[1], words[2]);
 					else if (words.Length >= 3 && words[0] == "product")
 						Console.WriteLine("product " + backend.AddProduct(words[1], words[1], words[2].Split(',').Select(int.Parse).ToArray(),
-							words.Skip(3).Select(path => (Path.GetFileName(path), File.ReadAllBytes(path), 0)).ToArray()));
+							words.Skip(3).Select(path => (Path.GetFileName(path), File.ReadAllBytes(path), ContentTypeOf(path))).ToArray()));
 					else if (words.Length > 0)
 						Console.WriteLine("commands: order <email> <product-guid> | product <name> <categories> <file>...");
 				}
@@ -79,6 +79,14 @@ public class CALRINORBackend : IDisposable
 			}
 			System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
 		}
+	}
+
+	/// <summary>The file content type the plugin reads (1 image, 2 video, 3 CAD, 4 document, 0 other), by the file's extension.</summary>
+	static int ContentTypeOf(string path)
+	{
+		string extension = Path.GetExtension(path).ToLowerInvariant();
+		return Array.FindIndex(new[] { ".png .jpg .jpeg .webp", ".mp4 .webm .mov", ".obj .fbx .glb .gltf", ".pdf .ppt .pptx" },
+			extensions => extension.Length > 0 && extensions.Split(' ').Contains(extension)) + 1;
 	}
 
 	public void Dispose() => m_Listener.Close();

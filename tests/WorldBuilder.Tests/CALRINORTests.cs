@@ -204,4 +204,19 @@ public class CALRINORPlayerTests : IDisposable
 		Assert.True(File.Exists(Path.Combine(assets, "CALRINOR", guid + ".wbm")));
 		Assert.Contains("Button #Poster \"Poster\"", output);
 	}
+
+	[Fact]
+	public void A_publishing_target_creates_its_product_and_its_edit_renames_it()
+	{
+		m_Run.Play(m_Run.Login + "click CreateProjectButton\nwait 2\ntype ProjectNameTextField Moon\nclick CreateButton\nwait 2\n"
+			+ "click WorldMenu\nclick \"Publishing Targets\"\nclick \"Add Publishing Target\"\nclick \"CALRINOR Publishing\"\n"
+			+ "type \"Name: \" Moon World\ntype \"Domain Description: \" A world on the moon\nclick Save\nwait 1\nclick Ok\nwait 1\nclick Ok\nwait 1\n"
+			+ "click Edit\ntype \"Name: Moon World\" Mars World\nclick Save\nclick Ok\n");
+
+		string targets = File.ReadAllText(Path.Combine(m_Run.Documents, "Projects", "Moon", "publishingTargets.json"));
+		string guid = Newtonsoft.Json.Linq.JArray.Parse(targets)[0]["ProductGuid"].ToString();
+		CALRINORBackend.Product product = CALRINORBackendForTests.Backend.FindProduct(guid);
+		Assert.Equal(("Mars World", "A world on the moon", "10,14"), (product.Name, product.ShortDescription, string.Join(",", product.Categories)));
+		Assert.Contains("\"Name\": \"Mars World\"", targets);
+	}
 }
