@@ -219,4 +219,25 @@ public class CALRINORPlayerTests : IDisposable
 		Assert.Equal(("Mars World", "A world on the moon", "10,14"), (product.Name, product.ShortDescription, string.Join(",", product.Categories)));
 		Assert.Contains("\"Name\": \"Mars World\"", targets);
 	}
+
+	// Published twice: the second upload replaces the product's files.
+	[Fact]
+	public void An_export_is_published_to_the_product_of_a_CALRINOR_target()
+	{
+		string output = m_Run.Play(m_Run.Login + "click CreateProjectButton\nwait 2\ntype ProjectNameTextField Moon\nclick CreateButton\nwait 2\n"
+			+ "click WorldMenu\nwait 1\nclick Export\nwait 1\nclick Main\nclick Export:3\ntype \"Export Name: \" First\nclick Export\nwait 1\nclick Yes\nwait 3\n"
+			+ "click \"Publishing Targets\"\nclick \"Add Publishing Target\"\nclick \"CALRINOR Publishing\"\ntype \"Name: \" Moon World\n"
+			+ "type \"Domain Description: \" A world on the moon\nclick Save\nwait 1\nclick Ok\nwait 1\nclick Ok\nwait 1\n"
+			+ "click Publishing\ntoggle \"[ ] \"\ntoggle \"[ ] \"\nclick Publish\nwait 2\ndump PopupContainer\nclick Ok\nwait 1\nclick Publish\nwait 2\n");
+
+		string targets = File.ReadAllText(Path.Combine(m_Run.Documents, "Projects", "Moon", "publishingTargets.json"));
+		string guid = Newtonsoft.Json.Linq.JArray.Parse(targets)[0]["ProductGuid"].ToString();
+		Assert.Contains("Updated product with the id", output);
+		CALRINORBackend backend = CALRINORBackendForTests.Backend;
+		Assert.Equal(new[] { 16 }, backend.FindProduct(guid).Categories);
+		Assert.Equal(new[] { "Main.vrml", "Main.zip" }, backend.FilesOf(guid).Select(f => f.Name).Order());
+		string vrml = Encoding.UTF8.GetString(backend.FilesOf(guid).Single(f => f.Name == "Main.vrml").Bytes);
+		Assert.Contains($"<Domain>{backend.Url}product/{guid}/</Domain>", vrml);
+		Assert.Contains("<Description>A world on the moon</Description>", vrml);
+	}
 }

@@ -225,7 +225,9 @@ namespace EllaRa.Publishing
             CALRINORProductDetailProcess productDetailProcess = new CALRINORProductDetailProcess(productGuid);
             yield return productDetailProcess;
 
-            Process updateProductProcess = CreateUpdateProductProcess(m_Export.ExportPath, productGuid, productDetailProcess.ProductDetail.id, m_Target, productDetailProcess.ProductDetail.files);
+            string tmpFolderPath = Path.Combine(Application.temporaryCachePath, Guid.NewGuid().ToString());
+            Publish(tmpFolderPath, m_Export, m_Target);
+            Process updateProductProcess = CreateUpdateProductProcess(tmpFolderPath, productGuid, productDetailProcess.ProductDetail.id, m_Target, productDetailProcess.ProductDetail.files);
             yield return updateProductProcess;
         }
 
