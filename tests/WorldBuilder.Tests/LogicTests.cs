@@ -463,6 +463,18 @@ public class LogicTests : IDisposable
 		visualizer.NodeRoot.SendEvent(KeyDownEvent.GetPooled('\0', KeyCode.Delete, EventModifiers.None));
 		Assert.Equal(new[] { "Debug", "Start" }, m_Tree.NodeList.Values.Select(node => node.NodeClassName).OrderBy(name => name));
 
+		// a selected node dragged by its title (NodeDragger) moves by the drag's delta
+		debug.Select(true);
+		VisualElement title = debug.NodeBox.Q(null, NodeBase.CLASS_TITLE);
+		Vector2 from = debug.NodeBox.layout.position, grab = title.worldBound.position + new Vector2(5, 5), to = grab + new Vector2(40, 25);
+		title.SendEvent(PointerDownEvent.GetPooled(PointerId.mousePointerId, 0, grab));
+		title.SendEvent(PointerMoveEvent.GetPooled(PointerId.mousePointerId, 0, to));
+		title.SendEvent(PointerUpEvent.GetPooled(PointerId.mousePointerId, 0, to));
+		Assert.Equal(from + new Vector2(40, 25), debug.NodeBox.layout.position);
+		m_Runner.SaveNodeTrees(); // the saved logic holds the moved position
+		var saved = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(m_Folder, "Logic.wbl")))["NodePosition"][debug.NodeInstanceGuid.ToString()];
+		Assert.Equal(from + new Vector2(40, 25), new Vector2((float)saved["x"], (float)saved["y"]));
+
 		// with the comment mode on (the page's toggle), a rectangle drawn on the workspace is a comment, saved with the logic
 		visualizer.ChangeCommentMode(true);
 		visualizer.NodeRoot.SendEvent(PointerDownEvent.GetPooled(PointerId.mousePointerId, 0, new Vector2(10, 10)));
