@@ -160,7 +160,7 @@ namespace UnityEngine.UIElements
 			string name = spec;
 			int number = 1;
 			int colon = spec.LastIndexOf(':');
-			if (colon > 0 && int.TryParse(spec.Substring(colon + 1), NumberStyles.Integer, CultureInfo.InvariantCulture, out int n))
+			if (colon > 0 && int.TryParse(spec.Substring(colon + 1), NumberStyles.None, CultureInfo.InvariantCulture, out int n))
 			{
 				name = spec.Substring(0, colon);
 				number = n;

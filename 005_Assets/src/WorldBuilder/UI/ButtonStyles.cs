@@ -51,7 +51,9 @@ namespace WorldBuilder.UI
         Unique = 1L << 31,
         FitContent = 1L << 32, INSPECTOR_DROPDOWN = FitContent, WorldBuilderDropDownButtonStyle = FitContent,
         SquareSizeAndFitContent = Icon | FitContent,
-        Transparent = 1L << 33, TransparentBackground = Transparent, kTransparent = Transparent, BackgroundColorTransparentGray = Transparent,
+        Transparent = 1L << 33, kTransparent = Transparent, BackgroundColorTransparentGray = Transparent,
+        /// <summary> An icon on a transparent background (the publishing page's row buttons pass their icon with it). </summary>
+        TransparentBackground = Icon | Transparent,
         Round = 1L << 34, RoundButton = Round,
         Inspector = 1L << 35, inspector = Inspector,
 

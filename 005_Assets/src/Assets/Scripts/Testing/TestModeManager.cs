@@ -105,10 +105,10 @@ namespace WorldBuilder.Core
 			Project project = ProjectManager.CurrentProject;
 			Location location = LocationManager.CurrentLocation;
 			string hopperPath = m_ReferenceProvider.BuilderSettings.ReadString(SETTINGS_HOPPER_PATH_KEY, "");
-			string hopperArguments = $"-vrml \"http://localhost:8000/download/{location.Name}.vrml";
-			string configPath = "HttpServer\\config.json";
+			string hopperArguments = $"-vrml \"http://localhost:8000/download/{location.Name}.vrml\"";
+			string configPath = "HttpServer/config.json";
 			string serverContentPath = project.TestPath.Replace('\\', '/');
-			string httpServerPath = "HttpServer\\HttpServer.exe";
+			string httpServerPath = "HttpServer/HttpServer.exe";
 			ContainerProcess testModeProcess = new ContainerProcess("PlayProcess");
 
 

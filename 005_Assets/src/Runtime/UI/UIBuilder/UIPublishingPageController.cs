@@ -12,7 +12,7 @@ namespace WorldBuilder.UI
 {
     public class UIPublishingPageController : MonoBehaviour
     {
-        private const string DATE_FORMAT_PATTERN = "yyyy-MM-dd hh-mm-ss";
+        private const string DATE_FORMAT_PATTERN = "yyyy-MM-dd HH-mm-ss";
 
         [SerializeField]
         private UIElementFactory m_ElementFactory;

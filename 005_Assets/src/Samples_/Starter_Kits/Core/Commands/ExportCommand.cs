@@ -34,7 +34,7 @@ namespace WorldBuilder.Core.Commands
 				}
 				else
 				{
-					Directory.Delete(newExport.ExportPath);
+					Directory.Delete(newExport.ExportPath, true);
 				}
 			};
 
