@@ -235,7 +235,7 @@ public class CALRINORPlayerTests : IDisposable
 		Assert.Contains("Updated product with the id", output);
 		CALRINORBackend backend = CALRINORBackendForTests.Backend;
 		Assert.Equal(new[] { 16 }, backend.FindProduct(guid).Categories);
-		Assert.Equal(new[] { "Main.vrml", "Main.zip" }, backend.FilesOf(guid).Select(f => f.Name).Order());
+		Assert.Equal(new[] { "Main.vrml", "Main.zip", "world-builder-loader" }, backend.FilesOf(guid).Select(f => f.Name).Order());
 		string vrml = Encoding.UTF8.GetString(backend.FilesOf(guid).Single(f => f.Name == "Main.vrml").Bytes);
 		Assert.Contains($"<Domain>{backend.Url}product/{guid}/</Domain>", vrml);
 		Assert.Contains("<Description>A world on the moon</Description>", vrml);
