@@ -12,7 +12,8 @@ public class ExportTests : System.IDisposable
 
 	string Project => Path.Combine(m_Run.Documents, "Projects", "Moon");
 	string CreateProject => m_Run.Login + "click CreateProjectButton\nwait 2\ntype ProjectNameTextField Moon\n"
-		+ $"type ProjectPathTextField {Path.GetDirectoryName(Project)}\nclick CreateButton\nwait 2\nclick WorldMenu\nwait 1\n";
+		+ $"type ProjectPathTextField {Path.GetDirectoryName(Project)}\nclick CreateButton\nwait 2\n"
+		+ "drag #PLACING_TOOLBAR_FIXED_SLOT:2 LocationViewWorkSpace\nclick WorldMenu\nwait 1\n"; // a light placed
 
 	public void Dispose() => m_Run.Dispose();
 
@@ -47,7 +48,10 @@ public class ExportTests : System.IDisposable
 		Assert.Contains("<Param name=\"multiuser_port\">9000</Param>", vrml);
 		Assert.Contains("\"MultiuserPort\": \"9000\"", File.ReadAllText(Path.Combine(Project, "projectSettings.json")));
 		using (ZipArchive location = ZipFile.OpenRead(Path.Combine(published, "Main.zip")))
+		{
 			Assert.Superset(new[] { "AssetArchive.zip", "LocationData.json", "Location.json" }.ToHashSet(), location.Entries.Select(e => e.FullName).ToHashSet());
+			Assert.Contains("LightData", new StreamReader(location.GetEntry("Location.json").Open()).ReadToEnd());
+		}
 		Assert.Empty(Directory.GetDirectories(Path.Combine(Project, "Exports")));
 	}
 
