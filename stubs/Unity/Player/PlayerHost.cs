@@ -98,11 +98,29 @@ namespace UnityEngine.Player
 		{
 			PlayerLoop.RunFrames(SettleFrames);
 			double until = Time.timeAsDouble + BusyCapSeconds;
-			while (!PlayerLoop.IsQuitting && Busy() && Time.timeAsDouble < until)
+			while (!PlayerLoop.IsQuitting && Busy() && (Time.timeAsDouble < until || YoungChildProcessRunning()))
 			{
 				PlayerLoop.RunFrame();
 				if (!Busy()) PlayerLoop.RunFrames(SettleFrames);
 			}
+		}
+
+		/// <summary>Whether a program the player started (e.g. the PowerPoint converter) runs and started less than a minute ago:
+		/// its work takes wall time, which the frames' virtual time outruns on a loaded machine.</summary>
+		static bool YoungChildProcessRunning()
+		{
+			foreach (string dir in Directory.GetDirectories("/proc"))
+			{
+				try
+				{
+					string stat = File.ReadAllText(Path.Combine(dir, "stat"));
+					if (int.Parse(stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1]) == Environment.ProcessId &&
+						DateTime.Now - System.Diagnostics.Process.GetProcessById(int.Parse(Path.GetFileName(dir))).StartTime < TimeSpan.FromMinutes(1))
+						return true;
+				}
+				catch (Exception e) when (e is IOException || e is FormatException || e is ArgumentException || e is UnauthorizedAccessException || e is InvalidOperationException) { }
+			}
+			return false;
 		}
 
 		static string Execute(string line)
