@@ -205,6 +205,42 @@ public class CALRINORPlayerTests : IDisposable
 		Assert.Contains("Button #Poster \"Poster\"", output);
 	}
 
+	// Account one buys a poster and a template, account two a map and another template; two logs in after one logs out.
+	[Fact]
+	public void Each_opened_project_gets_the_purchases_and_each_login_the_templates_of_the_account_logged_in()
+	{
+		CALRINORBackend backend = CALRINORBackendForTests.Backend;
+		using PlayerRun two = new PlayerRun();
+		byte[] png = new Texture2D(2, 2).EncodeToPNG();
+		string Product(string email, string name, int category, string file, byte[] bytes, int contentType)
+		{
+			string guid = backend.AddProduct(name, name, new[] { category }, new[] { (file, bytes, contentType) });
+			backend.AddOrder(email, guid);
+			return guid;
+		}
+		var zip = new MemoryStream();
+		using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+			using (var writer = new StreamWriter(archive.CreateEntry("Project/Locations/Main/LocationData.json").Open()))
+				writer.Write("{\"LocationName\": \"Main\"}");
+		string poster = Product(m_Run.Email, "Poster", 10, "poster.png", png, (int)CALRINORFileContentTypes.Image);
+		string map = Product(two.Email, "Map", 10, "map.png", png, (int)CALRINORFileContentTypes.Image);
+		string moon = Product(m_Run.Email, "Moon", 15, "Moon.zip", zip.ToArray(), 0);
+		string mars = Product(two.Email, "Mars", 15, "Mars.zip", zip.ToArray(), 0);
+
+		string create = "click CreateProjectButton\nwait 2\ndump TemplateSelectionScrollView\ntype ProjectNameTextField {0}\nclick CreateButton\nwait 2\n";
+		string exit = "click ExitProjectButton\nclick Yes\nwait 1\n";
+		string output = m_Run.Play(m_Run.Login + string.Format(create, "A") + "click AssetManager\nwait 3\ndump AssetManagerParent\n" + exit
+			+ string.Format(create, "B") + exit + "click ProfileButton\nclick Logout\nwait 2\n" + two.Login + string.Format(create, "C"));
+
+		string Purchase(string project, string guid) => Path.Combine(m_Run.Documents, "Projects", project, "Assets", "CALRINOR", guid + ".wbm");
+		Assert.Single(System.Text.RegularExpressions.Regex.Matches(output, "Button #Poster "));
+		Assert.True(File.Exists(Purchase("B", poster)) && File.Exists(Purchase("C", map)) && !File.Exists(Purchase("C", poster)));
+		string[] logins = output.Split("clicked Button Logout");
+		Assert.Contains(moon, logins[0]);
+		Assert.Contains(mars, logins[1]);
+		Assert.DoesNotContain(moon, logins[1]);
+	}
+
 	[Fact]
 	public void A_publishing_target_creates_its_product_and_its_edit_renames_it()
 	{

@@ -100,13 +100,13 @@ namespace EllaRa.AssetManagment
 
                 // Since we basically hold so many resources in one WBM file,
                 // we should check if we have already downloaded and created the WBM file from the Backend.
-                // If yes, we simply load
+                // If yes, we simply load (unless the project's load listed it already)
                 if (File.Exists(assetMetaPath) && File.Exists(assetPath))
                 {
                     // local
                     Debug.Log($"<color=green>Already downloaded: {item.name} </color>");
                     var localMetaData = AssetMetaFileHandler.Load(assetMetaPath);
-                    if (localMetaData != null)
+                    if (localMetaData != null && !m_Assets.Exists(asset => asset.MetaData.Id == localMetaData.Id))
                     {
                         Asset asset = new Asset(this, localMetaData,
                             assetPath, null, null, null,
