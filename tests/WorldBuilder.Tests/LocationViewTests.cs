@@ -54,6 +54,31 @@ public class LocationViewTests : System.IDisposable
 		Assert.All(dumps, d => Assert.Equal(1, Count(d, "Label \"Light\" ")));
 	}
 
+	// Job L10: an imported image dragged from the asset browser onto a slot, White (built in) chosen in a slot's selection
+	// panel; the image dropped onto the workspace, a text onto its screen, White onto the screen (applied); the slots come back.
+	[Fact]
+	public void Slots_take_an_imported_image_and_White_which_are_placed_and_applied_and_the_slots_work_after_reopening()
+	{
+		const string White = "6f1c1a52-3b1e-4a8e-9f4a-2d0b5e7c9a01";
+		string image = Path.Combine(m_Run.Home, "moon.png");
+		File.WriteAllBytes(image, AssetTests.Encode(8, 8, SKEncodedImageFormat.Png));
+		m_Run.Play(CreateProject + $"click AssetManager\nclick Import\nclick \"Image:2\"\nclick ...:4\n{image}\nclick Import\nwait 1\ntype AssetSearchField moon\nkey enter\n"
+			+ "drag moon #PLACING_TOOLBAR_EMPTY_SLOT\nclick LocationView\nclick #PLACING_TOOLBAR_EMPTY_SLOT middle\ntype .search-field-text-field Whi\nkey enter\nclick White\n"
+			+ "drag #PLACING_TOOLBAR_ASSIGNED_SLOT:1 LocationViewWorkSpace\ndrag #PLACING_TOOLBAR_FIXED_SLOT:3 LocationViewWorkSpace\ndrag #PLACING_TOOLBAR_ASSIGNED_SLOT:2 LocationViewWorkSpace\nkey ctrl+s\n");
+
+		string moon = Path.GetFileNameWithoutExtension(Directory.GetFiles(Path.Combine(m_Run.Documents, "Projects", "Moon Base", "Assets", "Local"), "*.wbm").Single());
+		string settings = Path.Combine(m_Run.Documents, "Projects", "Moon Base", "builderProjectSettings.json");
+		Assert.Equal(new[] { moon, White }, JObject.Parse(File.ReadAllText(settings))["DynamicSlotsAssignedAssets"].Take(2).Select(id => (string)id));
+		JToken[] components = JArray.Parse(File.ReadAllText(Path.Combine(Location, "Location.json"))).SelectMany(entity => entity["DataComponents"]).ToArray();
+		Assert.Equal(White, (string)components.Single(c => c["ImageAssetGuid"] != null)["ImageAssetGuid"]);
+		Assert.Single(components, c => ((string)c["$type"]).StartsWith("WorldBuilder.Core.Components.TextObjectData"));
+
+		// reopened, the first dynamic slot (every slot now says assigned) holds the image again: dropped onto the screen, it is applied
+		m_Run.Play(m_Run.Login + "click OpenProjectButton\nwait 2\ndrag #PLACING_TOOLBAR_ASSIGNED_SLOT:5 LocationViewWorkSpace\nkey ctrl+s\n");
+		Assert.Equal(new[] { moon, White }, JObject.Parse(File.ReadAllText(settings))["DynamicSlotsAssignedAssets"].Take(2).Select(id => (string)id));
+		Assert.Contains($"\"ImageAssetGuid\": \"{moon}\"", File.ReadAllText(Path.Combine(Location, "Location.json")));
+	}
+
 	[Fact]
 	public void Signals_are_created_renamed_and_deleted_a_component_sends_one_and_the_skybox_is_set_and_kept_after_reopening()
 	{

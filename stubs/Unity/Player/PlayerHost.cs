@@ -139,7 +139,7 @@ namespace UnityEngine.Player
 			}
 			switch (command)
 			{
-				case "click": return arg1 == null ? Usage("click <element>") : PlayerUICommands.Click(arg1);
+				case "click": return arg1 == null ? Usage("click <element> [right|middle]") : PlayerUICommands.Click(arg1, rest);
 				case "type": return arg1 == null ? Usage("type <element> <text>") : PlayerUICommands.Type(arg1, rest ?? "");
 				case "drag": return arg1 == null || rest == null ? Usage("drag <element> <element>") : PlayerUICommands.Drag(arg1, rest);
 				case "toggle": return arg1 == null ? Usage("toggle <element>") : PlayerUICommands.Toggle(arg1);

@@ -89,7 +89,7 @@ namespace UnityEngine.UIElements
 	public abstract class PointerManipulator : MouseManipulator { }
 
 	/// <summary>Calls clicked when the target is pressed and released with the left button (the release is taken
-	/// as inside the target: there is no layout to test it against).</summary>
+	/// as inside the target unless the player moved the pointer onto another element: there is no layout to test it against).</summary>
 	public class Clickable : PointerManipulator
 	{
 		bool m_Active;
@@ -138,7 +138,7 @@ namespace UnityEngine.UIElements
 				return;
 			m_Active = false;
 			target.ReleasePointer(evt.pointerId);
-			if (target.enabledInHierarchy)
+			if (target.enabledInHierarchy && !PlayerUICommands.PointerMovedOff(target, evt.position))
 				Invoke(evt);
 			evt.StopPropagation();
 		}

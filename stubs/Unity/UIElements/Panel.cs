@@ -33,6 +33,9 @@ namespace UnityEngine.UIElements
 
 		public VisualElement Pick(Vector2 point)
 		{
+			VisualElement pointed = PlayerUICommands.PointedElement(point);
+			if (pointed?.panel == this)
+				return pointed;
 			List<VisualElement> picked = new List<VisualElement>();
 			return PickAll(point, picked);
 		}

@@ -12,6 +12,7 @@ namespace UnityEngine.UIElements
 	public static class PlayerUICommands
 	{
 		static readonly List<VisualElement> s_Hovered = new List<VisualElement>();
+		static Vector2 s_PointerPosition;
 
 		/// <summary>The panels' work of one frame: called by the player once a frame.</summary>
 		public static void Update()
@@ -20,16 +21,32 @@ namespace UnityEngine.UIElements
 			Panel.UpdateGeometry();
 		}
 
-		/// <summary>Presses and releases the left button on the element (pointer, mouse and click events).</summary>
-		public static string Click(string element)
+		/// <summary>Presses and releases a button (left, or "right" or "middle") on the element (pointer, mouse and click events).</summary>
+		public static string Click(string element, string button = null)
 		{
+			MouseButton mouseButton = MouseButton.LeftMouse;
+			if (button != null && !Enum.TryParse(button + "Mouse", true, out mouseButton))
+				return "usage: click <element> [right|middle]";
 			VisualElement target = Find(element, out string error);
 			if (target == null)
 				return error;
 			if (!target.enabledInHierarchy)
 				return Describe(target) + " is disabled";
-			Press(target);
-			return "clicked " + Describe(target);
+			Press(target, (int)mouseButton);
+			return "clicked " + Describe(target) + (button == null ? "" : " (" + button + ")");
+		}
+
+		/// <summary>The element the player moved the pointer onto, if the point is the pointer's position: the
+		/// element under it (there is no layout to pick by).</summary>
+		internal static VisualElement PointedElement(Vector2 point)
+		{
+			return point == s_PointerPosition ? s_Hovered.LastOrDefault(e => e.pickingMode == PickingMode.Position) : null;
+		}
+
+		/// <summary>Whether the player moved the pointer, now at the point, off the element onto another one.</summary>
+		internal static bool PointerMovedOff(VisualElement element, Vector2 point)
+		{
+			return point == s_PointerPosition && s_Hovered.Count > 0 && !s_Hovered.Contains(element);
 		}
 
 		/// <summary>Clicks into a field and types the text as its new value (key events, then the value's change event).</summary>
@@ -213,16 +230,16 @@ namespace UnityEngine.UIElements
 			target.SendEvent(KeyUpEvent.GetPooled(character, keyCode, modifiers));
 		}
 
-		/// <summary>Moves the mouse onto the element and presses and releases its left button there.</summary>
-		static void Press(VisualElement target)
+		/// <summary>Moves the mouse onto the element and presses and releases a button (the left one unless given) there.</summary>
+		static void Press(VisualElement target, int button = 0)
 		{
 			Vector2 position = target.worldBound.center;
 			Hover(target, position);
 
-			PointerDownEvent down = PointerDownEvent.GetPooled(PointerId.mousePointerId, 0, position);
+			PointerDownEvent down = PointerDownEvent.GetPooled(PointerId.mousePointerId, button, position);
 			target.SendEvent(down);
 			if (!down.isDefaultPrevented)
-				target.SendEvent(MouseDownEvent.GetPooled(PointerId.mousePointerId, 0, position));
+				target.SendEvent(MouseDownEvent.GetPooled(PointerId.mousePointerId, button, position));
 			VisualElement focusTarget = target;
 			while (focusTarget != null && !focusTarget.canGrabFocus)
 				focusTarget = focusTarget.parent;
@@ -231,11 +248,12 @@ namespace UnityEngine.UIElements
 			else
 				(target.focusController?.focusedElement)?.Blur();
 
-			PointerUpEvent up = PointerUpEvent.GetPooled(PointerId.mousePointerId, 0, position);
+			PointerUpEvent up = PointerUpEvent.GetPooled(PointerId.mousePointerId, button, position);
 			target.SendEvent(up);
 			if (!up.isDefaultPrevented)
-				target.SendEvent(MouseUpEvent.GetPooled(PointerId.mousePointerId, 0, position));
-			target.SendEvent(ClickEvent.GetPooled(PointerId.mousePointerId, 0, position));
+				target.SendEvent(MouseUpEvent.GetPooled(PointerId.mousePointerId, button, position));
+			if (button == 0)
+				target.SendEvent(ClickEvent.GetPooled(PointerId.mousePointerId, 0, position));
 		}
 
 		/// <summary>Sends leave events to the elements the mouse leaves and enter events to those it enters.</summary>
@@ -250,6 +268,7 @@ namespace UnityEngine.UIElements
 				element.SendEvent(PointerEnterEvent.GetPooled(PointerId.mousePointerId, 0, position));
 			s_Hovered.Clear();
 			s_Hovered.AddRange(entered);
+			s_PointerPosition = position;
 		}
 
 		#endregion

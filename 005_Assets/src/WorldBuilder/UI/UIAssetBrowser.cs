@@ -8,13 +8,13 @@ namespace WorldBuilder.UI
 {
     /// <summary>The asset manager's browser: the assets of the database, found by type (tabs; none selected means all types)
     /// and a search term; an entry opens the asset's inspector, its Edit and Delete buttons hand the asset to its provider,
-    /// and an asset pressed on is grabbed (to be dropped onto a
-    /// placing slot) until the pointer is released.</summary>
+    /// and an asset pressed on is grabbed until the pointer is released: released over a placing slot, it is assigned to it.</summary>
     public class UIAssetBrowser : MonoBehaviour
     {
         [SerializeField] private ReferenceProvider m_ReferenceProvider;
         [SerializeField] private UIAssetInspector m_AssetInspector;
         [SerializeField] private UIAssetDataProvider m_AssetDataProvider;
+        [SerializeField] private UIPlacingToolbarController m_PlacingToolbarController;
         [SerializeField] private AssetTypes[] m_AssetTypes = new AssetTypes[0];
 
         private IUIMultiSelection m_AssetTypeSelection;
@@ -39,7 +39,13 @@ namespace WorldBuilder.UI
             m_SearchField.TextField.name = "AssetSearchField";
             m_SearchField.OnSearch += ShowAssets;
             m_ResultScrollView = factory.CreateScrollView(parent);
-            parent.RegisterCallback<PointerUpEvent>(_ => m_GrabbedAsset = null, TrickleDown.TrickleDown);
+            parent.RegisterCallback<PointerUpEvent>(evt =>
+            {
+                VisualElement picked = parent.panel.Pick(evt.position);
+                if (picked?.parent != null)
+                    m_PlacingToolbarController.TryDropAssetToPlacingSlot(picked.parent, m_GrabbedAsset);
+                m_GrabbedAsset = null;
+            }, TrickleDown.TrickleDown);
             ShowAssets(null);
         }
 

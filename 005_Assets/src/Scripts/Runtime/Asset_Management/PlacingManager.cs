@@ -268,6 +268,7 @@ namespace WorldBuilder.AssetManagment
                 yield break;
 
             yield return new WaitUntil(() => AssetDatabase.Instance.IsDirty());
+            yield return null; // the asset providers add the project's (local) assets on the same project loaded event, after this
 
             // Fixed Slots
             for (int i = 0; i < m_FixedSlots.Length; i++)
