@@ -83,6 +83,28 @@ public class AssetManagerTests : System.IDisposable
 		Assert.Equal(metas.Count, Directory.GetFiles(local, "*.wbb").Length + 2);
 	}
 
+	[Fact]
+	public void A_new_material_does_not_take_the_texture_of_the_one_made_before_it_and_an_edited_one_keeps_its_texture()
+	{
+		string project = Path.Combine(m_Run.Documents, "Projects", "Moon Base"), picture = Path.Combine(m_Run.Home, "pic.png");
+		Directory.CreateDirectory(project);
+		File.WriteAllBytes(picture, AssetTests.Encode(4, 4, SKEncodedImageFormat.Png));
+
+		m_Run.Play(m_Run.Login + $"click LoadButton\n{project}\nclick Ok\nwait 1\nclick OpenProjectButton\nwait 2\nclick AssetManager\n" +
+			$"click Import\nclick \"Image:2\"\nclick ...:4\n{picture}\ntype Name Picture\nclick Import\nwait 1\n" +
+			"click MaterialCreatorButton\nselect .dropdown-field-fancy Picture\nclick Add\nwait 1\n" +
+			"click \"Edit Unnamed Material\"\nwait 1\nclick \"Save Changes\"\nwait 1\nclick MaterialCreatorButton\nclick Add\nwait 1\n");
+
+		var metas = Directory.GetFiles(Path.Combine(project, "Assets", "Local"), "*.wbm").Select(file => JObject.Parse(File.ReadAllText(file))).ToList();
+		string Texture(JObject meta)
+		{
+			using ZipArchive archive = ZipFile.OpenRead(Path.Combine(project, "Assets", "Local", meta["Id"] + ".wbb"));
+			return (string)JObject.Parse(new StreamReader(archive.Entries.Single().Open()).ReadToEnd())["TextureAssetGuid"];
+		}
+		string pictureId = (string)metas.Single(meta => (string)meta["Name"] == "Picture")["Id"];
+		Assert.Equal(new[] { null, pictureId }, metas.Where(meta => (string)meta["Name"] == "Unnamed Material").Select(Texture).OrderBy(id => id));
+	}
+
 	/// <summary>A PowerPoint file whose slides hold the texts.</summary>
 	static void WritePresentation(string path, params string[] texts)
 	{

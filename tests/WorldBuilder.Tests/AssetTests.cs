@@ -191,6 +191,19 @@ public class AssetTests : IDisposable
 	}
 
 	[Fact]
+	public void A_model_chosen_alone_is_packed_with_the_material_library_and_texture_it_names()
+	{
+		Write("wood.png", Encode(2, 2, SKEncodedImageFormat.Png));
+		Write("crate.mtl", Encoding.ASCII.GetBytes("newmtl wood\nKd 1 0 0\nmap_Kd wood.png\n"));
+		string obj = Write("crate.obj", Encoding.ASCII.GetBytes("mtllib crate.mtl\nusemtl wood\nv 0 0 0\nv 1 0 0\nv 0 1 0\nf 1 2 3\n"));
+
+		Material material = ((GameObject)ImportAndLoad(AssetTypes.Model, obj)).GetComponentInChildren<MeshRenderer>(true).materials[0];
+
+		Assert.Equal(Color.red, material.GetColor("_BaseColor"));
+		Assert.Equal("wood", material.GetTexture("_BaseMap")?.name);
+	}
+
+	[Fact]
 	public void An_asset_written_with_its_meta_file_is_found_in_the_asset_database_by_type_and_search_term()
 	{
 		var thumbnail = new Texture2D(8, 4);

@@ -13,8 +13,8 @@ using WorldBuilder.Signals;
 using Xunit;
 
 // Jobs S2-S5 and L1-L3, as a user runs them with the player: the create-project screen goes back to the projects screen;
-// a project is created from the built-in template (an empty name refused first), opens with the loading screen, the side
-// bar and its location, and exiting it shows it on the projects screen; in an opened project the
+// a project is created from the built-in template (an empty name refused first; a broken template passed over), opens
+// with the loading screen, the side bar and its location, and exiting it shows it on the projects screen; in an opened project the
 // location manager creates, renames, switches and deletes locations, the save shortcut writes the location's files, and
 // the project opened again shows what was saved.
 public class ProjectTests : System.IDisposable
@@ -45,6 +45,22 @@ public class ProjectTests : System.IDisposable
 		Assert.True(File.Exists(Path.Combine(project, "Locations", "Main", "LocationData.json")));
 		Assert.Equal("An empty project with one location to start from.", File.ReadAllText(Path.Combine(project, "description.txt")));
 		Assert.Contains($"\"name\":\"Moon Base\",\"path\":\"{project}\"", File.ReadAllText(Path.Combine(m_Run.PersistentDataPath, "projects.json")));
+	}
+
+	[Fact]
+	public void A_template_folder_without_description_is_passed_over_and_the_good_templates_are_offered()
+	{
+		// a purchased template without its project zip: its folder gets no description
+		string guid = CALRINORBackendForTests.Backend.AddProduct("Broken", "No project in it.", new[] { 15 }, new (string, byte[], int)[0]);
+		CALRINORBackendForTests.Backend.AddOrder(m_Run.Email, guid);
+
+		string output = Play(Login + "click CreateProjectButton\nwait 2\ndump TemplateSelectionScrollView\n"
+			+ $"type ProjectNameTextField Moon Base\ntype ProjectPathTextField {Projects}\nclick CreateButton\nwait 2\n");
+
+		Assert.Contains("Label #TitleLabel \"Empty\"", output);
+		Assert.DoesNotContain($"#TitleLabel \"{guid}\"", output);
+		Assert.DoesNotContain("[Exception]", output);
+		Assert.True(File.Exists(Path.Combine(Projects, "Moon Base", "Locations", "Main", "LocationData.json")));
 	}
 
 	[Fact]

@@ -93,16 +93,14 @@ namespace WorldBuilder.Core
 				};
 			}
 
+			// a template that failed to load is passed over (see above): the others are offered
 			loadProcess.onFinished += (status) =>
 			{
-				if (status == Process.ProcessStatus.Passed)
-				{
-					SortTemplates();
+				SortTemplates();
 
-					m_Initialized = true;
-					OnTemplatesLoaded?.Invoke(Templates);
-					m_IsSearchingForTemplates = false;
-				}
+				m_Initialized = true;
+				OnTemplatesLoaded?.Invoke(Templates);
+				m_IsSearchingForTemplates = false;
 			};
 
 			loadProcess.Start();

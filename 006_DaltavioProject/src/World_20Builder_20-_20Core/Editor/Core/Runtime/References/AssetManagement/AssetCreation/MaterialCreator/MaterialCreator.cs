@@ -77,6 +77,7 @@ namespace CyvaZo.AssetCreation
             m_Preview = new MaterialCreatorPreview();
             m_Preview.Setup(PREVIEW_WIDTH, PREVIEW_HEIGHT);
             m_CurrentMaterial = NewMaterial();
+            m_CurrentTextureGuid = Guid.Empty;
             var popup = popupSystem.ShowEmptyPopup("Create Material", CreatePopupButtons(asset));
             popup.name = "MaterialCreator";
             popup.style.alignItems = Align.Stretch;
@@ -155,7 +156,10 @@ namespace CyvaZo.AssetCreation
                 {
                     string textureAssetGuidString = getWBMaterialProcess.WBMaterial.TextureAssetGuidAsString;
                     if (!string.IsNullOrEmpty(textureAssetGuidString))
-                        m_TextureSelection.SetValueWithoutNotify(Guid.Parse(textureAssetGuidString));
+                    {
+                        m_CurrentTextureGuid = Guid.Parse(textureAssetGuidString);
+                        m_TextureSelection.SetValueWithoutNotify(m_CurrentTextureGuid);
+                    }
                 }
                 else
                 {
