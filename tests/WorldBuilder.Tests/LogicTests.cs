@@ -29,23 +29,28 @@ public class LogicTests : IDisposable
 	readonly IHopperReference m_Hopper;
 	readonly LogicRunner m_Runner;
 	NodeTree m_Tree;
+	NodeTreeVisualizer m_Visualizer; // where added nodes are drawn, in the player's Logic page
+	readonly string m_PlayerFolder;
 
 	public LogicTests()
 	{
 		string folder = AppContext.BaseDirectory;
 		while (!Directory.Exists(Path.Combine(folder, "build", "player", "WorldBuilder_Data")))
 			folder = Path.GetDirectoryName(folder);
-		PlayerLoop.Reset(Path.Combine(folder, "build", "player")); // the views are read from the player's Resources
+		PlayerLoop.Reset(m_PlayerFolder = Path.Combine(folder, "build", "player")); // the views are read from the player's Resources
 		var colors = new GameObject("UIStyleColorProvider");
 		UIDocument document = colors.AddComponent<UIDocument>();
 		SetField(colors.AddComponent<UIStyleColorProvider>(), "m_Document", document);
 		new GameObject("SignalsManager").AddComponent<SignalsManager>();
 		new GameObject("ObjectManager").AddComponent<ObjectManager>();
 		_ = ProcessManager.Instance;
-		IRig rig = Answering<IRig>(new Dictionary<string, object> { ["GetHeadPosition"] = new Vector3(1, 2, 3) });
-		m_Provided["get_HopperReference"] = m_Hopper = Answering<IHopperReference>(new Dictionary<string, object> { ["get_Rig"] = rig });
 		m_Provided["get_LoadedLocation"] = Answering<ILocation>(new Dictionary<string, object> { ["get_LogicPath"] = Path.Combine(m_Folder, "Logic.wbl") });
 		m_Runner = new GameObject("LogicRunner").AddComponent<LogicRunner>();
+		var hopper = new GameObject("HopperReference").AddComponent<WorldBuilderHopperReference>();
+		SetField(hopper, "m_LogicRunner", m_Runner);
+		// the rig is the Hopper player's (World Builder has none)
+		hopper.GetType().GetProperty("Rig").SetValue(hopper, Answering<IRig>(new Dictionary<string, object> { ["GetHeadPosition"] = new Vector3(1, 2, 3) }));
+		m_Provided["get_HopperReference"] = m_Hopper = hopper;
 		m_Runner.LoadLogicFileLocal(Path.Combine(m_Folder, "Logic.wbl"), Answering<IReferenceProvider>(m_Provided), out _);
 		m_Tree = m_Runner.LocationNodeTree;
 		Application.logMessageReceived += (message, stack, type) => m_Log.Add(message);
@@ -62,10 +67,8 @@ public class LogicTests : IDisposable
 	{
 		public Dictionary<string, object> Values;
 		public List<string> Calls = new List<string>();
-		public Dictionary<string, object[]> Args = new Dictionary<string, object[]>();
 		protected override object Invoke(MethodInfo method, object[] args)
 		{
-			Args[method.Name] = args;
 			Calls.Add(method.Name + (args.Length > 0 ? " " + string.Join(" ", args.Take(2)) : ""));
 			return Values.TryGetValue(method.Name, out object value) ? value : method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
 		}
@@ -87,6 +90,7 @@ public class LogicTests : IDisposable
 	{
 		NodeFactory factory = m_Tree.NodeFactory;
 		NodeBase node = factory.CreateNode(m_Tree, factory.FilterTitles(name).First(description => description.name == name).create);
+		m_Visualizer?.Visualize(node, new Vector2(150 * m_Tree.NodeList.Count, 1000));
 		m_Tree.CompileIO();
 		return node;
 	}
@@ -318,25 +322,84 @@ public class LogicTests : IDisposable
 		Assert.Equal("Welcome", text.Text);
 	}
 
-	[Fact]
-	public void Popup_location_and_parameter_nodes_reach_the_player()
+	/// <summary>Runs the player in this process, as PlayerRun runs it in its own, on the lines of the steps; an Action among
+	/// them runs between two commands on the program's scene (for what the player can't do, such as dragging a connection).</summary>
+	string PlayHere(PlayerRun run, params object[] steps)
 	{
-		NodeBase start = Add("Start"), error = Add("Popup (Error)"), parameter = Add("System Parameter"), change = Add("Change Location");
-		Connect(start, 0, error, 0);
-		Connect(Text("Oops"), 0, error, 1);
-		Connect(error, 0, parameter, 0);
-		Connect(Text("on"), 0, parameter, 1);
-		SetField(parameter, "m_KeyString", "light"); // as typed into its key field
-		Connect(parameter, 0, change, 0);
-		SetField(change, "m_LocationPath", "Moon Base"); // as picked in its destination dropdown
+		var lines = new Queue<object>(steps.SelectMany(step => step is string text ? text.Split('\n') : new[] { step }));
+		string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+		TextReader input = Console.In;
+		TextWriter output = Console.Out, printed = new StringWriter();
+		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(run.Home, ".config"));
+		Console.SetIn(new StepReader(lines));
+		Console.SetOut(printed);
+		try
+		{
+			UnityEngine.Player.PlayerHost.Run(m_PlayerFolder);
+		}
+		finally
+		{
+			Console.SetIn(input);
+			Console.SetOut(output);
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+		}
+		return printed.ToString();
+	}
 
-		m_Runner.SetRunTree(true);
-		Assert.Contains(CallsOf(m_Hopper), call => call.StartsWith("ShowErrorPopup Oops"));
-		(((Answers)(object)m_Hopper).Args["ShowErrorPopup"][2] as (string label, Action onClicked)[])[0].onClicked(); // the user clicks Ok
-		Assert.Equal("on", m_Tree.ReferenceProvider.HopperParameters["light"]);
-		Assert.Equal("on", ((StringOutput)parameter.Outputs[1]).StringValue);
-		Assert.Contains("ChangeLocation Moon Base", CallsOf(m_Hopper));
-		Assert.False(m_Runner.IsRunning);
+	class StepReader(Queue<object> steps) : TextReader
+	{
+		public override string ReadLine()
+		{
+			while (steps.TryPeek(out object step) && step is Action action)
+			{
+				steps.Dequeue();
+				action();
+			}
+			return steps.TryDequeue(out object line) ? (string)line : null;
+		}
+	}
+
+	// Jobs N1 and N3 from the Logic page, as the user reaches them in the player: a signal made on the Events page and a
+	// placed light are added from the page's dropdowns; connected as above (the player can't drag a connection), they run in
+	// simulation mode: the signal's change and the light's name are printed, an Info popup shows and its Ok runs on to a
+	// parameter and a location change (which stops the logic). A node is copied and pasted with ctrl+c / ctrl+v over the
+	// page, and saved with the location.
+	[Fact]
+	public void Signal_and_object_nodes_from_the_logic_page_run_and_a_popup_shows_and_nodes_are_copied_and_pasted()
+	{
+		using var run = new PlayerRun();
+		string output = PlayHere(run, run.Login + "click CreateProjectButton\nwait 2\ntype ProjectNameTextField Moon Base\n"
+			+ $"type ProjectPathTextField {Path.Combine(run.Documents, "Projects")}\nclick CreateButton\nwait 2\n"
+			+ "drag #PLACING_TOOLBAR_FIXED_SLOT:2 LocationViewWorkSpace\nclick SignalsManager\ntype .text-field-signal-manager-create Door\nclick Create\n"
+			+ "click Logic\nwait 1\nselect SignalNodes Door (event)\nselect SignalNodes Door\nselect ObjectNodes Light\n", (Action)(() =>
+		{
+			m_Visualizer = UnityEngine.Object.FindAnyObjectByType<NodeTreeVisualizer>();
+			m_Tree = m_Visualizer.NodeTree;
+			NodeBase set = Only("Bool Signal"), value = Add("Boolean"), popup = Add("Popup (Info)"), parameter = Add("System Parameter"), change = Add("Change Location");
+			((BoolOutput)value.Outputs[0]).BoolValue = true;
+			Connect(Add("Start"), 0, set, 0);
+			Connect(value, 0, set, 1);
+			Debug(set, 0, Only("Scene Object"), 1);
+			Connect(Debug(Only("Bool Signal Event"), 0, Only("Bool Signal Event"), 2), 0, popup, 0);
+			Connect(Text("Door open"), 0, popup, 1);
+			Connect(Debug(popup, 0, Text("Ok clicked"), 0), 0, parameter, 0);
+			Connect(Text("on"), 0, parameter, 1);
+			SetField(parameter, "m_KeyString", "light"); // as typed into its key field
+			Connect(parameter, 0, change, 0);
+			SetField(change, "m_LocationPath", "Moon Base"); // as picked in its destination dropdown
+		}), "click Show\nkey ctrl+c\nkey ctrl+v\nclick LocationView\nclick SimPlaying\ndump PopupWindow\nclick Ok\nwait 1\ndump PopupWindow\n", (Action)(() =>
+		{
+			Assert.Equal("on", UnityEngine.Object.FindAnyObjectByType<ReferenceProvider>().HopperParameters["light"]);
+			Assert.False(UnityEngine.Object.FindAnyObjectByType<LogicRunner>().IsRunning);
+		}), "click Ok\nkey ctrl+s\n");
+
+		Assert.Contains("\nTrue\n", output); // the signal's new value
+		Assert.Contains("\nLight\n", output);
+		Assert.Contains("Label #PopupTitle \"Door open\"", output);
+		Assert.Contains("\nOk clicked\n", output);
+		Assert.Contains("Label #PopupTitle \"Change Location\"", output);
+		string saved = File.ReadAllText(Path.Combine(run.Documents, "Projects", "Moon Base", "Locations", "Main", "Logic.wbl"));
+		Assert.Equal(2, saved.Split(PopupInfoNode.NODE_GUID).Length - 1); // the pasted one too
 	}
 
 	[Fact]
@@ -420,7 +483,6 @@ public class LogicTests : IDisposable
 		m_Provided["get_ElementFactory"] = factory.GetComponent<UIElementFactory>();
 		m_Provided["get_IconProvider"] = icons;
 		m_Provided["get_CursorController"] = Answering<WorldBuilder.ICursorController>(new Dictionary<string, object>());
-		m_Provided["get_MouseHandler"] = Answering<WorldBuilder.Editor.IMouseHandler>(new Dictionary<string, object>());
 		GameObject prefabs = new GameObject("Prefabs"), dialog = new GameObject("SearchDialog"), editor = new GameObject("NodeEditor");
 		prefabs.SetActive(false);
 		editor.SetActive(false);
@@ -435,9 +497,15 @@ public class LogicTests : IDisposable
 		SetField(visualizer, "m_SearchDialogPrefab", dialog);
 		SetField(visualizer, "m_LogicController", editor);
 		SetField(visualizer, "m_LogicRunner", m_Runner);
+		var mouseHandler = editor.AddComponent<WorldBuilder.Editor.MouseHandler>();
+		SetField(mouseHandler, "m_HUDDocument", editorDocument);
+		m_Provided["get_MouseHandler"] = mouseHandler;
 		editor.SetActive(true);
-		VisualElement page = editorDocument.rootVisualElement;
-		m_Provided["get_HUD_UIRoot"] = page;
+		// the side bar puts the Logic page in the location view's content area
+		VisualElement page = new VisualElement { name = "LogicPage" }, contentArea = new VisualElement { name = "LocationViewContentArea" };
+		editorDocument.rootVisualElement.Add(contentArea);
+		contentArea.Add(page);
+		m_Provided["get_HUD_UIRoot"] = editorDocument.rootVisualElement;
 		visualizer.BuildPage(m_Tree.ReferenceProvider, m_Tree, m_Runner.LocationNodeFile, page);
 		PlayerLoop.RunFrames(2);
 

@@ -10,7 +10,7 @@ namespace WorldBuilder.Editor
     /// </summary>
     public class MouseHandler : MonoBehaviour, IMouseHandler
     {
-        private const string LOCATION_VIEW_NAME = "LocationViewContentArea";
+        private const string LOCATION_VIEW_NAME = "LocationView"; // the location view's own view, not the Logic page beside it in its content area
         private const string WORKSPACE_NAME = "LocationViewWorkSpace";
         private const float DEFAULT_PLACING_DISTANCE = 5f;
 

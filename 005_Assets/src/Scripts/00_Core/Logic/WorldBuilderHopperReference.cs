@@ -3,6 +3,7 @@ using UnityEngine;
 using Daltavio.Environments.Runtime;
 using WorldBuilder.Nodes;
 using WorldBuilder.Plugins;
+using WorldBuilder.UI;
 
 
 namespace WorldBuilder.Hopper
@@ -25,14 +26,22 @@ namespace WorldBuilder.Hopper
 
         public void ShowInfoPopup(string title, string message, params (string label, Action onClicked)[] buttons)
         {
+            ShowPopup(title, message, PopupButtonType.Primary, buttons);
         }
 
         public void ShowWarningPopup(string title, string message, params (string label, Action onClicked)[] buttons)
         {
+            ShowPopup(title, message, PopupButtonType.Warning, buttons);
         }
 
         public void ShowErrorPopup(string title, string message, params (string label, Action onClicked)[] buttons)
         {
+            ShowPopup(title, message, PopupButtonType.Error, buttons);
+        }
+
+        private void ShowPopup(string title, string message, PopupButtonType type, (string label, Action onClicked)[] buttons)
+        {
+            m_ReferenceProvider.PopupSystem.ShowPopup(title, message, Array.ConvertAll(buttons, button => new PopupButton { type = type, label = button.label, onClick = button.onClicked }));
         }
     }
 }
