@@ -28,6 +28,9 @@ public class AssetManagerTests : System.IDisposable
 		string scripts = Directory.CreateDirectory(Path.Combine(files, "Tools")).FullName;
 		File.WriteAllText(Path.Combine(scripts, "Tool.cs"), "public class Tool { }");
 		WritePresentation(Path.Combine(files, "deck.pptx"), "First", "Second");
+		// a slide left by an earlier conversion of a three-slide deck.pptx is not taken
+		string leftovers = Directory.CreateDirectory(Path.Combine(UnityEngine.Application.temporaryCachePath, "Temp", "deck")).FullName;
+		File.WriteAllBytes(Path.Combine(leftovers, "slide3.png"), AssetTests.Encode(4, 4, SKEncodedImageFormat.Png));
 		File.WriteAllText(Path.Combine(files, "box.obj"), "o Box\nv 0 0 0\nv 2 0 0\nv 2 1 0\nv 0 1 3\nf 1 2 3\nf 1 3 4\n");
 		string Import(string type, string path, string more = "") => $"click Import\nclick \"{type}:2\"\n{more}click ...:4\n{path}\nclick Import\nwait 1\n";
 

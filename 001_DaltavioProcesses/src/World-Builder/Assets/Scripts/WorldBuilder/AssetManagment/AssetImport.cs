@@ -215,8 +215,9 @@ namespace WorldBuilder.AssetManagment
             {
                 string PowerPointConverterPath = Path.Combine(Application.streamingAssetsPath, POWER_POINT_CONVERTER_FILE_PATH);
                 string exportPath = System.IO.Path.Combine(Application.temporaryCachePath, "Temp", Path.GetFileNameWithoutExtension(path));
-                if (!System.IO.Directory.Exists(exportPath))
-                    System.IO.Directory.CreateDirectory(exportPath);
+                if (System.IO.Directory.Exists(exportPath))
+                    System.IO.Directory.Delete(exportPath, true);
+                System.IO.Directory.CreateDirectory(exportPath);
                 ProcessStartInfo startInfo = new ProcessStartInfo(PowerPointConverterPath, "\"" + path.Replace("\"", "\\\"") + "\" \"" + exportPath.Replace("\"", "\\\"") + "\"");
                 startInfo.UseShellExecute = false;
                 startInfo.RedirectStandardOutput = true;
