@@ -49,10 +49,10 @@ namespace WorldBuilder.Core.Processes
 
             if (exportPathTemp != null)
             {
-                var zipTempPath = Path.Combine(exportPathTemp, "ziptemp");
+                var zipTempPath = Path.Combine(exportPathTemp, "ziptemp_" + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(zipTempPath);
 
-                exportPathTemp = Path.Combine(exportPathTemp, "temp");
+                exportPathTemp = Path.Combine(exportPathTemp, "temp_" + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(exportPathTemp);
 
                 var locationTempPath = Path.Combine(exportPathTemp, locationData.LocationFile);
