@@ -99,7 +99,7 @@ namespace Daltavio.Processes
 
                 if (request.result == UnityWebRequest.Result.Success)
                 {
-                    OnSuccess(request.downloadHandler?.text);
+                    OnSuccess(request.downloadHandler is DownloadHandlerFile ? null : request.downloadHandler?.text);
 
                     if (m_Status == ProcessStatus.None)
                         m_Status = ProcessStatus.Success;
