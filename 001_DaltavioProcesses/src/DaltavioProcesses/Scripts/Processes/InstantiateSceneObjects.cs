@@ -60,7 +60,7 @@ namespace Scripts.Processes
             {
                 if (m_UseShallowAssets)
                 {
-                    if (!string.IsNullOrEmpty(locationData.SkyboxAssetId))
+                    if (!string.IsNullOrEmpty(locationData.SkyboxAssetId) && m_LoadAssetArchiveProcess.LoadedAssets.ContainsKey(locationData.SkyboxAssetId))
                     {
                         RenderSettings.skybox = m_LoadAssetArchiveProcess.LoadedAssets[locationData.SkyboxAssetId].Object as Material;
                     }
@@ -68,12 +68,19 @@ namespace Scripts.Processes
                 else
                 {
                     var skybox = AssetDatabase.Instance.Search(Guid.Parse(locationData.SkyboxAssetId));
-                    if (!skybox.IsLoaded)
+                    if (skybox == null)
                     {
-                        skybox.Load();
-                        yield return new WaitUntil(() => skybox.IsLoaded);
+                        Debug.LogError("Couldn't find skybox asset with id: " + locationData.SkyboxAssetId);
                     }
-                    RenderSettings.skybox = skybox.GetObject() as Material;
+                    else
+                    {
+                        if (!skybox.IsLoaded)
+                        {
+                            skybox.Load();
+                            yield return new WaitUntil(() => skybox.IsLoaded);
+                        }
+                        RenderSettings.skybox = skybox.GetObject() as Material;
+                    }
                 }
             }
 
@@ -92,7 +99,7 @@ namespace Scripts.Processes
                         if (componentBase.GetType() == typeof(VisualObjectData))
                         {
                             var visualComponent = (VisualObjectData)componentBase;
-                            var modelObjectPrefab = m_LoadAssetArchiveProcess.LoadedAssets[visualComponent.AssetGuid].Object as GameObject;
+                            var modelObjectPrefab = m_LoadAssetArchiveProcess.LoadedAssets.GetValueOrDefault(visualComponent.AssetGuid)?.Object as GameObject;
 
                             if (modelObjectPrefab == null)
                             {
@@ -163,7 +170,7 @@ namespace Scripts.Processes
                             }
                         }
 
-                        if (componentBase.GetType() == typeof(VisualObjectData))
+                        if (newGameObject == null && componentBase.GetType() == typeof(VisualObjectData))
                         {
                             var visualComponent = (VisualObjectData)componentBase;
                             var modelAsset = AssetDatabase.Instance.Search(Guid.Parse(visualComponent.AssetGuid));
@@ -173,11 +180,11 @@ namespace Scripts.Processes
                                 var modelObjectPrefab = modelAsset.GetObject() as GameObject;
                                 if (modelObjectPrefab == null)
                                 {
-                                    break;
+                                    continue;
                                 }
 
                                 newGameObject = GameObject.Instantiate(modelObjectPrefab);
-                                break;
+                                continue;
                             }
                         }
                     }
