@@ -26,7 +26,7 @@ namespace Scripts.Serialization
             };
         }
 
-        /// <summary>Writes Vector2/3/4, their Int forms, Quaternion and Color(32) as their public fields (they have no [JsonProperty]).</summary>
+        /// <summary>Writes Vector2/3/4, Quaternion and Color(32) as their public fields, and the Int forms as their settable properties (they have no [JsonProperty]).</summary>
         private class UnityStructConverter : JsonConverter
         {
             private static readonly HashSet<Type> s_Types = new HashSet<Type>
@@ -44,10 +44,22 @@ namespace Scripts.Serialization
             {
                 writer.WriteStartObject();
 
-                foreach (FieldInfo field in value.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+                FieldInfo[] fields = value.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance);
+                foreach (FieldInfo field in fields)
                 {
                     writer.WritePropertyName(field.Name);
                     serializer.Serialize(writer, field.GetValue(value));
+                }
+
+                if (fields.Length == 0)
+                {
+                    foreach (PropertyInfo property in value.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+                    {
+                        if (!property.CanWrite || property.GetIndexParameters().Length != 0)
+                            continue;
+                        writer.WritePropertyName(property.Name);
+                        serializer.Serialize(writer, property.GetValue(value));
+                    }
                 }
 
                 writer.WriteEndObject();
@@ -58,10 +70,22 @@ namespace Scripts.Serialization
                 object value = Activator.CreateInstance(objectType);
                 JObject json = JObject.Load(reader);
 
-                foreach (FieldInfo field in objectType.GetFields(BindingFlags.Public | BindingFlags.Instance))
+                FieldInfo[] fields = objectType.GetFields(BindingFlags.Public | BindingFlags.Instance);
+                foreach (FieldInfo field in fields)
                 {
                     if (json.TryGetValue(field.Name, out JToken token))
                         field.SetValue(value, token.ToObject(field.FieldType));
+                }
+
+                if (fields.Length == 0)
+                {
+                    foreach (PropertyInfo property in objectType.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+                    {
+                        if (!property.CanWrite || property.GetIndexParameters().Length != 0)
+                            continue;
+                        if (json.TryGetValue(property.Name, out JToken token))
+                            property.SetValue(value, token.ToObject(property.PropertyType));
+                    }
                 }
 
                 return value;
