@@ -151,6 +151,7 @@ namespace WorldBuilder.AssetManagment
                 yield break;
             }
 
+            tempFilePath = Path.Combine(Path.GetDirectoryName(tempFilePath), Path.GetFileNameWithoutExtension(tempFilePath) + "_" + Guid.NewGuid().ToString("N") + Path.GetExtension(tempFilePath));
             File.WriteAllBytes(tempFilePath, ms.ToArray());
 
             var url = "file://" + tempFilePath;
@@ -228,18 +229,26 @@ namespace WorldBuilder.AssetManagment
                 m_ConvertionProcess.StartInfo = startInfo;
                 m_ConvertionProcess.EnableRaisingEvents = true;
                 string outputFilePath = System.IO.Path.Combine(exportPath, "process_output.txt");
+                StringBuilder outputBuilder = new StringBuilder();
+                StringBuilder errorBuilder = new StringBuilder();
+                m_ConvertionProcess.OutputDataReceived += (object s, DataReceivedEventArgs a) => { if (a.Data != null) outputBuilder.AppendLine(a.Data); };
+                m_ConvertionProcess.ErrorDataReceived += (object s, DataReceivedEventArgs a) => { if (a.Data != null) errorBuilder.AppendLine(a.Data); };
                 m_ConvertionProcess.Exited += new EventHandler((object obj, EventArgs args) =>
                 {
-                    var output = m_ConvertionProcess.StandardOutput.ReadToEnd();
+                    ((Process)obj).WaitForExit();
+                    var output = outputBuilder.ToString();
                     File.WriteAllText(outputFilePath, output);
-                    File.AppendAllText(outputFilePath, m_ConvertionProcess.StandardError.ReadToEnd());
+                    File.AppendAllText(outputFilePath, errorBuilder.ToString());
                     resultCallback?.Invoke(Directory.GetFiles(exportPath, "*.png").ToList(), output);
                 });
                 m_ConvertionProcess.Start();
+                m_ConvertionProcess.BeginOutputReadLine();
+                m_ConvertionProcess.BeginErrorReadLine();
             }
             catch (Exception e)
             {
                 Debug.Log("An error occurred while converting the PowerPoint presention: " + e.Message + "\nPath: " + path);
+                resultCallback?.Invoke(new List<string>(), e.Message);
                 return;
             }
         }
