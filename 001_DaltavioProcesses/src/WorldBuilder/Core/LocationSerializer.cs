@@ -209,7 +209,7 @@ namespace WorldBuilder.Core
                     assets.Add(shallowAsset.Guid, shallowAsset);
                 }
             }
-            if (!String.IsNullOrEmpty(locationData.SkyboxAssetId))
+            if (!String.IsNullOrEmpty(locationData.SkyboxAssetId) && assets.ContainsKey(locationData.SkyboxAssetId))
             {
                 RenderSettings.skybox = assets[locationData.SkyboxAssetId].Object as Material;
             }
@@ -232,7 +232,7 @@ namespace WorldBuilder.Core
                     if (dataComponent.GetType() == typeof(VisualObjectData))
                     {
                         VisualObjectData visualObjectData = (VisualObjectData)dataComponent;
-                        if (assets[visualObjectData.AssetGuid].Object is GameObject assetAsPrefab)
+                        if (assets.TryGetValue(visualObjectData.AssetGuid, out ShallowAsset visualAsset) && visualAsset.Object is GameObject assetAsPrefab)
                         {
                             newGameObject = Instantiate(assetAsPrefab);
                         }
@@ -309,13 +309,14 @@ namespace WorldBuilder.Core
             if (!String.IsNullOrEmpty(locationData.SkyboxAssetId))
             {
                 Asset skybox = AssetDatabase.Instance.Search(Guid.Parse(locationData.SkyboxAssetId));
-                if (!skybox.IsLoaded)
+                if (skybox != null && !skybox.IsLoaded)
                 {
                     skybox.Load();
                     yield return new WaitUntil(() => skybox.IsLoaded);
                 }
 
-                RenderSettings.skybox = skybox.GetObject() as Material;
+                if (skybox != null)
+                    RenderSettings.skybox = skybox.GetObject() as Material;
             }
 
             FindAnyObjectByType<SunComponent>()?.ApplyLocationSunData(locationData.SunData);
