@@ -224,7 +224,9 @@ public class StringNode : NodeBase, INodeBase
     public override void InsertVisual(NodeTreeVisualizer visualizer, VisualElement root, Vector2 position) {
         base.InsertVisual(visualizer, root, position);
 
-        m_StringOutput.TextField.multiline = true;
+        if(m_StringOutput != null) {
+            m_StringOutput.TextField.multiline = true;
+        }
 
         CanEditTitle = true;
     }
