@@ -63,6 +63,11 @@ namespace WorldBuilder.Nodes
                     continue;
                 }
 
+                if (currentNode is ImportExportNode ioNode && !selectedNodes.Contains(ioNode))
+                {
+                    selectedNodes.Add(ioNode);
+                }
+
                 currentNode.Select(false);
                 currentNode.GroupGuid = NodeInstanceGuid;
             }
