@@ -182,6 +182,7 @@ public partial class AudioPlayerNode : NodeBase, INodeBase
         var asset = NodeTree.ReferenceProvider.AssetDatabase.Search(Guid.Parse(m_AssetGuidString));
         if (asset == null)
         {
+            Run();
             return;
         }
 
