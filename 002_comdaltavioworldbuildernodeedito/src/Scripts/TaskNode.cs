@@ -135,7 +135,12 @@ namespace WorldBuilder.Nodes
             {
                 item.Done = false;
             }
-            SetNextTask();
+            if (m_TaskDescription.TaskList.Count > 1)
+            {
+                SetNextTask();
+                return;
+            }
+            m_TaskDescription.CurrentTask = m_TaskDescription.TaskList[0].TaskName;
         }
 
         public void SetCurrentTask(int index)
