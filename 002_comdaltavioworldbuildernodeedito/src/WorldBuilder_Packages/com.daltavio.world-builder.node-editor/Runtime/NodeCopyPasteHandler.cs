@@ -106,7 +106,16 @@ namespace WorldBuilder.Nodes
 
         private void PasteNodeGroup(string serializedNodeGroup)
         {
-            NodeGroupCopy nodeGroupCopy = JsonConvert.DeserializeObject<NodeGroupCopy>(serializedNodeGroup);
+            NodeGroupCopy nodeGroupCopy;
+            try
+            {
+                nodeGroupCopy = JsonConvert.DeserializeObject<NodeGroupCopy>(serializedNodeGroup);
+            }
+            catch (JsonException)
+            {
+                return;
+            }
+            if (nodeGroupCopy == null || nodeGroupCopy.NodeCopies == null) { return; }
             NodeCopy referenceNodeCopy = GetLeftmostCopiedNode(nodeGroupCopy);
 
             Vector2 mouseUICoordinates = UICoordinates(Input.mousePosition);
