@@ -166,7 +166,16 @@ namespace WorldBuilder.Nodes
             Type nodeBaseType = typeof(NodeBase);
             foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
             {
-                types.AddRange(asm.GetTypes().
+                Type[] asmTypes;
+                try
+                {
+                    asmTypes = asm.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    asmTypes = e.Types.Where(t => t != null).ToArray();
+                }
+                types.AddRange(asmTypes.
                     Where(myType => myType.IsClass && !myType.IsAbstract && myType.IsSubclassOf(nodeBaseType)));
             }
 
