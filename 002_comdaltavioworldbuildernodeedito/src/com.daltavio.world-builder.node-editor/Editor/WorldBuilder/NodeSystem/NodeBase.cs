@@ -220,6 +220,7 @@ namespace WorldBuilder.Nodes
 
             m_TitleTextField = new TextField();
             m_TitleTextField.AddToClassList(CLASS_TITLE);
+            m_TitleTextField.isDelayed = true;
             m_TitleTextField.value = Title;
             m_TitleTextField.label = Title;
             m_TitleTextField.RegisterCallback<ChangeEvent<string>>(OnEditTitle);
