@@ -104,6 +104,11 @@ public class SpawnObjectNode : NodeBase
             }
         }
 
+        if (string.IsNullOrEmpty(m_AssetGuidString) && m_Assets.Count > 0)
+        {
+            m_AssetGuidString = m_Assets[0].MetaData.Id.ToString();
+        }
+
         var elementFactory = NodeTree.ReferenceProvider.ElementFactory;
 
         m_ModelsDropdown = elementFactory.CreateDropdownField(null, "Model", modelNames, selectedObjectIndex);
@@ -174,7 +179,19 @@ public class SpawnObjectNode : NodeBase
             return;
         }
 
-        var asset = AssetDatabase.Instance.Search(Guid.Parse(m_AssetGuidString));
+        if (!Guid.TryParse(m_AssetGuidString, out Guid assetGuid))
+        {
+            Debug.LogWarning("No model selected. Can't spawn object");
+            return;
+        }
+
+        var asset = AssetDatabase.Instance.Search(assetGuid);
+
+        if (asset == null)
+        {
+            Debug.LogWarning("Selected model not found. Can't spawn object");
+            return;
+        }
 
         GameObject parent = null;
 
