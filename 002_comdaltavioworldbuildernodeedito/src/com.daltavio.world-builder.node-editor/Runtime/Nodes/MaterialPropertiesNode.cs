@@ -125,7 +125,7 @@ namespace WorldBuilder.Nodes
           mat.color = color;
         }
       }
-      else
+      else if (go.GetComponent<Renderer>() != null)
       {
         foreach (Material mat in go.GetComponent<Renderer>().materials)
         {
