@@ -109,6 +109,14 @@ namespace WorldBuilder.Nodes.IO
                         {
                             return boolOutput.BoolValue;
                         }
+                        if (output is FloatOutput floatOutput)
+                        {
+                            return floatOutput.FloatValue != 0;
+                        }
+                        if (output is IntOutput intOutputValue)
+                        {
+                            return intOutputValue.IntValue != 0;
+                        }
                     }
                     return GetFloat() != 0;
                 case NodeFactory.VarType.Int:
