@@ -48,7 +48,7 @@ public class VideoPlayerNode : NodeBase
         base(nodeTree, nodeFileEntry.Identity, nodeFileEntry, m_InputTypes, m_OutputTypes)
     {
         var assetName = nodeFile.StringList[nodeFileEntry.ExtraDataStringId];
-        if (Path.IsPathRooted(assetName))
+        if (Path.IsPathRooted(assetName) || !Guid.TryParse(assetName, out _))
         {
             m_VideoPath = assetName;
             assetName = Guid.Empty.ToString();
@@ -106,7 +106,7 @@ public class VideoPlayerNode : NodeBase
 
     public override string GetExtraData(NodeFile nodeFile)
     {
-        if (m_AssetGuidString == Guid.Empty.ToString() && Path.IsPathRooted(m_VideoPath))
+        if (m_AssetGuidString == Guid.Empty.ToString() && !string.IsNullOrEmpty(m_VideoPath))
         {
             return m_VideoPath;
         }
