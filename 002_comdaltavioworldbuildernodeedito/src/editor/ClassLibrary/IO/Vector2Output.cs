@@ -15,7 +15,7 @@ namespace WorldBuilder.Nodes.IO
             set 
             { 
                 m_Vector2Value = value; 
-                if (m_TextField != null) m_TextField.value = m_Vector2Value.ToString();
+                if (m_TextField != null) m_TextField.value = m_Vector2Value.ToString("R", CultureInfo.InvariantCulture);
             }
         }
 
