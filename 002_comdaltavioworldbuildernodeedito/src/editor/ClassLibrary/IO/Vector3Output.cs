@@ -15,7 +15,7 @@ namespace WorldBuilder.Nodes.IO
             set 
             { 
                 m_Vector3Value = value; 
-                if (m_TextField != null) m_TextField.value = m_Vector3Value.ToString();
+                if (m_TextField != null) m_TextField.value = m_Vector3Value.ToString("R", CultureInfo.InvariantCulture);
             }
         }
 
