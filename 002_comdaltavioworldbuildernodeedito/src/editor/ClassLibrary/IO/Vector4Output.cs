@@ -15,7 +15,7 @@ namespace WorldBuilder.Nodes.IO
             set 
             { 
                 m_Vector4Value = value; 
-                if (m_TextField != null) m_TextField.value = m_Vector4Value.ToString();
+                if (m_TextField != null) m_TextField.value = m_Vector4Value.ToString("R", CultureInfo.InvariantCulture);
             }
         }
 
