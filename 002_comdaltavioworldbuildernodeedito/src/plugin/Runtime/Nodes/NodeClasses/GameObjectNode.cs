@@ -28,6 +28,8 @@ namespace WorldBuilder.Nodes
         private InputBase       m_LocalRotationInput;
         private InputBase       m_VisibilityInput;
         private InputBase       m_SetFlyBackInput;
+        private Transform       m_Transform;
+        private VisibilityData  m_VisibilityData;
         #endregion
         #region Properties
         public static string NODE_GUID => "3d7601b1-cbbb-4c39-bfc1-f069abc5af10";
@@ -131,8 +133,8 @@ namespace WorldBuilder.Nodes
             }
 
             var     go = objectIdentifierData != null ? objectIdentifierData.gameObject : null;
-            var     transform = go != null ? go.transform : null;
-            var     visibilityData = go != null ? go.GetComponent<VisibilityData>() : null;
+            m_Transform = go != null ? go.transform : null;
+            m_VisibilityData = go != null ? go.GetComponent<VisibilityData>() : null;
 
             if ( objectIdentifierData != null )
             {
@@ -149,32 +151,32 @@ namespace WorldBuilder.Nodes
                 InputReference = goOutRef
             };
 
-            m_PositionOutput = new Vector3Output( NodeTree, nodeInstanceGuid, posOutId, () => { return transform != null ? transform.position : new Vector3(); }, false )
+            m_PositionOutput = new Vector3Output( NodeTree, nodeInstanceGuid, posOutId, () => { return m_Transform != null ? m_Transform.position : new Vector3(); }, false )
             {
                 InputReference = posOutRef
             };
 
-            m_RotationOutput = new Vector4Output( NodeTree, nodeInstanceGuid, rotOutId, () => { return transform != null ? new Vector4( transform.rotation.x, transform.rotation.y, transform.rotation.z, transform.rotation.w ) : new Vector4(); }, false )
+            m_RotationOutput = new Vector4Output( NodeTree, nodeInstanceGuid, rotOutId, () => { return m_Transform != null ? new Vector4( m_Transform.rotation.x, m_Transform.rotation.y, m_Transform.rotation.z, m_Transform.rotation.w ) : new Vector4(); }, false )
             {
                 InputReference = rotOutRef
             };
 
-            m_ScaleOutput = new Vector3Output( NodeTree, nodeInstanceGuid, scaleOutId, () => { return transform != null ? transform.localScale : new Vector3(); }, false )
+            m_ScaleOutput = new Vector3Output( NodeTree, nodeInstanceGuid, scaleOutId, () => { return m_Transform != null ? m_Transform.localScale : new Vector3(); }, false )
             {
                 InputReference = scaleOutRef
             };
 
-            m_LocalPositionOutput = new Vector3Output( NodeTree, nodeInstanceGuid, localPosId, () => { return transform != null ? transform.localPosition : new Vector3(); }, false )
+            m_LocalPositionOutput = new Vector3Output( NodeTree, nodeInstanceGuid, localPosId, () => { return m_Transform != null ? m_Transform.localPosition : new Vector3(); }, false )
             {
                 InputReference = localPosRef
             };
 
-            m_LocalRotationOutput = new Vector4Output( NodeTree, nodeInstanceGuid, localRotId, () => { return transform != null ? new Vector4( transform.localRotation.x, transform.localRotation.y, transform.localRotation.z, transform.localRotation.w ) : new Vector4(); }, false )
+            m_LocalRotationOutput = new Vector4Output( NodeTree, nodeInstanceGuid, localRotId, () => { return m_Transform != null ? new Vector4( m_Transform.localRotation.x, m_Transform.localRotation.y, m_Transform.localRotation.z, m_Transform.localRotation.w ) : new Vector4(); }, false )
             {
                 InputReference = localRotRef
             };
 
-            m_VisiblityOutput = new BoolOutput( NodeTree, nodeInstanceGuid, visibilityId, () => { return visibilityData != null && visibilityData.IsVisible; }, false,"Boolean")
+            m_VisiblityOutput = new BoolOutput( NodeTree, nodeInstanceGuid, visibilityId, () => { return m_VisibilityData != null && m_VisibilityData.IsVisible; }, false,"Boolean")
             {
                 InputReference = visibilityRef
             };
@@ -300,7 +302,7 @@ namespace WorldBuilder.Nodes
         public void RunAction()
         {
             ObjectIdentifierData     identity = ObjectManager.Instance.GetObjectIdentifierData( m_GameObjectId );
-            GameObject      go = identity.gameObject;
+            GameObject      go = identity != null ? identity.gameObject : null;
 
             if ( IsSetter )
             {
@@ -315,6 +317,8 @@ namespace WorldBuilder.Nodes
                         var     objectIdentifierData = ObjectManager.Instance.GetObjectIdentifierData( m_GameObjectId );
                         Title = objectIdentifierData.name;
                         go = objectIdentifierData.gameObject;
+                        m_Transform = go != null ? go.transform : null;
+                        m_VisibilityData = go != null ? go.GetComponent<VisibilityData>() : null;
                     }
                 }
 
@@ -375,7 +379,10 @@ namespace WorldBuilder.Nodes
                     {
                         var     boolOutput = (BoolOutput)otherOutput;
                         var     component = go.GetComponent<VisibilityData>();
-                        component.ChangeVisibility( boolOutput.BoolValue );
+                        if ( component != null )
+                        {
+                            component.ChangeVisibility( boolOutput.BoolValue );
+                        }
                     }
                 }
 
@@ -386,7 +393,10 @@ namespace WorldBuilder.Nodes
                     {
                         var     boolOutput = (BoolOutput)otherOutput;
                         var     component = go.GetComponent<VisualObjectData>();
-                        component.SetFlyBack( boolOutput.BoolValue );
+                        if ( component != null )
+                        {
+                            component.SetFlyBack( boolOutput.BoolValue );
+                        }
                     }
                 }
             }
