@@ -232,7 +232,10 @@ namespace WorldBuilder.Core.Components
 
             if (m_SliderHandleTransform != null)
             {
-                Destroy(m_SliderHandleTransform.gameObject);
+                if (m_SliderHandleTransform == m_ObjectTransform)
+                    m_SliderHandleTransform.SetParent(null, true);
+                else
+                    Destroy(m_SliderHandleTransform.gameObject);
             }
 
             transform.position = objectIdentifier.transform.position;
@@ -363,13 +366,18 @@ namespace WorldBuilder.Core.Components
         {
             if (m_SliderHandleTransform != null)
             {
-                Destroy(m_SliderHandleTransform.gameObject);
+                if (m_SliderHandleTransform == m_ObjectTransform)
+                    m_SliderHandleTransform.SetParent(null, true);
+                else
+                    Destroy(m_SliderHandleTransform.gameObject);
             }
 
             if (modelAssetGuid == Guid.Empty)
             {
                 m_ModelAssetGuid = Guid.Empty.ToString()!;
                 SetDefaultModel();
+                m_SliderVisualsTransform.localRotation = Quaternion.identity;
+                m_XRSlider.transform.localRotation = Quaternion.identity;
                 FixRotation();
                 return null;
             }
@@ -379,6 +387,8 @@ namespace WorldBuilder.Core.Components
             {
                 m_ModelAssetGuid = Guid.Empty.ToString()!;
                 SetDefaultModel();
+                m_SliderVisualsTransform.localRotation = Quaternion.identity;
+                m_XRSlider.transform.localRotation = Quaternion.identity;
                 FixRotation();
                 return null;
             }
