@@ -433,6 +433,9 @@ namespace WorldBuilder.Core.Components
 
         private void ShowVisualRenderers(bool show)
         {
+            if (m_Visual == null)
+                return;
+
             Renderer[] renderers = m_Visual.GetComponentsInChildren<Renderer>();
             if (renderers != null && renderers.Length > 0)
             {
