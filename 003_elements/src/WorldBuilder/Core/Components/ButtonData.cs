@@ -209,7 +209,7 @@ namespace WorldBuilder.Core.Components
             string error = SetModel(MODEL_TOP_GAME_OBJECT_NAME, modelAssetGuid, out Transform model);
             m_ModelTopAssetGuid = model == null ? "" : modelAssetGuid.ToString();
             if (model == null)
-                SetModel(MODEL_BOTTOM_GAME_OBJECT_NAME, Guid.Empty, out _);
+                SetModelBottom(Guid.Empty);
             ChangeUserRotationModelTop(m_UserRotationModelTop);
             return error;
         }
