@@ -134,7 +134,7 @@ namespace WorldBuilder.Core.Components
         }
 
         /// <summary>The entry's text for the key; the plain text where there are no entries.</summary>
-        public string GetText(string key) => TextLibrary.Find(entry => entry.Key == key)?.Text ?? m_PlainText ?? "";
+        public string GetText(string key) => TextLibrary.Find(entry => entry.Key == key)?.Text ?? (EntriesCount == 0 ? m_PlainText : null) ?? "";
 
         /// <summary>Reads a text asset's object: a JSON object of key/text pairs, or plain text.</summary>
         public static TextData FromAssetObject(object assetObject)
