@@ -63,12 +63,13 @@ namespace WorldBuilder.Core.Components
 
         public void SetAsset(Guid assetGuid)
         {
-            m_AssetGuid = assetGuid.ToString();
             ChangeVideoUrl(GetObjectFromAssetGuid<string>(assetGuid));
+            m_AssetGuid = assetGuid.ToString();
         }
 
         public void ChangeVideoUrl(string url)
         {
+            m_AssetGuid = "";
             m_VideoUrl = url ?? "";
             m_VideoPlayer.url = m_VideoUrl;
             if (m_PlayOnStart && !string.IsNullOrEmpty(m_VideoUrl))
