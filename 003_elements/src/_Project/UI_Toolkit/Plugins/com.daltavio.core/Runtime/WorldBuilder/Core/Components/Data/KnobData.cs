@@ -153,10 +153,7 @@ public class KnobData : DataComponentBase
         ObjectIdentifierData detectZoneData = ObjectManager.Instance.GetObjectIdentifierData(objectGuid);
         if(detectZoneData == null) return;
 
-        if(m_KnobHandleTransform != null)
-        {
-            Destroy(m_KnobHandleTransform.gameObject);
-        }
+        ReleaseKnobHandle();
 
         transform.position = detectZoneData.transform.position;
         detectZoneData.transform.SetParent(m_KnobVisualsTransform);
@@ -223,10 +220,7 @@ public class KnobData : DataComponentBase
     
     public string SetAssetModel(System.Guid modelAssetGuid)
     {
-        if(m_KnobHandleTransform != null)
-        {
-            GameObject.Destroy(m_KnobHandleTransform.gameObject);
-        }
+        ReleaseKnobHandle();
 
         if(modelAssetGuid == System.Guid.Empty)
         {
@@ -418,6 +412,21 @@ public class KnobData : DataComponentBase
     private void SetXRKnobHandle(Transform t)
     {
         m_XRKnob.SetHandle(t);
+    }
+
+    private void ReleaseKnobHandle()
+    {
+        if(m_KnobHandleTransform == null) return;
+        if(m_KnobHandleTransform == m_ObjectTransform)
+        {
+            m_KnobHandleTransform.SetParent(null, true);
+            m_ObjectTransform = null;
+        }
+        else
+        {
+            Destroy(m_KnobHandleTransform.gameObject);
+        }
+        m_KnobHandleTransform = null;
     }
 
     private IEnumerator SetObjectCoroutine()
