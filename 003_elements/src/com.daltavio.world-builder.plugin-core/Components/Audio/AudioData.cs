@@ -101,7 +101,11 @@ namespace WorldBuilder.Core.Components {
         /// Works in conjunction with OnDeserialize() found in DataComponentBase.cs /// 
         /// </summary>
         public override void AfterDeserialization() {
-            SetAsset(Guid.Parse(m_AssetGuid));
+            if (!string.IsNullOrEmpty(m_AssetGuid)) {
+                SetAsset(Guid.Parse(m_AssetGuid));
+            } else {
+                m_AudioSource = this.AddOrGetComponent<AudioSource>();
+            }
             m_IsPlayingSignalConnector.Setup();
             if (m_AudioSource != null) {
                 m_AudioSourceIsPlayingLastValue = m_AudioSource.isPlaying;
