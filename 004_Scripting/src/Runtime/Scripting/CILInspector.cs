@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -20,7 +21,8 @@ public class CILInspector
         var assembly = Assembly.LoadFrom(assemblyPath);
         foreach (var type in assembly.GetTypes())
         {
-            foreach (var method in type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly))
+            foreach (var method in type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly).Cast<MethodBase>()
+                .Concat(type.GetConstructors(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly)))
             {
                 var ilBytes = method.GetMethodBody()?.GetILAsByteArray();
                 if (ilBytes == null)
@@ -30,7 +32,7 @@ public class CILInspector
                 for (int i = 0; i < ilBytes.Length; i++)
                 {
                     byte opcode = ilBytes[i];
-                    if ((opcode == 0x28 || opcode == 0x6F) && i + 4 < ilBytes.Length)  // Call opcodes
+                    if ((opcode == 0x28 || opcode == 0x6F || opcode == 0x73 || ((opcode == 0x06 || opcode == 0x07) && i > 0 && ilBytes[i - 1] == 0xFE)) && i + 4 < ilBytes.Length)  // Call, newobj and ldftn/ldvirtftn opcodes
                     {
                         int token = BitConverter.ToInt32(ilBytes, i + 1);
                         MethodBase calledMethod; try { calledMethod = method.Module.ResolveMethod(token); } catch (ArgumentException) { continue; }
