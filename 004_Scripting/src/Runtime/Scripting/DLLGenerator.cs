@@ -36,7 +36,15 @@ public class DLLGenerator
         foreach (var assemblyReference in m_AllowedReferences)
         {
             // Load each assembly that is allowed to run and add the reference to it
-            var assembly = System.Reflection.Assembly.Load(new System.Reflection.AssemblyName(assemblyReference));
+            System.Reflection.Assembly assembly = null;
+            try
+            {
+                assembly = System.Reflection.Assembly.Load(new System.Reflection.AssemblyName(assemblyReference));
+            }
+            catch (IOException)
+            {
+                assembly = null;
+            }
             if (assembly != null)
             {
                 var location = assembly.Location;
