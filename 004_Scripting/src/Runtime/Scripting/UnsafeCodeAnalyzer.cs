@@ -20,6 +20,14 @@ public class UnsafeCodeAnalyzer
         var root = tree.GetRoot();
         foreach (var node in root.DescendantNodes())
         {
+            if (node is UsingDirectiveSyntax usingDirective && usingDirective.Name != null && IsMethodUnsafe(usingDirective.Name.ToString()))
+            {
+                return true;
+            }
+            if (node is ObjectCreationExpressionSyntax creation && IsMethodUnsafe(creation.Type.ToString()))
+            {
+                return true;
+            }
             if (node is InvocationExpressionSyntax invocation)
             {
                 string methodName = invocation.Expression.ToString();
