@@ -179,7 +179,9 @@ namespace WorldBuilder.UI
 
       if (m_ScrollViewAddingDeactivated)
       {
+        Application.logMessageReceived -= HandleLog;
         Debug.LogWarning($"The following logEntry arriving in the frame of displaying dashboard couldn't be added to log scroll view: \n condition = {condition} \n stackTrace = {stackTrace}\n logType = {type.ToString()}" );
+        Application.logMessageReceived += HandleLog;
         return;
       }
       
