@@ -94,6 +94,7 @@ namespace WorldBuilder.UI
 
                 StandaloneFileBrowser.OpenFilePanelAsync(label, ProjectManager.DefaultProjectsFolder, filter, multiSelect, paths =>
                 {
+                    pathList.Clear();
                     string totalText = string.Empty;
                     for (int i = 0;i<paths.Length;i++)
                     {
@@ -139,6 +140,7 @@ namespace WorldBuilder.UI
             {
                 StandaloneFileBrowser.OpenFolderPanelAsync(label, ProjectManager.DefaultProjectsFolder, false, paths =>
                 {
+                    pathList.Clear();
                     string totalText = string.Empty;
                     for (int i = 0;i<paths.Length;i++)
                     {
