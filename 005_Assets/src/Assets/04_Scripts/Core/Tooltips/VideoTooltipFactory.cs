@@ -62,7 +62,7 @@ namespace WorldBuilder.Core.Tooltips
 			{
 				foreach (var data in m_RunningVideos)
 				{
-					UnityEngine.Object.Destroy(data.VideoPlayerGameObject);
+					DestroyVideo(data);
 				}
 				m_RunningVideos.Clear();
 				return;
@@ -72,7 +72,7 @@ namespace WorldBuilder.Core.Tooltips
 			{
 				if (data.Tooltip == tooltip)
 				{
-					UnityEngine.Object.Destroy(data.VideoPlayerGameObject);
+					DestroyVideo(data);
 					m_RunningVideos.Remove(data);
 					return;
 				}
@@ -114,6 +114,17 @@ namespace WorldBuilder.Core.Tooltips
 			}
 
 			return output;
+		}
+
+		private static void DestroyVideo(RunningVideoData data)
+		{
+			VideoPlayer videoPlayer = data.VideoPlayerGameObject != null ? data.VideoPlayerGameObject.GetComponent<VideoPlayer>() : null;
+			if (videoPlayer != null && videoPlayer.targetTexture != null)
+			{
+				videoPlayer.targetTexture.Release();
+				UnityEngine.Object.Destroy(videoPlayer.targetTexture);
+			}
+			UnityEngine.Object.Destroy(data.VideoPlayerGameObject);
 		}
 
 		private class RunningVideoData
