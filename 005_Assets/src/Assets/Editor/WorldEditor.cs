@@ -44,12 +44,6 @@ namespace WorldBuilder.Editor
             public SpecialSceneObject SpecialObject;
 
             public GameObject gameObject;
-
-            ~SelectedObject()
-            {
-                if(SpecialObject != null)
-                    SpecialObject.EndSelection();
-            }
         }
 
         // List of Selected Objects.
@@ -188,6 +182,7 @@ namespace WorldBuilder.Editor
                 foreach (var item in m_SelectedObjects)
                 {
                     anythingSelected = true;
+                    EndSpecialSelection(item);
                 }
             }
             catch {}
@@ -219,13 +214,13 @@ namespace WorldBuilder.Editor
 
         void OnLocationLoaded(Core.ILocation location)
         {
-            m_SelectedObjects.Clear();
+            DeselectAll();
         }
 
         void OnProjectLoaded(Core.IProject project)
         {
             StartCoroutine(m_PlacingManager.LoadPlacingSlots());
-            m_SelectedObjects.Clear();
+            DeselectAll();
         }
         
         void ClickOnObject(bool ctrlKeyIsPressed)
@@ -297,6 +292,7 @@ namespace WorldBuilder.Editor
             // No selected Objects.
             if (m_SelectedObjects.Count == 0)
             {
+                HideGizmo();
                 return;
             }
             var gizmo = GetEditGizmo();
@@ -399,8 +395,16 @@ namespace WorldBuilder.Editor
                 return;
 
             m_SelectedObjects.Remove(objectToDeselect);
+            EndSpecialSelection(objectToDeselect);
 
             OnSelectionChanged?.Invoke(IsAnythingSelected);
+        }
+
+        static void EndSpecialSelection(SelectedObject item)
+        {
+            if (item.SpecialObject != null)
+                item.SpecialObject.EndSelection();
+            item.SpecialObject = null;
         }
 
         bool CheckAndHAndleSpecialObjects(GameObject go, bool invokeChangedCallback = true)
