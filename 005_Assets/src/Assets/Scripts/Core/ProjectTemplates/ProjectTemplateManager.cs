@@ -21,7 +21,7 @@ namespace WorldBuilder.Core
 		private static bool m_IsSearchingForTemplates = false;
 
 		/// <summary>Gets if the templates are searched. Attention setting this value has no effect!</summary>
-		public static bool IsSearchingForTemplates = m_IsSearchingForTemplates;
+		public static bool IsSearchingForTemplates => m_IsSearchingForTemplates;
 
 		/// <summary>All loaded project templates.</summary>
 		public static ProjectTemplate[] Templates => m_Templates.ToArray();
@@ -51,18 +51,16 @@ namespace WorldBuilder.Core
 				processes.Add(process);
 			}
 
+			// the paths found are loaded whatever the status: a provider whose search failed adds none
 			findProcess.onFinished += (status) =>
 			{
-				if (status == Process.ProcessStatus.Passed)
+				List<string> locations = new List<string>();
+				foreach (GetProjectTemplatePathProcess process in processes)
 				{
-					List<string> locations = new List<string>();
-					foreach (GetProjectTemplatePathProcess process in processes)
-					{
-						locations.AddRange(process.Paths);
-					}
-
-					LoadTemplates(locations);
+					locations.AddRange(process.Paths);
 				}
+
+				LoadTemplates(locations);
 			};
 
 			findProcess.Start();
@@ -113,7 +111,10 @@ namespace WorldBuilder.Core
 			m_Templates.Remove(emptyTemplate);
 			m_Templates.OrderBy(x => x.Name);
 			m_Templates.Reverse();
-			m_Templates.Insert(0, emptyTemplate);
+			if (emptyTemplate != null)
+			{
+				m_Templates.Insert(0, emptyTemplate);
+			}
 		}
 	}
 }
