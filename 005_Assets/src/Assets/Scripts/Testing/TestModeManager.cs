@@ -125,6 +125,10 @@ namespace WorldBuilder.Core
 					{
 						CompleteExport(export, project, location);
 					}
+					else
+					{
+						m_IsStartupCompleted = true;
+					}
 
 					if (status == Process.ProcessStatus.Passed && startHopper)
 					{
@@ -135,6 +139,15 @@ namespace WorldBuilder.Core
 
 
 			CreateTestModeServerConfigProcess createConfigProcess = new CreateTestModeServerConfigProcess(configPath, serverContentPath);
+
+			createConfigProcess.onFinished +=
+				(status) =>
+				{
+					if (status != Process.ProcessStatus.Passed)
+					{
+						m_IsStartupCompleted = true;
+					}
+				};
 			StartExternalProcess startHttpServerProcess = new StartExternalProcess(httpServerPath, "", ExitTestMode);
 
 			startHttpServerProcess.onFinished +=
@@ -153,6 +166,10 @@ namespace WorldBuilder.Core
 							onStartServerIsCompleted?.Invoke();
 						}
 					}
+					else
+					{
+						m_IsStartupCompleted = true;
+					}
 				};
 
 			StartExternalProcess startHopperProcess = new StartExternalProcess(hopperPath, hopperArguments, ExitTestMode);
@@ -167,6 +184,10 @@ namespace WorldBuilder.Core
 						m_IsStartupCompleted = true;
 
 						StartCoroutine(ExitCheckCoroutine(startHopperProcess.Process));
+					}
+					else
+					{
+						m_IsStartupCompleted = true;
 					}
 				};
 
