@@ -38,6 +38,7 @@ namespace WorldBuilder.UI
         private SignalConnector m_SignalConnector;
         private UISignalConnector m_UISignalConnector;
         private bool m_IsIncoming;
+        private Coroutine m_HideCoroutine;
 
         private IUITable m_SignalList;
         private VisualElement m_PossibleSignalTypes;
@@ -90,6 +91,8 @@ namespace WorldBuilder.UI
         
         public void Show(SignalConnector signalConnector, UISignalConnector uiSignalConnector, bool isIncoming, Vector2 windowUpperRightCorner)
         {
+            if(m_HideCoroutine != null)
+                StopCoroutine(m_HideCoroutine);
             m_SignalConnector = signalConnector;
             m_UISignalConnector = uiSignalConnector;
             m_IsIncoming = isIncoming;
@@ -126,7 +129,7 @@ namespace WorldBuilder.UI
         public void Hide()
         {
             m_Document.rootVisualElement.Remove(m_BlockingLayer);
-            StartCoroutine(HideWindowCoroutine());
+            m_HideCoroutine = StartCoroutine(HideWindowCoroutine());
         }
         #endregion Interface
 
