@@ -98,7 +98,12 @@ namespace WorldBuilder.UI
             for (int i = 0; i < entry.Count; i++)
             {
                 var entryData = entry[i];
-                Add(entryData, dataList[i]);
+                var line = Add(entryData);
+                line.userData = dataList[i];
+                if (GetSelectedStatus(line) == IUITableEntry.SelectedStates.Selected)
+                {
+                    line.AddToClassList(SELECTED_STYLE_NAME);
+                }
             }
         }
 
