@@ -120,6 +120,7 @@ namespace WorldBuilder.UI
         {
             if(skybox.IsLoaded == false)
             {   
+                skybox.OnAssetLoaded -= OnAssetLoaded;
                 skybox.OnAssetLoaded += OnAssetLoaded;
                 skybox.Load();            
             }
