@@ -61,6 +61,11 @@ namespace WorldBuilder.UI
 
             m_MenuItems.RemoveAt(index);
             m_MenuButtonContainer.Remove(menuItem.button);
+            if (menuItem.item.style.display == DisplayStyle.Flex)
+            {
+                menuItem.onOpenCloseItem?.Invoke(false, menuItem.item);
+            }
+            m_MenuContentContainer.Remove(menuItem.item);
         }
 
         public bool OpenMenuItem(string name)
