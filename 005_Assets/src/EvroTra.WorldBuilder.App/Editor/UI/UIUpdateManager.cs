@@ -79,11 +79,13 @@ namespace WorldBuilder.UI
          scrollView.style.flexGrow = 1;
          scrollView.style.height = 600 + 16;
          scrollView.verticalScrollerVisibility = ScrollerVisibility.AlwaysVisible;
-         scrollView.Add(AddProductEntry(m_UpdateManager.WorldBuilderUpdateableProduct, true));
+         var worldBuilderEntry = AddProductEntry(m_UpdateManager.WorldBuilderUpdateableProduct, true);
+         if (worldBuilderEntry != null) scrollView.Add(worldBuilderEntry);
 
          foreach(var product in m_UpdateManager.PluginsUpdateableProductList)
          {
-            scrollView.Add(AddProductEntry(product, false));
+            var entry = AddProductEntry(product, false);
+            if (entry != null) scrollView.Add(entry);
          }
       }
 
