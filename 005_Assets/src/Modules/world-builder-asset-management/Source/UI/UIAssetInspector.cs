@@ -13,6 +13,7 @@ namespace WorldBuilder.UI
         [SerializeField] private UIAssetDataProvider m_AssetDataProvider;
 
         private AssetInspectorBase m_Inspector;
+        private Asset m_InspectedAsset;
         private VideoPlayer m_VideoPlayer;
         private AudioSource m_AudioSource;
         private Coroutine m_VideoPlayerIsReadyCoroutine;
@@ -33,6 +34,7 @@ namespace WorldBuilder.UI
 
         public void ShowInspectorWindow(ReferenceProvider referenceProvider, Asset asset)
         {
+            m_InspectedAsset = asset;
             if(asset.MetaData.AssetType == AssetTypes.Image)
             {
                 m_Inspector = new ImageAssetInspector(referenceProvider, m_AssetDataProvider, this, m_VideoPlayer);
@@ -96,7 +98,8 @@ namespace WorldBuilder.UI
 
         private void OnAssetLoadedShowInspector(Asset asset)
         {
-            m_Inspector.Show(asset);
+            if (asset == m_InspectedAsset)
+                m_Inspector.Show(asset);
             asset.OnAssetLoaded -= OnAssetLoadedShowInspector;
         }
 
