@@ -345,8 +345,10 @@ namespace WorldBuilder.UI
             m_Window.AddToClassList("popup-window-transition");
             m_AssignedAssetsWindow.AddToClassList("popup-window-transition");
             yield return new WaitForSeconds(0.75f);
-            m_Window.style.display = DisplayStyle.None;
-            m_AssignedAssetsWindow.style.display = DisplayStyle.None;
+            if (m_Window.ClassListContains("popup-window-transition"))
+                m_Window.style.display = DisplayStyle.None;
+            if (m_AssignedAssetsWindow.ClassListContains("popup-window-transition"))
+                m_AssignedAssetsWindow.style.display = DisplayStyle.None;
         }
     }
 }
