@@ -112,7 +112,7 @@ namespace WorldBuilder.UI
 
                 var pluginNameLabel = new Label
                 {
-                    text = plugin.PluginName
+                    text = plugin != null ? plugin.PluginName : ""
                 };
 
                 var actionBox = new VisualElement();
