@@ -11,6 +11,7 @@ namespace WorldBuilder.Core.Commands
 	public class PasteCommand : UndoableCommand
 	{
 		private bool m_PastedNothing;
+		private bool m_PastedInLocationView;
 
 		public override bool Do(IReferenceProvider referenceProvider)
 		{
@@ -20,7 +21,8 @@ namespace WorldBuilder.Core.Commands
 				return true;
 			}
 
-			if (referenceProvider.MouseHandler.IsInLocationView)
+			m_PastedInLocationView = referenceProvider.MouseHandler.IsInLocationView;
+			if (m_PastedInLocationView)
 			{
 				ObjectCopyPasteHandler objectCopier = GameObject.FindAnyObjectByType<ObjectCopyPasteHandler>();
 				if (objectCopier == null)
@@ -47,7 +49,7 @@ namespace WorldBuilder.Core.Commands
 			{
 				return true;
 			}
-			if (referenceProvider.MouseHandler.IsInLocationView)
+			if (m_PastedInLocationView)
 			{
 				WorldEditor worldEditor = referenceProvider.WorldEditor as WorldEditor;
 				ObjectCopyPasteHandler objectCopier = GameObject.FindAnyObjectByType<ObjectCopyPasteHandler>();
@@ -72,7 +74,7 @@ namespace WorldBuilder.Core.Commands
 
 			var visualizer = GameObject.FindAnyObjectByType<NodeTreeVisualizer>();
 			var nodeCopyPasteHandler = visualizer?.CopyPasteHandler;
-			if (nodeCopyPasteHandler == null || !nodeCopyPasteHandler.MouseInNodeRoot)
+			if (nodeCopyPasteHandler == null)
 			{
 				return false;
 			}
