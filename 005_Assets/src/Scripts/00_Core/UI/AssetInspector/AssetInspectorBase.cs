@@ -310,7 +310,11 @@ namespace WorldBuilder.UI
             }
             else if (content.Thumbnail != null)
             {
-                contentElement.Add(CreateThumbnailElement(content.Thumbnail));
+                VisualElement thumbnailElement = CreateThumbnailElement(content.Thumbnail);
+                if (thumbnailElement != null)
+                {
+                    contentElement.Add(thumbnailElement);
+                }
             }
             else if (content.Image != null)
             {
