@@ -133,7 +133,7 @@ namespace WorldBuilder.Core
 			string bannerPath = Path.Combine(projectDirectory, "thumbnail.png");
 			if (File.Exists(template.BannerPath))
 			{
-				File.Copy(template.BannerPath, bannerPath);
+				File.Copy(template.BannerPath, bannerPath, true);
 			}
 
 			//Write description textfile
