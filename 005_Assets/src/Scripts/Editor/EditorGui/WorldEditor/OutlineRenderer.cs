@@ -26,6 +26,10 @@ namespace WorldBuilder.Editor
             renderParams.layer = 8;
             if(m_RenderTexture == null || m_RenderTexture.width != Screen.width || m_RenderTexture.height != Screen.height)
             {
+                if (m_RenderTexture != null)
+                {
+                    Destroy(m_RenderTexture);
+                }
                 m_RenderTexture = new RenderTexture(Screen.width, Screen.height, 0, RenderTextureFormat.ARGB32);
                 m_RenderTexture.filterMode = FilterMode.Point;
                 m_RenderTexture.antiAliasing = 1;
