@@ -74,6 +74,7 @@ namespace WorldBuilder.Core
         public void Stop()
         {
             m_Source.Stop();
+            m_IsPaused = false;
             CheckStopped();
         }
 
