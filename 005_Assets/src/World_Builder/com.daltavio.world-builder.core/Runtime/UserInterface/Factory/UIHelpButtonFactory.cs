@@ -35,7 +35,7 @@ namespace WorldBuilder.UI
                     return;
                 }
 
-                Application.OpenURL(BASE_URL);
+                Application.OpenURL(!useAsSuburl && !string.IsNullOrEmpty(url) ? url : BASE_URL);
             };
 
             return helpButton;
