@@ -99,6 +99,9 @@ namespace WorldBuilder.Plugins
         {
             var libraryList = new List<string>();
 
+            if (!Directory.Exists(rootPath))
+                return libraryList;
+
             foreach (var filePath in Directory.EnumerateFiles(rootPath, "*.dll", SearchOption.AllDirectories))
                 libraryList.Add(filePath);
 
@@ -135,7 +138,7 @@ namespace WorldBuilder.Plugins
 
         private byte[] LoadLibrary(string filename)
         {
-            var file = new FileStream(filename, FileMode.Open);
+            var file = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
             var bytes = new byte[file.Length];
             file.Read(bytes, 0, bytes.Length);
             file.Close();
