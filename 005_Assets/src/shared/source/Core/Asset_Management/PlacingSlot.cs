@@ -99,8 +99,8 @@ namespace WorldBuilder.AssetManagment
                             m_SlotIndex = m_Assets.Count - 1;
                         }
                         OnAssetAssignmentChanged?.Invoke(asset);
-                        m_LoadAssetProcesses.Remove(loadAssetProcess);
                     }
+                    m_LoadAssetProcesses.Remove(loadAssetProcess);
                 };
 
                 if (showProgressScreen)
@@ -121,12 +121,16 @@ namespace WorldBuilder.AssetManagment
                 return;
             }
 
+            int removedIndex = m_Assets.IndexOf(asset);
             m_Assets.Remove(asset);
+
+            if (removedIndex >= 0 && removedIndex < m_SlotIndex)
+                m_SlotIndex--;
 
             if (m_SlotIndex >= m_Assets.Count)
                 m_SlotIndex = m_Assets.Count - 1;
                 
-            OnAssetAssignmentChanged?.Invoke(asset);
+            OnAssetAssignmentChanged?.Invoke(m_Assets[m_SlotIndex]);
         }
 
         public void ChangeSelectedAsset(Asset asset)
@@ -148,8 +152,8 @@ namespace WorldBuilder.AssetManagment
                 yield return new WaitForEndOfFrame();
             }
 
-            m_SlotIndex = slotIndex;
-            OnAssetAssignmentChanged?.Invoke(m_Assets[slotIndex]);
+            m_SlotIndex = Math.Min(slotIndex, m_Assets.Count - 1);
+            OnAssetAssignmentChanged?.Invoke(m_Assets[m_SlotIndex]);
         }
 
         public void Clear()
