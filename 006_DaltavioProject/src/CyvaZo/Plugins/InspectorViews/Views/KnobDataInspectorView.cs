@@ -6,6 +6,7 @@ using WorldBuilder.UI;
 using WorldBuilder.AssetManagment;
 using UnityEngine;
 using System;
+using System.Collections.Generic;
 using WorldBuilder.Core.Components;
 
 namespace CyvaZo.InspectorViews.Views
@@ -14,6 +15,7 @@ namespace CyvaZo.InspectorViews.Views
     {
         KnobData m_KnobData;
         IUIAssetSelectionDropdownField m_AssetSelectionModel = null;
+        readonly Dictionary<Asset, KnobData> m_PendingModelKnobs = new Dictionary<Asset, KnobData>();
 
         public KnobDataInspectorView(Texture2D icon) : base(icon)
         {
@@ -102,13 +104,18 @@ namespace CyvaZo.InspectorViews.Views
                 return;
             }
 
+            m_PendingModelKnobs[asset] = instance;
             asset.OnAssetLoaded += OnModelAssetLoaded;
             asset.Load();
         }
 
         private void OnModelAssetLoaded(Asset asset)
         {
-            m_KnobData.SetAssetModel(asset.MetaData.Id);
+            if (m_PendingModelKnobs.TryGetValue(asset, out KnobData knob))
+            {
+                knob.SetAssetModel(asset.MetaData.Id);
+                m_PendingModelKnobs.Remove(asset);
+            }
             asset.OnAssetLoaded -= OnModelAssetLoaded;
         }
     }
