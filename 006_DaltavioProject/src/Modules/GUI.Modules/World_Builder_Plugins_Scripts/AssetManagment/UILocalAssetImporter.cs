@@ -142,7 +142,7 @@ namespace CyvaZo.AssetManagment
 
         public static void InvokeOnAssetImported(Guid id)
         {
-            OnAssetImported.Invoke(id);
+            OnAssetImported?.Invoke(id);
         }
 
         private static void ImportSingleAsset(ImportData importData, Texture2D icon, Texture2D creatorIcon, List<Thumbnail> thumbnails)
@@ -152,6 +152,7 @@ namespace CyvaZo.AssetManagment
 
             AssetMetaData assetMetaData = new AssetMetaData();
             Guid assetId = Guid.NewGuid();
+            if (thumbnails != null) thumbnails = new List<Thumbnail>(thumbnails);
 
             if (importData.AssetType == AssetTypes.Skybox)
             {
