@@ -36,7 +36,7 @@ namespace WorldBuilder.Core.Components.Inspectors.Helper
 
             TreeView objectHierarchy = new TreeView();
             objectHierarchy.makeItem = () => MakeItem(elementFactory);
-            objectHierarchy.bindItem = (element, index) => BindItem(element, index, objects);
+            objectHierarchy.bindItem = (element, index) => BindItem(element, objectHierarchy.GetIdForIndex(index), objects);
             objectHierarchy.autoExpand = true;
             objectHierarchy.horizontalScrollingEnabled = true;
             objectHierarchy.selectionType = SelectionType.Multiple;
@@ -99,7 +99,8 @@ namespace WorldBuilder.Core.Components.Inspectors.Helper
             int index = 0;
             foreach (int treeViewId in selectedIndices)
             {
-                int[] childPath = m_ChildIndexPathByTreeViewId[objectHierarchy.GetIdForIndex(treeViewId)];
+                if (!m_ChildIndexPathByTreeViewId.TryGetValue(objectHierarchy.GetIdForIndex(treeViewId), out int[] childPath))
+                    continue;
                 exposedChildrenIndexPath.Add(childPath);
                 index++;
             }
