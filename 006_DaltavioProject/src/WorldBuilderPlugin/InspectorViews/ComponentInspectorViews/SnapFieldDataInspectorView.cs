@@ -92,7 +92,7 @@ namespace WorldBuilder.Core.Components.Inspectors
                 if (instance.SnapFieldType == SnapFieldData.SnapFieldTypes.Object)
                 {
                     Guid.TryParse(instance.ObjectGuid, out Guid guid);
-                    elementFactory.CreateInspectorObjectSelectionDropdownField(window, "Object", guid, typeof(VisualObjectData), (ObjectIdentifierData obj) => instance.ChangeObjectGuid(obj.Guid), true, "None");
+                    elementFactory.CreateInspectorObjectSelectionDropdownField(window, "Object", guid, typeof(VisualObjectData), (ObjectIdentifierData obj) => instance.ChangeObjectGuid(obj != null ? obj.Guid : Guid.Empty), true, "None");
                 }
 
                 TransformData transformData = instance.gameObject.GetComponent<TransformData>();
