@@ -69,7 +69,7 @@ namespace WorldBuilder.Core.Components.Inspectors
             base.CreateInspectorEntries(window, referenceProvider, elementFactory, instance);
             VideoScreenData videoScreenDataInstance = (VideoScreenData)instance;
 
-            elementFactory.CreateInspectorTextField(window, "Video URL", "", (string x, string y) =>
+            elementFactory.CreateInspectorTextField(window, "Video URL", videoScreenDataInstance.VideoUrl, (string x, string y) =>
             {
                 videoScreenDataInstance.ChangeVideoUrl(y);
             });
