@@ -77,6 +77,7 @@ namespace CyvaZo.AssetCreation
             m_Preview = new MaterialCreatorPreview();
             m_Preview.Setup(PREVIEW_WIDTH, PREVIEW_HEIGHT);
             m_CurrentMaterial = NewMaterial();
+            m_CurrentSurfaceType = MaterialHelper.SurfaceType.Opaque;
             m_CurrentTextureGuid = Guid.Empty;
             var popup = popupSystem.ShowEmptyPopup("Create Material", CreatePopupButtons(asset));
             popup.name = "MaterialCreator";
@@ -142,7 +143,8 @@ namespace CyvaZo.AssetCreation
         }
         private void SetCurrentMaterial(Asset asset)
         {
-            m_CurrentMaterial = (asset.GetObject() as Material);
+            m_CurrentMaterial = new Material(asset.GetObject() as Material);
+            m_CurrentSurfaceType = m_CurrentMaterial.GetFloat("_Surface") > 0.5f ? MaterialHelper.SurfaceType.Transparent : MaterialHelper.SurfaceType.Opaque;
             m_NameTextField.value = asset.MetaData.Name;
             m_SliderMetallicity.SetValueWithoutNotify(m_CurrentMaterial.GetFloat("_Metallic"));
             m_SliderSmoothness.SetValueWithoutNotify(m_CurrentMaterial.GetFloat("_Smoothness"));
@@ -427,6 +429,7 @@ namespace CyvaZo.AssetCreation
             if (asset == null)
                 return;
 
+            (asset.GetObject() as Material)?.CopyPropertiesFromMaterial(m_CurrentMaterial);
             Guid id = asset.MetaData.Id;
             asset.Delete();
             SaveMaterialToLocalAssets(id);
