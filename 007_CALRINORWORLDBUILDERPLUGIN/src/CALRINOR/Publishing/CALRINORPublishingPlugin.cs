@@ -224,6 +224,12 @@ namespace EllaRa.Publishing
             string productGuid = m_Target.ProductGuid;
             CALRINORProductDetailProcess productDetailProcess = new CALRINORProductDetailProcess(productGuid);
             yield return productDetailProcess;
+            if (productDetailProcess.Status != ProcessStatus.success || productDetailProcess.ProductDetail == null)
+            {
+                m_ReferenceProvider.PopupSystem.ShowErrorPopup($"Failed to update product with guid \"{productGuid}\"!");
+                m_Status = ProcessStatus.Faild;
+                yield break;
+            }
 
             string tmpFolderPath = Path.Combine(Application.temporaryCachePath, Guid.NewGuid().ToString());
             Publish(tmpFolderPath, m_Export, m_Target);
