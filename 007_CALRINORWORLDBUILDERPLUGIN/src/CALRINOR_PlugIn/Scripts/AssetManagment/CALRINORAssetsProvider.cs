@@ -401,6 +401,8 @@ namespace EllaRa.AssetManagment
                     if (filePath.EndsWith("bin"))
                     {
                         var filePathNoBin = filePath.Substring(0, filePath.Length - "bin".Length) + "fbx";
+                        if (File.Exists(filePathNoBin))
+                            File.Delete(filePathNoBin);
                         File.Move(filePath, filePathNoBin);
                         filePath = filePathNoBin;
                     }
