@@ -75,7 +75,7 @@ namespace CyvaZo.InspectorViews.Views
                     "Object",
                     currentTarget,
                     typeof(VisualObjectData),
-                    (ObjectIdentifierData obj) => instance.ChangeObjectGuid(obj.Guid),
+                    (ObjectIdentifierData obj) => instance.ChangeObjectGuid(obj != null ? obj.Guid : Guid.Empty),
                     true,
                     "None",
                     true);
