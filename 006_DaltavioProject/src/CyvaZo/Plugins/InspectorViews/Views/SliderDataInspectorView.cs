@@ -5,6 +5,7 @@ using WorldBuilder.UI;
 using WorldBuilder.AssetManagment;
 using UnityEngine;
 using System;
+using System.Collections.Generic;
 using WorldBuilder.Core.Components;
 
 namespace CyvaZo.InspectorViews.Views
@@ -13,6 +14,7 @@ namespace CyvaZo.InspectorViews.Views
     {
         SliderData m_SliderData;
         IUIAssetSelectionDropdownField m_AssetSelectionModel = null;
+        readonly Dictionary<Asset, SliderData> m_PendingModelSliders = new Dictionary<Asset, SliderData>();
 
         public SliderDataInspectorView(Texture2D icon) : base(icon)
         {
@@ -100,13 +102,18 @@ namespace CyvaZo.InspectorViews.Views
                 return;
             }
 
+            m_PendingModelSliders[asset] = instance;
             asset.OnAssetLoaded += OnModelAssetLoaded;
             asset.Load();
         }
 
         private void OnModelAssetLoaded(Asset asset)
         {
-            m_SliderData.SetAssetModel(asset.MetaData.Id);
+            if (m_PendingModelSliders.TryGetValue(asset, out SliderData slider))
+            {
+                slider.SetAssetModel(asset.MetaData.Id);
+                m_PendingModelSliders.Remove(asset);
+            }
             asset.OnAssetLoaded -= OnModelAssetLoaded;
         }
     }
