@@ -197,7 +197,7 @@ namespace WorldBuilder.UI
                 IPublishing publishingPlugin = PublishingHelper.GetPublishingPluginForPublishingTarget(m_ReferenceProvider, publishingTarget);
                 Label pluginNameLabel = new()
                 {
-                    text = publishingPlugin.PluginName,
+                    text = publishingPlugin != null ? publishingPlugin.PluginName : "",
                 };
 
                 VisualElement actionContainer = new();
