@@ -141,6 +141,7 @@ public class ImageSequenceNode : NodeBase
 
         if (asset == null)
         {
+            Run();
             return;
         }
         if (asset.IsLoaded)

@@ -159,6 +159,7 @@ public class VideoPlayerNode : NodeBase
             if (asset == null)
             {
                 Debug.Log("Video Asset is null");
+                Run();
                 return;
             }
 
