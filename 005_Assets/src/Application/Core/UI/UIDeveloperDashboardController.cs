@@ -106,7 +106,16 @@ namespace WorldBuilder.UI
       Type commandBaseType = typeof(Command);
       foreach (var assembly in pluginProvider.Assemblies)
       {
-        foreach (Type type in assembly.GetTypes())
+        Type[] types;
+        try
+        {
+          types = assembly.GetTypes();
+        }
+        catch (System.Reflection.ReflectionTypeLoadException e)
+        {
+          types = e.Types.Where(t => t != null).ToArray();
+        }
+        foreach (Type type in types)
         {
           if (type.IsSubclassOf(commandBaseType) && !type.IsAbstract)
           {
