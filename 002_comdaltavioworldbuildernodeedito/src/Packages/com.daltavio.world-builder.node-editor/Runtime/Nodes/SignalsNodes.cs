@@ -605,7 +605,7 @@ namespace WorldBuilder.Nodes
 
 			if (IsEditable)
 			{
-                m_Vector2Output.TextField.SetValueWithoutNotify(m_Vector2Output.Vector2Value.ToString("F", CultureInfo.InvariantCulture));
+                m_Vector2Output.TextField.SetValueWithoutNotify(m_Vector2Output.Vector2Value.ToString("R", CultureInfo.InvariantCulture));
 
 			}
         }
@@ -690,7 +690,7 @@ namespace WorldBuilder.Nodes
 
 			if (IsEditable)
 			{
-                m_Vector3Output.TextField.SetValueWithoutNotify(m_Vector3Output.Vector3Value.ToString("F", CultureInfo.InvariantCulture));
+                m_Vector3Output.TextField.SetValueWithoutNotify(m_Vector3Output.Vector3Value.ToString("R", CultureInfo.InvariantCulture));
 			}
         }
 	}
