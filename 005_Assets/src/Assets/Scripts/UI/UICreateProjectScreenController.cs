@@ -164,7 +164,8 @@ namespace WorldBuilder.UI
 			for (int i = 0; i < templates.Length; i++)
 				AddTemplateSelectionButton(i, templates[i], scrollView);
 
-			SelectTemplate(0);
+			if (templates.Length > 0)
+				SelectTemplate(0);
 		}
 
 		private void ClearTemplateSelectionScrollView()
