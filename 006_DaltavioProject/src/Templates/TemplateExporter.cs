@@ -93,7 +93,7 @@ namespace CyvaZo.Templates
             }
 
             string templateFolderPath = Path.Combine(exportPath, name);
-            if (Directory.Exists(templateFolderPath))
+            if (Directory.Exists(templateFolderPath) || File.Exists(templateFolderPath + ".zip"))
             {
                 ReferenceProvider.PopupSystem.ShowErrorPopup("Couldn't export template because an export with same name already exists at the provided export path.");
                 return;
