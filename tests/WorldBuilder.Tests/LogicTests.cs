@@ -252,13 +252,14 @@ public class LogicTests : IDisposable
 		lamp.ChangeName("Lamp");
 		ObjectManager.Instance.RegisterObject(lamp);
 		m_Tree.AddNode(new GameObjectNode(m_Tree, Guid.NewGuid(), lamp.Guid));
-		Add("Video Player");
+		SetField(Add("Video Player"), "m_VideoPath", "http://localhost/a.mp4"); // as typed into its Url field
 		AddVar(typeof(GroupNode), Guid.NewGuid());
 		string saved = JsonOf(m_Tree);
 
 		SaveAndLoad();
 		Assert.Equal(saved, JsonOf(m_Tree));
 		Assert.Equal(lamp.Guid, ((GameObjectOutput)Only("Scene Object").Outputs[1]).GameObjectValue);
+		Assert.Equal("http://localhost/a.mp4", typeof(VideoPlayerNode).GetField("m_VideoPath", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Only("Video Player")));
 
 		m_Runner.SetRunTree(true);
 		for (int i = 0; i < 500 && !m_Log.Contains("answered POST hello"); i++, System.Threading.Thread.Sleep(10))
@@ -286,6 +287,15 @@ public class LogicTests : IDisposable
 		Assert.True(signal.Value);
 		Assert.True(((BoolOutput)set.Outputs[1]).BoolValue);
 		Assert.Contains("True", m_Log);
+	}
+
+	[Fact]
+	public void Completing_the_only_task_of_a_tasks_node_begins_it_again()
+	{
+		var tasks = (TaskNode)Add("Tasks");
+		tasks.GetTaskDescription.TaskList.Add(new TaskNode.TaskEntry { TaskName = "Open the door" }); // as added with its + button
+		tasks.SetNextTask(); // as a Complete Task node with "Complete Task (next)" on (its default) completes it
+		Assert.Equal("Open the door", tasks.GetTaskDescription.CurrentTask);
 	}
 
 	[Fact]
