@@ -23,6 +23,7 @@ public class AssetManagerTests : System.IDisposable
 		string files = Directory.CreateDirectory(Path.Combine(m_Run.Home, "files")).FullName;
 		Directory.CreateDirectory(project);
 		File.WriteAllBytes(Path.Combine(files, "pic.png"), AssetTests.Encode(64, 48, SKEncodedImageFormat.Png));
+		File.WriteAllBytes(Path.Combine(files, "other.png"), AssetTests.Encode(64, 48, SKEncodedImageFormat.Png)); // picked first, then replaced by pic.png: not imported
 		File.WriteAllBytes(Path.Combine(files, "tone.wav"), AssetTests.Wav(8000, 4000));
 		File.WriteAllBytes(Path.Combine(files, "doc.pdf"), AssetTests.OnePagePdf());
 		string scripts = Directory.CreateDirectory(Path.Combine(files, "Tools")).FullName;
@@ -36,7 +37,7 @@ public class AssetManagerTests : System.IDisposable
 
 		string output = m_Run.Play(m_Run.Login + $"click LoadButton\n{project}\nclick Ok\nwait 1\nclick OpenProjectButton\nwait 2\nclick AssetManager\n" +
 			"dump AssetManagerParent\n" +
-			Import("Image", Path.Combine(files, "pic.png"), $"click ...:4\n{Path.Combine(files, "tone.wav")}\ntype Name Picture\n") +
+			Import("Image", Path.Combine(files, "pic.png"), $"click ...:4\n{Path.Combine(files, "tone.wav")}\nclick ...:4\n{Path.Combine(files, "other.png")}\ntype Name Picture\n") +
 			Import("3D model", Path.Combine(files, "box.obj"), $"click ...:2\n{Path.Combine(files, "pic.png")}\n") +
 			Import("Image sequence", Path.Combine(files, "doc.pdf")) + Import("Image sequence", Path.Combine(files, "deck.pptx")) +
 			"type AssetSearchField pic\nkey enter\ndump AssetManagerParent\ntype AssetSearchField\nkey enter\n" +

@@ -84,9 +84,12 @@ public class ExportTests : System.IDisposable
 	{
 		string templates = Path.Combine(m_Run.Home, "Templates");
 		Directory.CreateDirectory(templates);
-		string output = m_Run.Play(CreateProject + $"click ExportTemplateButton\nwait 1\nclick ...\n{templates}\nclick Export\nwait 2\ndump PopupContainer\n");
+		string export = $"click ExportTemplateButton\nwait 1\nclick ...\n{templates}\nclick Export\nwait 2\ndump PopupContainer\n";
+		string output = m_Run.Play(CreateProject + export + "click Ok\n" + export); // the same name to the same folder again is refused
 
 		Assert.Contains($"Successfully exported template Moon to {templates}.", output);
+		Assert.Contains("Couldn't export template because an export with same name already exists at the provided export path.", output);
+		Assert.False(Directory.Exists(Path.Combine(templates, "Moon")));
 		byte[] template = File.ReadAllBytes(Path.Combine(templates, "Moon.zip"));
 		using (ZipArchive zip = new ZipArchive(new MemoryStream(template)))
 			Assert.Superset(new[] { "description.txt", "banner.png", "Project/Locations/Main/LocationData.json" }.ToHashSet(), zip.Entries.Select(e => e.FullName).ToHashSet());
