@@ -101,5 +101,11 @@ public class LocationViewTests : System.IDisposable
 		Assert.Equal(Path.GetFileNameWithoutExtension(skybox), (string)data["SkyboxAssetId"]);
 		JToken visibility = JArray.Parse(File.ReadAllText(Path.Combine(Location, "Location.json"))).Single()["DataComponents"][1];
 		Assert.Equal((string)signal["Id"], (string)Assert.Single(visibility["IsVisibleSignalConnector"]["OutgoingSignalGuids"]));
+
+		// the skybox asset deleted in the asset manager: the location, which still names it, opens with its light
+		m_Run.Play(m_Run.Login + "click OpenProjectButton\nwait 2\nclick AssetManager\nclick \"Delete sky\"\nwait 1\n");
+		Assert.False(File.Exists(skybox));
+		output = m_Run.Play(m_Run.Login + "click OpenProjectButton\nwait 2\n" + ObjectList + "dump LocationObjectListPanel\n");
+		Assert.Contains("Label \"Light\" .object-hierarchy-entry-label", output);
 	}
 }

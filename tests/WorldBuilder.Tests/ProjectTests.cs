@@ -131,8 +131,11 @@ public class LocationZipTests : System.IDisposable
 		logic.LoadLogicFileLocal(Path.Combine(locationPath, "Logic.wbl"), null, out _);
 		string zip = Path.Combine(m_Folder, "Export", "Harbour.zip");
 		Directory.CreateDirectory(Path.GetDirectoryName(zip));
+		string[] own = { Path.Combine(m_Folder, "Export", "temp", "notes.txt"), Path.Combine(m_Folder, "Export", "ziptemp", "notes.txt") }; // the user's own folders beside the zip
+		foreach (string file in own) { Directory.CreateDirectory(Path.GetDirectoryName(file)); File.WriteAllText(file, "mine"); }
 
 		Run(new SerializeLocationProcess(new Location(locationPath), zip));
+		Assert.All(own, file => Assert.Equal("mine", File.ReadAllText(file)));
 		signals.SetSignals(null);
 		Run(new LoadLocationFromZipProcess(new LoadProcessHooks(), new System.Uri(zip).AbsoluteUri, Path.Combine(m_Folder, "Download", "Harbour.zip"), Path.Combine(m_Folder, "Extracted")));
 
