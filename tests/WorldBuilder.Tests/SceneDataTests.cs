@@ -122,6 +122,43 @@ public class SceneDataTests : IDisposable
 		Assert.Equal(1f, ((FloatSignal)m_Signals.GetValueByGuid(turned)).Value);
 	}
 
+	[Fact]
+	public void A_saved_audio_object_without_an_asset_is_loaded_and_hears_its_volume_signal()
+	{
+		Guid volume = Signal(new FloatSignal("Volume", false)).Id;
+		NewObject("Speaker").gameObject.AddComponent<AudioData>().VolumeSignalConnector.AddIncoming(volume);
+
+		string dataFile = Path.Combine(m_Folder, "LocationData.json"), locationFile = Path.Combine(m_Folder, "Location.json");
+		var locationData = new LocationData { LocationName = "Test", Signals = m_Signals.Signals };
+		Run(new SaveLocationDataProcess(dataFile, locationData));
+		Run(new SaveExportEntitiesProcess(locationFile, locationData));
+		m_Signals.SetSignals(null);
+		Run(new LoadLocationProcess(new LoadProcessHooks(), dataFile, locationFile, Path.Combine(m_Folder, "AssetExportList.json"), null, Path.Combine(m_Folder, "Logic.wbl")));
+
+		((FloatSignal)m_Signals.GetValueByGuid(volume)).ChangeValue(0.3f);
+		var speaker = UnityEngine.Object.FindObjectOfType<AudioData>();
+		Assert.Equal((0.3f, 0.3f), (speaker.Volume, speaker.GetComponent<AudioSource>().volume));
+	}
+
+	[Fact]
+	public void A_knob_or_slider_lets_go_of_the_scene_objects_it_took_as_its_handle()
+	{
+		ObjectIdentifierData first = NewObject("First"), second = NewObject("Second"), third = NewObject("Third"), fourth = NewObject("Fourth");
+		var knob = NewObject("Knob").gameObject.AddComponent<KnobData>();
+		knob.ChangeKnobType(KnobData.KnobTypes.Object);
+		knob.ChangeObjectGuid(first.Guid);
+		knob.ChangeObjectGuid(second.Guid); // another object picked: the first goes back to the scene
+		knob.ChangeKnobType(KnobData.KnobTypes.Asset); // and the second when the knob takes a model
+		var slider = NewObject("Slider").gameObject.AddComponent<SliderData>();
+		slider.ChangeSliderType(SliderData.SliderTypes.Object);
+		slider.ChangeObjectGuid(third.Guid);
+		slider.ChangeObjectGuid(fourth.Guid);
+		slider.ChangeSliderType(SliderData.SliderTypes.Asset);
+		PlayerLoop.RunFrames(1);
+
+		Assert.All(new[] { first, second, third, fourth }, o => Assert.True(o != null && o.transform.parent == null, o.Name + " is not back in the scene"));
+	}
+
 	class RunningLogic : MonoBehaviour, ILogicRunner
 	{
 		public bool IsRunning => true;
