@@ -302,8 +302,8 @@ namespace EllaRa.Publishing
                 File.Copy(fileName, fileName.Replace(export.ExportPath, publishingPath), true);
             }
 
-            string[] exportedXis = Directory.GetFiles(publishingPath, "*.vrml", SearchOption.TopDirectoryOnly);
-            foreach (string fileName in exportedXis)
+            string[] exportedVrmlFiles = Directory.GetFiles(publishingPath, "*.vrml", SearchOption.TopDirectoryOnly);
+            foreach (string fileName in exportedVrmlFiles)
                 PatchVrml(fileName, target);
         }
 

@@ -49,7 +49,7 @@ namespace Worldbuilder.Nodes.Manipulators
             }
 
             Vector2 mouse = e.mousePosition;
-            Vector2 whole = m_NodeSpace.WorldToLocal(mouse);
+            Vector2 mouseBeforeZoom = m_NodeSpace.WorldToLocal(mouse);
 
             if (e.delta.y > 0)
             {
@@ -59,7 +59,7 @@ namespace Worldbuilder.Nodes.Manipulators
             {
                 ZoomFactor = Mathf.Clamp(ZoomFactor * m_ZoomSpeed, 0.4f, 5.0f);
             }
-            Vector2 offset = m_NodeSpace.WorldToLocal(mouse) - whole;
+            Vector2 offset = m_NodeSpace.WorldToLocal(mouse) - mouseBeforeZoom;
             m_NodeTreeVisualizer.Nodespace.style.left = m_NodeTreeVisualizer.Nodespace.layout.x + offset.x;
             m_NodeTreeVisualizer.Nodespace.style.top = m_NodeTreeVisualizer.Nodespace.layout.y + offset.y;
 

@@ -9,7 +9,7 @@ namespace WorldBuilder.Nodes.Utils
     {
         string m_Operation;
         List<string> m_OperationList;
-        DropdownField m_ListView;
+        DropdownField m_OperationDropdown;
         string m_LeftValueLabel;
         string m_RightValueLabel;
         public string Operation => m_Operation;
@@ -25,10 +25,10 @@ namespace WorldBuilder.Nodes.Utils
         public void InsertVisual(IUIElementFactory elementFactory, VisualElement nodeBox)
         {
             int selectedOperationIndex = FindSelectedOperation(m_Operation);
-            m_ListView = elementFactory.CreateDropdownField(null, "", m_OperationList, selectedOperationIndex, DropdownStyles.Node | DropdownStyles.Background);
-            m_ListView.formatSelectedValueCallback += FormatString;
-            m_ListView.formatListItemCallback += FormatListCallback;
-            nodeBox.Insert(1, m_ListView);
+            m_OperationDropdown = elementFactory.CreateDropdownField(null, "", m_OperationList, selectedOperationIndex, DropdownStyles.Node | DropdownStyles.Background);
+            m_OperationDropdown.formatSelectedValueCallback += FormatString;
+            m_OperationDropdown.formatListItemCallback += FormatListCallback;
+            nodeBox.Insert(1, m_OperationDropdown);
         }
 
         int FindSelectedOperation(string operation)

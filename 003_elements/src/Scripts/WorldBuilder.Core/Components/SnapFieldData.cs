@@ -352,9 +352,9 @@ namespace WorldBuilder.Core.Components
 
             GameObject clonedObject = new GameObject("SnapFieldVisual_" + otherIdentifierData.gameObject.name);
             MeshFilter otherMeshFilter = otherIdentifierData.gameObject.GetComponent<MeshFilter>();
-            bool objectIsNotCube = otherMeshFilter != null && otherMeshFilter.sharedMesh != null;
+            bool hasMesh = otherMeshFilter != null && otherMeshFilter.sharedMesh != null;
             bool objectIsNotTriggerZone = otherIdentifierData.gameObject.GetComponent<TriggerZoneData>() == null;
-            if (objectIsNotCube && objectIsNotTriggerZone)
+            if (hasMesh && objectIsNotTriggerZone)
                 AddMeshToClonedObject(clonedObject, otherMeshFilter);
 
             // Recursively clone all children
@@ -390,9 +390,9 @@ namespace WorldBuilder.Core.Components
                 clonedChild.transform.localPosition = child.localPosition;
                 clonedChild.transform.localRotation = child.localRotation;
                 clonedChild.transform.localScale = child.localScale;
-                bool objectIsNotCube = originalMeshFilter != null && originalMeshFilter.sharedMesh != null;
+                bool hasMesh = originalMeshFilter != null && originalMeshFilter.sharedMesh != null;
                 bool objectIsNotTriggerZone = original.gameObject.GetComponent<TriggerZoneData>() == null;
-                if (objectIsNotCube && objectIsNotTriggerZone)
+                if (hasMesh && objectIsNotTriggerZone)
                     AddMeshToClonedObject(clonedChild, originalMeshFilter);
 
                 CloneChildrenRecursively(child, clonedChild.transform); // Recursive call for nested children

@@ -34,7 +34,7 @@ namespace WorldBuilder.Nodes
         private StringOutput m_ResultOut;
         private Params m_Params;
         private List<string> m_MessageTypes;
-        private DropdownField m_ListView;
+        private DropdownField m_MethodDropdown;
         private TextField m_UrlTextField;
         private string m_Result;
         public WebRequestNode(NodeTree nodeTree, Guid nodeInstanceGuid)
@@ -156,9 +156,9 @@ namespace WorldBuilder.Nodes
             base.InsertVisual(visualizer, root, position);
             var index = MessageTypeIndex(m_Params.MessageType);
 
-            m_ListView = NodeTree.ReferenceProvider.ElementFactory.CreateDropdownField(null, "", m_MessageTypes, index, UI.DropdownStyles.PrimaryFlat, UI.LabelStyles.Left);
-            m_ListView.RegisterCallback<ChangeEvent<string>>(OnMethodChanged);
-            m_NodeBox.Insert(1, m_ListView);
+            m_MethodDropdown = NodeTree.ReferenceProvider.ElementFactory.CreateDropdownField(null, "", m_MessageTypes, index, UI.DropdownStyles.PrimaryFlat, UI.LabelStyles.Left);
+            m_MethodDropdown.RegisterCallback<ChangeEvent<string>>(OnMethodChanged);
+            m_NodeBox.Insert(1, m_MethodDropdown);
 
             m_UrlTextField = NodeTree.ReferenceProvider.ElementFactory.CreateTextField(null, "URL", UI.TextFieldStyles.PrimaryFlat, "", "enter URL to call");
             m_UrlTextField.value = m_Params.Url;

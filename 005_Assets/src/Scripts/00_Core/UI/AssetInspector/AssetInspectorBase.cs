@@ -167,9 +167,9 @@ namespace WorldBuilder.UI
             Image textureElement = new Image();
             textureElement.image = texture;
 
-            int width = System.Math.Min(MAX_PREVIEW_HEIGHT, texture.height);
-            textureElement.style.height = width;
-            textureElement.style.width = (float)texture.width / (float)texture.height * width;
+            int height = System.Math.Min(MAX_PREVIEW_HEIGHT, texture.height);
+            textureElement.style.height = height;
+            textureElement.style.width = (float)texture.width / (float)texture.height * height;
 
             textureElement.AddToClassList(PREVIEW_STYLE_NAME);
 

@@ -70,8 +70,8 @@ namespace WorldBuilder.AssetManagment
         }
         public static List<TextureFrame> ImportImageStatic(string path)
         {
-            string v = Path.GetExtension(path).ToUpper().Remove(0, 1);
-            switch (v)
+            string extension = Path.GetExtension(path).ToUpper().Remove(0, 1);
+            switch (extension)
             {
                 case "HDR":
                     return LoadHDRImage(path);
@@ -87,8 +87,8 @@ namespace WorldBuilder.AssetManagment
         }
         public static List<TextureFrame> ImportImageStatic(Stream stream, string path)
         {
-            string v = Path.GetExtension(path).ToUpper().Remove(0, 1);
-            switch (v)
+            string extension = Path.GetExtension(path).ToUpper().Remove(0, 1);
+            switch (extension)
             {
                 case "HDR":
                     return LoadHDRImage(stream);

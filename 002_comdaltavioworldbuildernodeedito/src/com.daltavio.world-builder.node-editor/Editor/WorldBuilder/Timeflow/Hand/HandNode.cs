@@ -118,13 +118,13 @@ namespace WorldBuilder.Nodes
         public override void InsertVisual(NodeTreeVisualizer visualizer, VisualElement root, Vector2 position)
         {
             base.InsertVisual(visualizer, root, position);
-            List<string> wifiContainer = new List<string>
+            List<string> handTypes = new List<string>
             {
                 LEFT_HAND,
                 RIGHT_HAND
             };
 
-            m_HandTypeDropdown = NodeTree.ReferenceProvider.ElementFactory.CreateDropdownField(null, "Hand", wifiContainer, (int)m_HandType, DropdownStyles.nodeDropdown, LabelStyles.defaultTitle);
+            m_HandTypeDropdown = NodeTree.ReferenceProvider.ElementFactory.CreateDropdownField(null, "Hand", handTypes, (int)m_HandType, DropdownStyles.nodeDropdown, LabelStyles.defaultTitle);
             m_HandTypeDropdown.RegisterValueChangedCallback((evt) => OnHandSelectionChanged( evt.newValue));
             m_NodeBox.Insert(1, m_HandTypeDropdown);
         }
