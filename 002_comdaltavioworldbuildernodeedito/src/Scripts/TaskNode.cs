@@ -220,10 +220,10 @@ namespace WorldBuilder.Nodes
             topBox.AddToClassList("node-editor-enter-task");
 
             m_PlusButton = new Button();
-            ((VisualElement)m_PlusButton).AddToClassList("node-editor-add-task-button");
-            ((VisualElement)m_PlusButton).style.backgroundImage = NodeTree.ReferenceProvider.IconProvider.GetIconByName("LogicEditorAdd");
+            m_PlusButton.AddToClassList("node-editor-add-task-button");
+            m_PlusButton.style.backgroundImage = NodeTree.ReferenceProvider.IconProvider.GetIconByName("LogicEditorAdd");
             m_PlusButton.clicked += () => OnPlusButtonClicked() ;
-            ((VisualElement)m_PlusButton).SetEnabled(false);
+            m_PlusButton.SetEnabled(false);
 
             m_TextField = NodeTree.ReferenceProvider.ElementFactory.CreateTextField(null, "", TextFieldStyles.DisplayAndEdit, "", "");
             m_TextField.delegatesFocus = true;
@@ -247,7 +247,7 @@ namespace WorldBuilder.Nodes
 
         void OnPlusButtonClicked()
         {
-            if (!((VisualElement)m_PlusButton).enabledSelf) { return; }
+            if (!m_PlusButton.enabledSelf) { return; }
 
             System.Guid newId = System.Guid.NewGuid();
             var flowOut = new OutputBase(NodeTree, NodeInstanceGuid, newId, m_TaskNameInInputField, NodeFactory.VarType.Flow, SYMBOL_CIRCLE_FILLED);
@@ -261,7 +261,7 @@ namespace WorldBuilder.Nodes
 
             AddTaskVisual(m_TaskNameInInputField, flowOut);
 
-            ((VisualElement)m_PlusButton).SetEnabled(false);
+            m_PlusButton.SetEnabled(false);
             m_TextField.value = "";
         }
 
@@ -276,22 +276,22 @@ namespace WorldBuilder.Nodes
             upDownBox.AddToClassList("node-editor-task_output-buttons");
             Button minusButton = new Button();
             upDownBox.Add(minusButton);
-            ((VisualElement)minusButton).AddToClassList("task_minusbutton");
-            ((VisualElement)minusButton).style.backgroundImage = NodeTree.ReferenceProvider.IconProvider.GetIconByName("LogicEditorDelete");
+            minusButton.AddToClassList("task_minusbutton");
+            minusButton.style.backgroundImage = NodeTree.ReferenceProvider.IconProvider.GetIconByName("LogicEditorDelete");
             minusButton.clicked += () => OnClickedMinusButton(flowOut);
             Button upButton = new Button();
-            ((VisualElement)upButton).AddToClassList("up_button");
-            ((VisualElement)upButton).style.backgroundImage = NodeTree.ReferenceProvider.IconProvider.GetIconByName("LogicEditorUp");
+            upButton.AddToClassList("up_button");
+            upButton.style.backgroundImage = NodeTree.ReferenceProvider.IconProvider.GetIconByName("LogicEditorUp");
             upButton.clicked += () => OnClickedUpButton(flowOut);
             Button downButton = new Button();
-            ((VisualElement)downButton).AddToClassList("down_button");
-            ((VisualElement)downButton).style.backgroundImage = NodeTree.ReferenceProvider.IconProvider.GetIconByName("LogicEditorDown");
+            downButton.AddToClassList("down_button");
+            downButton.style.backgroundImage = NodeTree.ReferenceProvider.IconProvider.GetIconByName("LogicEditorDown");
             downButton.clicked += () => OnClickedDownButton(flowOut);
 
             upDownBox.Add(upButton);
             upDownBox.Add(downButton);
             Label label = new Label();
-            ((VisualElement)label).AddToClassList("task_label");
+            label.AddToClassList("task_label");
             label.text = taskName;
 
             entryElem.Add(upDownBox);
@@ -369,11 +369,11 @@ namespace WorldBuilder.Nodes
             if (TaskNameToIndex(m_TaskNameInInputField) == -1 && m_TaskNameInInputField.Length > 0)
             {
                 m_TextBackground.style.backgroundColor = m_TextDefaultColor;
-                ((VisualElement)m_PlusButton).SetEnabled(true);
+                m_PlusButton.SetEnabled(true);
                 return;
             }
             m_TextBackground.style.backgroundColor = TextWarningColor;
-            ((VisualElement)m_PlusButton).SetEnabled(false);
+            m_PlusButton.SetEnabled(false);
         }
 
         private int TaskNameToIndex(string name)

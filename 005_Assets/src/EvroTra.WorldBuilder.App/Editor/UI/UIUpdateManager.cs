@@ -109,11 +109,11 @@ namespace WorldBuilder.UI
          header.Add(logo);
          if (isWorldBuilder)
          {
-            logo.style.backgroundImage = m_IconProvider.GetIconByName("WB_Icon") as Texture2D;
+            logo.style.backgroundImage = m_IconProvider.GetIconByName("WB_Icon");
          }
          else
          {
-            logo.style.backgroundImage = m_IconProvider.GetIconByName("Plugin") as Texture2D;
+            logo.style.backgroundImage = m_IconProvider.GetIconByName("Plugin");
          }
 
          var header_infobox = m_ElementFactory.CreateContainer(header, ContainerStyles.ClearBackground, "", "");

@@ -35,7 +35,7 @@ namespace WorldBuilder.Nodes
         Utils.NodeOperationDropdown m_OperationHandler;
 
         public MathFunction1Node(NodeTree nodeTree, Guid nodeInstanceGuid) :
-          base(nodeTree, nodeInstanceGuid, (FileIO.NodeFileEntry)null, m_InputTypes, m_OutputTypes)
+          base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes)
         {
             m_OperationHandler = new Utils.NodeOperationDropdown("deg sin", null, "x", m_OperationList);
         }

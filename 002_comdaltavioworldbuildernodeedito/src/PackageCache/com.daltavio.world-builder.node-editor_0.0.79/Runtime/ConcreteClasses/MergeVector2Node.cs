@@ -31,7 +31,7 @@ namespace WorldBuilder.Nodes
         IO.InputBase m_YValueInput;
         IO.Vector2Output m_Result;
         public MergeVector2Node(NodeTree nodeTree, Guid nodeInstanceGuid) :
-          base(nodeTree, nodeInstanceGuid, (FileIO.NodeFileEntry)null, m_InputTypes, m_OutputTypes)
+          base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes)
         {
         }
         public MergeVector2Node(NodeTree nodeTree, FileIO.NodeFile nodeFile, FileIO.NodeFileEntry nodeFileEntry) :

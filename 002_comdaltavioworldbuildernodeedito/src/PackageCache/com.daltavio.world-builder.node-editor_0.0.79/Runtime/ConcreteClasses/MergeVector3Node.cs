@@ -34,7 +34,7 @@ namespace WorldBuilder.Nodes
 
         IO.Vector3Output m_Result;
         public MergeVector3Node(NodeTree nodeTree, Guid nodeInstanceGuid) :
-          base(nodeTree, nodeInstanceGuid, (FileIO.NodeFileEntry)null, m_InputTypes, m_OutputTypes)
+          base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes)
         {
         }
         public MergeVector3Node(NodeTree nodeTree, FileIO.NodeFile nodeFile, FileIO.NodeFileEntry nodeFileEntry) :

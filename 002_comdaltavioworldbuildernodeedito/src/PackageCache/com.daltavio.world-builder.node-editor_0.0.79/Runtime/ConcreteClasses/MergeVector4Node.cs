@@ -35,7 +35,7 @@ namespace WorldBuilder.Nodes
         IO.InputBase m_WValueInput;
         IO.Vector4Output m_Result;
         public MergeVector4Node(NodeTree nodeTree, Guid nodeInstanceGuid) :
-          base(nodeTree, nodeInstanceGuid, (FileIO.NodeFileEntry)null, m_InputTypes, m_OutputTypes)
+          base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes)
         {
         }
         public MergeVector4Node(NodeTree nodeTree, FileIO.NodeFile nodeFile, FileIO.NodeFileEntry nodeFileEntry) :

@@ -28,7 +28,7 @@ namespace WorldBuilder.Nodes
         IO.InputBase m_ValueInput;
         IO.Vector2Output m_ResultOutput;
         public NormalizeV2Node(NodeTree nodeTree, Guid nodeInstanceGuid) :
-          base(nodeTree, nodeInstanceGuid, (FileIO.NodeFileEntry)null, m_InputTypes, m_OutputTypes)
+          base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes)
         {
         }
         public NormalizeV2Node(NodeTree nodeTree, FileIO.NodeFile nodeFile, FileIO.NodeFileEntry nodeFileEntry) :

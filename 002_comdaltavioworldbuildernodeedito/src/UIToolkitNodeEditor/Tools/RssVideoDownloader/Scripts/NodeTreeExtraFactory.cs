@@ -52,12 +52,12 @@ namespace WorldBuilder.Nodes
 
             var inputFlow = new InputBase(NodeTree, owner, flowInId, "", NodeFactory.VarType.Flow, SYMBOL_FLOW);
             inputFlow.OutputReference = flowInConnectId;
-            inputFlow.RunAction = (Action)RunAction;
+            inputFlow.RunAction = RunAction;
             Inputs.Add(inputFlow);
 
             m_ResetInput = new InputBase(NodeTree, owner, resetInId, "reset", NodeFactory.VarType.Flow, SYMBOL_FLOW);
             m_ResetInput.OutputReference = ResetInConnectId;
-            m_ResetInput.RunAction = (Action)ResetAction;
+            m_ResetInput.RunAction = ResetAction;
             Inputs.Add(m_ResetInput);
 
 

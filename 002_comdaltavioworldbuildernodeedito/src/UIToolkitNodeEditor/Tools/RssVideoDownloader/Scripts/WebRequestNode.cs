@@ -103,7 +103,7 @@ namespace WorldBuilder.Nodes
         {
             m_FlowInput = new InputBase(NodeTree, nodeInstanceGuid, flowInputId, "", NodeFactory.VarType.Flow, SYMBOL_FLOW);
             m_FlowInput.OutputReference = flowInputRef;
-            m_FlowInput.RunAction = (Action)RunAction;
+            m_FlowInput.RunAction = RunAction;
             Inputs.Add(m_FlowInput);
             m_HeaderInput = new InputBase(NodeTree, nodeInstanceGuid, headerInputId, "Header", NodeFactory.VarType.String, SYMBOL_CIRCLE_FILLED);
             m_HeaderInput.OutputReference = headerInputRef;

@@ -21,7 +21,7 @@ namespace WorldBuilder.Nodes {
         public static List<NodeFactory.VarType> InputTypes => m_InputTypes;
         public static List<NodeFactory.VarType> OutputTypes => m_OutputTypes;
 
-        public CompareFloatNode(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, (NodeFileEntry)null, m_InputTypes, m_OutputTypes) {
+        public CompareFloatNode(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes) {
             m_OperationHandler = new NodeOperationDropdown(">", "x", "y", m_ComparisonList);
         }
 
@@ -98,7 +98,7 @@ namespace WorldBuilder.Nodes {
         public override string NodeClassName => NODE_CLASS_NAME;
         public static List<NodeFactory.VarType> InputTypes => m_InputTypes;
         public static List<NodeFactory.VarType> OutputTypes => m_OutputTypes;
-        public CompareObjectsNode(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, (NodeFileEntry)null, m_InputTypes, m_OutputTypes) {
+        public CompareObjectsNode(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes) {
         }
 
         public CompareObjectsNode(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry) : base(nodeTree, nodeFileEntry.Identity, nodeFileEntry, m_InputTypes, m_OutputTypes) {
@@ -143,7 +143,7 @@ namespace WorldBuilder.Nodes {
         public override string NodeClassName => NODE_CLASS_NAME;
         public static List<NodeFactory.VarType> InputTypes => m_InputTypes;
         public static List<NodeFactory.VarType> OutputTypes => m_OutputTypes;
-        public CompareV2Node(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, (NodeFileEntry)null, m_InputTypes, m_OutputTypes) {
+        public CompareV2Node(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes) {
         }
 
         public CompareV2Node(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry) : base(nodeTree, nodeFileEntry.Identity, nodeFileEntry, m_InputTypes, m_OutputTypes) {
@@ -189,7 +189,7 @@ namespace WorldBuilder.Nodes {
         public override string NodeClassName => NODE_CLASS_NAME;
         public static List<NodeFactory.VarType> InputTypes => m_InputTypes;
         public static List<NodeFactory.VarType> OutputTypes => m_OutputTypes;
-        public CompareV3Node(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, (NodeFileEntry)null, m_InputTypes, m_OutputTypes) {
+        public CompareV3Node(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes) {
         }
 
         public CompareV3Node(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry) : base(nodeTree, nodeFileEntry.Identity, nodeFileEntry, m_InputTypes, m_OutputTypes) {
@@ -235,7 +235,7 @@ namespace WorldBuilder.Nodes {
         public override string NodeClassName => NODE_CLASS_NAME;
         public static List<NodeFactory.VarType> InputTypes => m_InputTypes;
         public static List<NodeFactory.VarType> OutputTypes => m_OutputTypes;
-        public CompareV4Node(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, (NodeFileEntry)null, m_InputTypes, m_OutputTypes) {
+        public CompareV4Node(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes) {
         }
 
         public CompareV4Node(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry) : base(nodeTree, nodeFileEntry.Identity, nodeFileEntry, m_InputTypes, m_OutputTypes) {
@@ -281,7 +281,7 @@ namespace WorldBuilder.Nodes {
         public override string NodeClassName => NODE_CLASS_NAME;
         public static List<NodeFactory.VarType> InputTypes => m_InputTypes;
         public static List<NodeFactory.VarType> OutputTypes => m_OutputTypes;
-        public DistanceBetweenV2Node(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, (NodeFileEntry)null, m_InputTypes, m_OutputTypes) {
+        public DistanceBetweenV2Node(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes) {
         }
 
         public DistanceBetweenV2Node(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry) : base(nodeTree, nodeFileEntry.Identity, nodeFileEntry, m_InputTypes, m_OutputTypes) {
@@ -326,7 +326,7 @@ namespace WorldBuilder.Nodes {
         public override string NodeClassName => NODE_CLASS_NAME;
         public static List<NodeFactory.VarType> InputTypes => m_InputTypes;
         public static List<NodeFactory.VarType> OutputTypes => m_OutputTypes;
-        public DistanceBetweenV3Node(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, (NodeFileEntry)null, m_InputTypes, m_OutputTypes) {
+        public DistanceBetweenV3Node(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes) {
         }
 
         public DistanceBetweenV3Node(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry) : base(nodeTree, nodeFileEntry.Identity, nodeFileEntry, m_InputTypes, m_OutputTypes) {
@@ -372,7 +372,7 @@ namespace WorldBuilder.Nodes {
         public override string NodeClassName => NODE_CLASS_NAME;
         public static List<NodeFactory.VarType> InputTypes => m_InputTypes;
         public static List<NodeFactory.VarType> OutputTypes => m_OutputTypes;
-        public DotProductV2Node(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, (NodeFileEntry)null, m_InputTypes, m_OutputTypes) {
+        public DotProductV2Node(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes) {
         }
 
         public DotProductV2Node(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry) : base(nodeTree, nodeFileEntry.Identity, nodeFileEntry, m_InputTypes, m_OutputTypes) {
@@ -417,7 +417,7 @@ namespace WorldBuilder.Nodes {
         public override string NodeClassName => NODE_CLASS_NAME;
         public static List<NodeFactory.VarType> InputTypes => m_InputTypes;
         public static List<NodeFactory.VarType> OutputTypes => m_OutputTypes;
-        public DotProductV3Node(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, (NodeFileEntry)null, m_InputTypes, m_OutputTypes) {
+        public DotProductV3Node(NodeTree nodeTree, Guid nodeInstanceGuid) : base(nodeTree, nodeInstanceGuid, null, m_InputTypes, m_OutputTypes) {
         }
 
         public DotProductV3Node(NodeTree nodeTree, NodeFile nodeFile, NodeFileEntry nodeFileEntry) : base(nodeTree, nodeFileEntry.Identity, nodeFileEntry, m_InputTypes, m_OutputTypes) {
