@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using SkiaSharp;
 using Xunit;
 
-// Jobs A1-A6 as a user runs them in an opened project: the asset manager lists the built-in assets; an image, a model
+// As a user runs it in an opened project: the asset manager lists the built-in assets; an image, a model
 // (with a thumbnail), a PDF and a PowerPoint file (its slides made by the converter stand-in) are imported through the
 // import panel (file dialogs answered on the console; a wrong file type is refused), get meta files and thumbnails in the
 // project's asset folder and are found by search; each one's inspector shows its details; a material is created in the
@@ -51,7 +51,7 @@ public class AssetManagerTests : System.IDisposable
 			$"type AssetSearchField\nkey enter\nclick \"Edit Picture\"\ntype Name Photo\nclick ...\n{Path.Combine(files, "pic.png")}\nclick Save\nwait 1\n" +
 			"click \"Delete doc\"\ntype AssetSearchField o\nkey enter\ndump AssetManagerParent\n");
 
-		// A4, A3: the built-in assets are listed; the wrong file type is refused; the imports are found by search
+		// the built-in assets are listed; the wrong file type is refused; the imports are found by search
 		Assert.Contains("Button #White \"White\"", output);
 		Assert.Contains("Button #Silence \"Silence\"", output);
 		Assert.Contains("tone.wav can't be chosen here", output);
@@ -59,7 +59,7 @@ public class AssetManagerTests : System.IDisposable
 		Assert.Contains("Button #Picture", found);
 		Assert.DoesNotContain("Button #box", found.Substring(0, found.IndexOf("clicked Button Picture")));
 
-		// A2: the inspectors' details (image size, model size, audio length, pages)
+		// the inspectors' details (image size, model size, audio length, pages)
 		Assert.Contains("Image size: \t64 x 48 px", output);
 		Assert.Contains("Width: \t\t2.0 m\\nHeight: \t\t1.0 m\\nDepth: \t\t3.0 m", output);
 		Assert.Contains("Length: \t\t0:01 min", output);
@@ -67,7 +67,7 @@ public class AssetManagerTests : System.IDisposable
 		Assert.Contains("Image: \t\t2 of 2", output);
 		Assert.DoesNotContain("[Exception]", output);
 
-		// A3, A5, A6: meta files with thumbnails (the image's own, the model's chosen one), the edited material, the script folders;
+		// meta files with thumbnails (the image's own, the model's chosen one), the edited material, the script folders;
 		// the deleted PDF has neither meta nor asset file
 		string last = output.Substring(output.LastIndexOf("VisualElement #AssetManagerParent"));
 		Assert.Single(System.Text.RegularExpressions.Regex.Matches(last, "Button #Photo "));

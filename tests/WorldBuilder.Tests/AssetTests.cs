@@ -15,7 +15,7 @@ using UnityEngine;
 using WorldBuilder.AssetManagment;
 using Xunit;
 
-// Jobs: import images, audio, models, PDF pages and materials (AssetImport, through asset files and their load
+// Import images, audio, models, PDF pages and materials (AssetImport, through asset files and their load
 // process); find assets written with their meta file in the asset database; save a location's asset archive and load it back.
 [Collection("Player")]
 public class AssetTests : IDisposable

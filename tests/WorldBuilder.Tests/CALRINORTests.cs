@@ -25,7 +25,7 @@ static class CALRINORBackendForTests
 	}
 }
 
-// Jobs C1-C3 through the plugin's request classes: an account and its token; products and their files;
+// The CALRINOR backend through the plugin's request classes: an account and its token; products and their files;
 // the purchase list, which holds only what an order adds.
 [Collection("Player")]
 public class CALRINORTests : IDisposable
@@ -109,7 +109,7 @@ public class CALRINORTests : IDisposable
 	}
 }
 
-// Jobs C1-C7 as a user runs them: the player with the CALRINOR plugin, its windows and the projects screen.
+// The CALRINOR plugin as a user runs it: the player with the CALRINOR plugin, its windows and the projects screen.
 public class CALRINORPlayerTests : IDisposable
 {
 	readonly PlayerRun m_Run = new PlayerRun();

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
-// Jobs P1, P2, P5 and P6, as a user runs them with the player in a new project (location Main).
+// Export, publishing and test mode, as a user runs them with the player in a new project (location Main).
 public class ExportTests : System.IDisposable
 {
 	readonly PlayerRun m_Run = new PlayerRun();
@@ -17,7 +17,7 @@ public class ExportTests : System.IDisposable
 
 	public void Dispose() => m_Run.Dispose();
 
-	// P5, P1, P2: the multi-user settings reach the export's VRML; a custom publishing target is created, edited,
+	// the multi-user settings reach the export's VRML; a custom publishing target is created, edited,
 	// published to (a folder, the VRML's domain and description filled in) and deleted; the export is deleted.
 	[Fact]
 	public void Exports_are_published_to_a_custom_target_and_deleted()
@@ -55,7 +55,7 @@ public class ExportTests : System.IDisposable
 		Assert.Empty(Directory.GetDirectories(Path.Combine(Project, "Exports")));
 	}
 
-	// P6: test mode exports the location to the project's Test folder, starts the HTTP server, which serves the VRML
+	// test mode exports the location to the project's Test folder, starts the HTTP server, which serves the VRML
 	// to the Portal Hopper stand-in, shows its progress, and ends both again on Stop.
 	[Fact]
 	public void Test_mode_serves_the_location_to_the_hopper_and_stops()
@@ -77,7 +77,7 @@ public class ExportTests : System.IDisposable
 			Assert.Throws<System.ArgumentException>(() => System.Diagnostics.Process.GetProcessById(int.Parse(started.Groups[1].Value)));
 	}
 
-	// P3: the project exported as a template (zip with the project folder, description and banner) is offered on the
+	// the project exported as a template (zip with the project folder, description and banner) is offered on the
 	// create-project screen once it is a template the user has (here bought from the marketplace stand-in).
 	[Fact]
 	public void The_project_exported_as_a_template_is_offered_when_creating_a_project()

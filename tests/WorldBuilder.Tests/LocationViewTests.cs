@@ -4,7 +4,7 @@ using Newtonsoft.Json.Linq;
 using SkiaSharp;
 using Xunit;
 
-// Jobs L5-L11 and the location-view commands of S6, as a user runs them with the player in a project created from
+// The location view and its commands, as a user runs them with the player in a project created from
 // the built-in template (location "Main"): objects placed from the placing toolbar, the hierarchy, the inspector,
 // copy/paste/duplicate/undo/delete, the skybox, the signals; saved and opened again.
 public class LocationViewTests : System.IDisposable
@@ -54,7 +54,7 @@ public class LocationViewTests : System.IDisposable
 		Assert.All(dumps, d => Assert.Equal(1, Count(d, "Label \"Light\" ")));
 	}
 
-	// Job L10: an imported image dragged from the asset browser onto a slot, White (built in) chosen in a slot's selection
+	// an imported image dragged from the asset browser onto a slot, White (built in) chosen in a slot's selection
 	// panel; the image dropped onto the workspace, a text onto its screen, White onto the screen (applied); the slots come back.
 	[Fact]
 	public void Slots_take_an_imported_image_and_White_which_are_placed_and_applied_and_the_slots_work_after_reopening()

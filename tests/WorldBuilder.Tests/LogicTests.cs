@@ -17,7 +17,7 @@ using WorldBuilder.Signals;
 using WorldBuilder.UI;
 using Xunit;
 
-// Job N3: the node families compute what they should when the LogicRunner runs a location's logic: nodes made by the
+// The node families compute what they should when the LogicRunner runs a location's logic: nodes made by the
 // node factory (as the search dialog makes them), connected as a dragged connection connects them, the flow started as
 // the simulation mode starts it.
 [Collection("Player")]
@@ -369,7 +369,7 @@ public class LogicTests : IDisposable
 		}
 	}
 
-	// Jobs N1 and N3 from the Logic page, as the user reaches them in the player: a signal made on the Events page and a
+	// The logic editor and its run from the Logic page, as the user reaches them in the player: a signal made on the Events page and a
 	// placed light are added from the page's dropdowns; connected as above (the player can't drag a connection), they run in
 	// simulation mode: the signal's change and the light's name are printed, an Info popup shows and its Ok runs on to a
 	// parameter and a location change (which stops the logic). A node is copied and pasted with ctrl+c / ctrl+v over the
@@ -424,7 +424,7 @@ public class LogicTests : IDisposable
 		Assert.Contains("SetAvatarPosition (1.00, 2.00, 3.00) (0.00, 0.00, 0.00)", CallsOf(m_Hopper.Rig));
 	}
 
-	// Jobs N1-N3 as a user runs them: a location's logic opens in the project's Logic page, runs in simulation mode and
+	// The logic as a user runs it: a location's logic opens in the project's Logic page, runs in simulation mode and
 	// is saved with the location (it loads again the same, nodes where they were).
 	[Fact]
 	public void The_logic_page_shows_the_location_logic_which_runs_and_is_saved_with_the_location()
@@ -475,7 +475,7 @@ public class LogicTests : IDisposable
 		PlayerLoop.RunFrames(2);
 	}
 
-	// Job N1: in the logic editor as the start builds it, nodes are added through the search dialog (a right click on the
+	// In the logic editor as the start builds it, nodes are added through the search dialog (a right click on the
 	// workspace, or a connection dragged from a free connector, which connects the new node), copied, pasted and deleted.
 	[Fact]
 	public void Nodes_are_added_from_the_search_dialog_connected_copied_pasted_and_deleted()

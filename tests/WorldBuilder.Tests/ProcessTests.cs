@@ -9,7 +9,7 @@ using Daltavio.Processes;
 using UnityEngine;
 using Xunit;
 
-// Jobs: processes run as coroutines; a ContainerProcess runs its children after their dependencies (as
+// Processes run as coroutines; a ContainerProcess runs its children after their dependencies (as
 // LoadLocationFromZipProcess chains download and extraction); DownloadFileProcess fetches a file over HTTP.
 [Collection("Player")]
 public class ProcessTests : IDisposable

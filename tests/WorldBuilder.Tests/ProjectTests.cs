@@ -12,7 +12,7 @@ using WorldBuilder.Nodes;
 using WorldBuilder.Signals;
 using Xunit;
 
-// Jobs S2-S5 and L1-L3, as a user runs them with the player: the create-project screen goes back to the projects screen;
+// Projects, templates and locations, as a user runs them with the player: the create-project screen goes back to the projects screen;
 // a project is created from the built-in template (an empty name refused first; a broken template passed over), opens
 // with the loading screen, the side bar and its location, and exiting it shows it on the projects screen; in an opened project the
 // location manager creates, renames, switches and deletes locations, the save shortcut writes the location's files, and
@@ -88,7 +88,7 @@ public class ProjectTests : System.IDisposable
 	}
 }
 
-// Job L4: a location written as one zip by SerializeLocationProcess is downloaded from a local URL, extracted and
+// A location written as one zip by SerializeLocationProcess is downloaded from a local URL, extracted and
 // loaded again by LoadLocationFromZipProcess, with its objects and signals.
 [Collection("Player")]
 public class LocationZipTests : System.IDisposable

@@ -11,8 +11,8 @@ using WorldBuilder.Nodes;
 using WorldBuilder.Signals;
 using Xunit;
 
-// Jobs L2/L3 (a location's objects saved to its files and loaded again), L11 (signals reach their listeners) and
-// L12 (slider, knob and snap field at run time).
+// A location's objects saved to its files and loaded again, signals that reach their listeners, and slider, knob and
+// snap field at run time.
 [Collection("Player")]
 public class SceneDataTests : IDisposable
 {

@@ -5,8 +5,8 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Jobs X1 (the C# console's interpreter), X2 (compile .cs files to a DLL), X3 (add a behaviour from a loaded assembly to
-// a GameObject) and X4 (refuse code that calls a forbidden namespace).
+// The C# console's interpreter, .cs files compiled to a DLL, a behaviour from a loaded assembly added to a GameObject,
+// and code that calls a forbidden namespace refused.
 [Collection("Player")]
 public class ScriptingTests : IDisposable
 {

@@ -2,8 +2,8 @@ using System;
 using System.IO;
 using Xunit;
 
-// Jobs S6 (a shortcut runs its command), S8 (the language switch relabels the settings page), S9 (the developer
-// console: help, clear, a line of C#, a compile error) and S10 (the licence manager, with no licence installed),
+// A shortcut runs its command, the language switch relabels the settings page, the developer console (help, clear,
+// a line of C#, a compile error) and the licence manager with no licence installed,
 // as a user runs them in the player.
 public class SettingsTests : IDisposable
 {

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Xunit;
 
-// Jobs S1 and S2, as a user runs them: the player (build/player) starts the program, the plugins load and set up, the
+// The start and the projects screen, as a user runs them: the player (build/player) starts the program, the plugins load and set up, the
 // CALRINOR login plugin asks for the login (its backend stand-in runs for the tests) and then the projects screen shows;
 // there projects are added (the folder dialog answered on the console), listed, renamed and deleted, and kept in
 // persistentDataPath/projects.json. Each run is a player of its own, with HOME and XDG_CONFIG_HOME in a temporary folder.

@@ -10,7 +10,7 @@ using WorldBuilder.Settings;
 using WorldBuilder.UI;
 using Xunit;
 
-// UI infrastructure (issue 4): popups, tables, the colour picker and validated text fields, built by the scene's UI
+// UI infrastructure: popups, tables, the colour picker and validated text fields, built by the scene's UI
 // systems (fields set as the start sets them) and driven as the user clicks and types.
 [Collection("Player")]
 public class UITests : IDisposable

@@ -7,7 +7,7 @@ using WorldBuilder.Licensing;
 using WorldBuilder.VersionManagment;
 using Xunit;
 
-// Job S11: check for updates at the version server (its stand-in, on a free port) and download and start an installer;
+// Check for updates at the version server (its stand-in, on a free port) and download and start an installer;
 // without a valid licence no update is checked.
 [Collection("Player")]
 public class UpdateTests : IDisposable
