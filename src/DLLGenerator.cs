@@ -43,7 +43,6 @@ public class DLLGenerator
             }
             catch (IOException)
             {
-                assembly = null;
             }
             if (assembly != null)
             {
