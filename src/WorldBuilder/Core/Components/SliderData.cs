@@ -230,13 +230,7 @@ namespace WorldBuilder.Core.Components
                 return;
             }
 
-            if (m_SliderHandleTransform != null)
-            {
-                if (m_SliderHandleTransform == m_ObjectTransform)
-                    m_SliderHandleTransform.SetParent(null, true);
-                else
-                    Destroy(m_SliderHandleTransform.gameObject);
-            }
+            ReleaseSliderHandle();
 
             transform.position = objectIdentifier.transform.position;
 
@@ -349,6 +343,17 @@ namespace WorldBuilder.Core.Components
             }
         }
 
+        /// <summary>Lets go of a scene object taken as the handle; destroys a handle the slider made.</summary>
+        private void ReleaseSliderHandle()
+        {
+            if (m_SliderHandleTransform == null)
+                return;
+            if (m_SliderHandleTransform == m_ObjectTransform)
+                m_SliderHandleTransform.SetParent(null, true);
+            else
+                Destroy(m_SliderHandleTransform.gameObject);
+        }
+
         private void FixRotation()
         {
             m_SliderVisualsTransform.Rotate(m_SliderVisualsTransform.up, -90, Space.World);
@@ -364,13 +369,7 @@ namespace WorldBuilder.Core.Components
         /// <returns>Empty string if the asset model was set, or null if the default model was used</returns>
         public string? SetAssetModel(Guid modelAssetGuid)
         {
-            if (m_SliderHandleTransform != null)
-            {
-                if (m_SliderHandleTransform == m_ObjectTransform)
-                    m_SliderHandleTransform.SetParent(null, true);
-                else
-                    Destroy(m_SliderHandleTransform.gameObject);
-            }
+            ReleaseSliderHandle();
 
             if (modelAssetGuid == Guid.Empty)
             {
