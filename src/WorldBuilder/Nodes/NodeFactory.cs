@@ -166,16 +166,7 @@ namespace WorldBuilder.Nodes
             Type nodeBaseType = typeof(NodeBase);
             foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
             {
-                Type[] asmTypes;
-                try
-                {
-                    asmTypes = asm.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    asmTypes = e.Types.Where(t => t != null).ToArray();
-                }
-                types.AddRange(asmTypes.
+                types.AddRange(Misc.AssemblyTypes.GetLoadableTypes(asm).
                     Where(myType => myType.IsClass && !myType.IsAbstract && myType.IsSubclassOf(nodeBaseType)));
             }
 

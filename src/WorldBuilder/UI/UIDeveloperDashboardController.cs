@@ -106,16 +106,7 @@ namespace WorldBuilder.UI
       Type commandBaseType = typeof(Command);
       foreach (var assembly in pluginProvider.Assemblies)
       {
-        Type[] types;
-        try
-        {
-          types = assembly.GetTypes();
-        }
-        catch (System.Reflection.ReflectionTypeLoadException e)
-        {
-          types = e.Types.Where(t => t != null).ToArray();
-        }
-        foreach (Type type in types)
+        foreach (Type type in Misc.AssemblyTypes.GetLoadableTypes(assembly))
         {
           if (type.IsSubclassOf(commandBaseType) && !type.IsAbstract)
           {
