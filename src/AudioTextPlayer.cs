@@ -93,7 +93,7 @@ public class AudioTextPlayerNode : NodeBase, INodeBase
 
     private void PlayAudio()
     {
-        if (GetAudioData() == null || m_WasPlayed || string.IsNullOrEmpty(m_Data.AudioAssetId))
+        if (GetAudioData() == null || (m_WasPlayed && GetAudioSource().isPlaying) || string.IsNullOrEmpty(m_Data.AudioAssetId))
         {
             return;
         }

@@ -84,6 +84,15 @@ public class ObjectSignalEventNode : NodeBase
         return m_IsValid;
     }
 
+    public override void DestroyNode()
+    {
+        if (SignalsManager.Instance.GetValueByGuid(m_VarGuid) is ObjectSignal signalObject)
+        {
+            signalObject.OnValueChanged -= OnValueChanged;
+        }
+        base.DestroyNode();
+    }
+
     public override void InsertVisual(NodeTreeVisualizer visualizer, VisualElement root, Vector2 position)
     {
         base.InsertVisual(visualizer, root, position);

@@ -287,6 +287,47 @@ public class LogicTests : IDisposable
 		Assert.True(signal.Value);
 		Assert.True(((BoolOutput)set.Outputs[1]).BoolValue);
 		Assert.Contains("True", m_Log);
+
+		// an event node deleted on the logic page runs its flow no more
+		NodeBase deleted = AddVar(typeof(BoolSignalEventNode), signal.Id);
+		Debug(deleted, 0, Text("deleted node ran"), 0);
+		deleted.DestroyNode();
+		signal.ChangeValue(false);
+		Assert.DoesNotContain("deleted node ran", m_Log);
+	}
+
+	[Fact]
+	public void An_audio_text_player_plays_its_audio_again_each_time_its_flow_runs()
+	{
+		// a half-second tone, imported as an asset, on a speaker object
+		var tone = new WorldBuilder.AssetManagment.AssetMetaData();
+		tone.ChangeValues(Guid.NewGuid(), WorldBuilder.AssetManagment.AssetTypes.Audio, "Tone", "");
+		string assetFile = Path.Combine(m_Folder, tone.Id + ".wbb");
+		File.WriteAllBytes(Path.Combine(m_Folder, "tone.wav"), AssetTests.Wav(8000, 4000));
+		bool imported = false;
+		WorldBuilder.AssetManagment.AssetImportHandler.ImportAsset(null, WorldBuilder.AssetManagment.AssetTypes.Audio, assetFile, new List<string> { Path.Combine(m_Folder, "tone.wav") }, tone.Id, id => imported = true);
+		for (int i = 0; i < 1000 && !imported; i++) PlayerLoop.RunFrame();
+		var assets = new GameObject("AssetDatabase").AddComponent<WorldBuilder.AssetManagment.AssetDatabase>();
+		assets.AddAsset(new WorldBuilder.AssetManagment.Asset(null, tone, assetFile, null, null, null, new WorldBuilder.AssetManagment.LoadLocalAssetProcess(tone, null)));
+		m_Provided["get_AssetDatabase"] = assets;
+		DataComponentBase.SetLoadShallowAssets(false); // as outside a location load (an earlier test may have ended inside one)
+		ObjectIdentifierData speaker = new GameObject("Speaker").AddComponent<ObjectIdentifierData>();
+		speaker.gameObject.AddComponent<AudioData>();
+		ObjectManager.Instance.RegisterObject(speaker);
+		NodeBase player = Add("Audio Text Player");
+		object data = typeof(AudioTextPlayerNode).GetField("m_Data", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(player);
+		SetField(data, "AudioAssetId", tone.Id.ToString()); // as picked in its dropdowns
+		SetField(data, "AudioSourceId", speaker.GuidString);
+
+		m_Runner.SetRunTree(true);
+		for (int play = 0; play < 2; play++)
+		{
+			player.Inputs[0].ExcuteRunAction(); // its Play input, as a flow runs it
+			for (int i = 0; i < 1000 && !speaker.GetComponent<AudioSource>().isPlaying; i++) PlayerLoop.RunFrame();
+			Assert.True(speaker.GetComponent<AudioSource>().isPlaying);
+			PlayerLoop.RunFrames(60); // the tone has ended
+			Assert.False(speaker.GetComponent<AudioSource>().isPlaying);
+		}
 	}
 
 	[Fact]

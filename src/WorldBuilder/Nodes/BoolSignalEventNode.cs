@@ -90,6 +90,15 @@ namespace WorldBuilder.Nodes
             return m_IsValid;
         }
 
+        public override void DestroyNode()
+        {
+            if (Signals.SignalsManager.Instance.GetValueByGuid(m_VarGuid) is Signals.BoolSignal signal)
+            {
+                signal.OnValueChanged -= OnValueChanged;
+            }
+            base.DestroyNode();
+        }
+
         public override void InsertVisual(NodeTreeVisualizer visualizer, VisualElement root, UnityEngine.Vector2 position)
         {
             base.InsertVisual(visualizer, root, position);

@@ -77,6 +77,15 @@ namespace WorldBuilder.Nodes
             return m_IsValid;
         }
 
+        public override void DestroyNode()
+        {
+            if (SignalsManager.Instance.GetValueByGuid(m_VarGuid) is FloatSignal signal)
+            {
+                signal.OnValueChanged -= OnValueChanged;
+            }
+            base.DestroyNode();
+        }
+
         public override void InsertVisual(NodeTreeVisualizer visualizer, VisualElement root, Vector2 position)
         {
             base.InsertVisual(visualizer, root, position);

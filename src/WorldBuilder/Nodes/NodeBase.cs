@@ -355,7 +355,7 @@ namespace WorldBuilder.Nodes
             }
         }
 
-        public void DestroyNode()
+        public virtual void DestroyNode()
         {
             DisconnectInputs();
             DisconnectOutputs();

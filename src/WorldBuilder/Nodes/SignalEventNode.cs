@@ -107,6 +107,15 @@ namespace WorldBuilder.Nodes
         #endregion
 
         #region Methods
+        public override void DestroyNode()
+        {
+            if ( SignalsManager.Instance.GetValueByGuid( m_VarGuid ) is IntSignal signal )
+            {
+                signal.OnValueChanged -= OnValueChanged;
+            }
+            base.DestroyNode();
+        }
+
         public override void InsertVisual( NodeTreeVisualizer visualizer, VisualElement root, Vector2 position )
         {
             base.InsertVisual( visualizer, root, position );
