@@ -1,8 +1,15 @@
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using BasicHttpServerFramework;
+using WorldBuilder.Core.Processes;
 using Xunit;
 
 // Export, publishing and test mode, as a user runs them with the player in a new project (location Main).
@@ -56,25 +63,66 @@ public class ExportTests : System.IDisposable
 	}
 
 	// test mode exports the location to the project's Test folder, starts the HTTP server, which serves the VRML
-	// to the Portal Hopper stand-in, shows its progress, and ends both again on Stop.
+	// to the Portal Hopper stand-in, shows its progress, and ends both again on Stop; a Hopper path that can't be
+	// started stops the progress before testing, and Stop still ends test mode.
 	[Fact]
 	public void Test_mode_serves_the_location_to_the_hopper_and_stops()
 	{
 		string hopper = Path.Combine(Path.GetDirectoryName(typeof(ExportTests).Assembly.Location), "..", "..", "..", "..", "..", "build", "portal-hopper", "PortalHopper.exe");
+		string notAHopper = Path.Combine(m_Run.Home, "NotAHopper.exe");
+		File.WriteAllText(notAHopper, "not a program");
 		Directory.CreateDirectory(m_Run.PersistentDataPath);
 		File.WriteAllText(Path.Combine(m_Run.PersistentDataPath, "builderSettings.json"), $"{{\"hopperPath\":\"{Path.GetFullPath(hopper)}\"}}");
-		string output;
-		// the server's port (8000) is fixed in the code: one test-mode run at a time on this machine
+		string output, testMode = "click \"Enter Test Mode\"\nwait 1\nclick Yes\nwait 300\ndump TestModeScreen\nclick StopButton\nwait 2\ndump TestModeScreen\n";
+		// the server's port (8000) is fixed in the code: one test-mode run at a time on this machine; the Hopper takes wall
+		// time to start and fetch, which 300 virtual seconds (some seconds of frames) leave it on a loaded machine too
 		using (FileStream port = WaitForLock(Path.Combine(Path.GetTempPath(), "worldbuilder-test-mode-8000.lock")))
-			output = m_Run.Play(CreateProject + "click \"Enter Test Mode\"\nwait 1\nclick Yes\nwait 60\ndump TestModeScreen\nclick StopButton\nwait 2\ndump TestModeScreen\n");
+			output = m_Run.Play(CreateProject + testMode + $"click Settings\nclick Tools\nclick \"Change Path\"\n{notAHopper}\n" + testMode.Replace("wait 300", "wait 10"));
 
 		Assert.Contains("Portal Hopper: loaded http://localhost:8000/download/Main.vrml: \"Moon - Main\"", output);
 		Assert.Contains("RadioButton #TestingRadioButton \"[x] Testing\"", output);
-		Assert.Contains("no shown element 'TestModeScreen'", output);
+		Assert.Contains("RadioButton #TestingRadioButton \"[ ] Testing\"", output);
+		Assert.Equal(2, Regex.Matches(output, "no shown element 'TestModeScreen'").Count);
 		string vrml = File.ReadAllText(Path.Combine(Project, "Test", "Main.vrml"));
 		Assert.Contains("<Domain>http://localhost:8000/download/</Domain>", vrml);
 		foreach (Match started in Regex.Matches(output, "key: \\S+ id: (\\d+)"))
 			Assert.Throws<System.ArgumentException>(() => System.Diagnostics.Process.GetProcessById(int.Parse(started.Groups[1].Value)));
+	}
+
+	// test mode's HTTP server (its program, with the config that test mode writes) serves on after a client has left in the
+	// middle of a download
+	[Fact]
+	public void The_test_mode_server_serves_on_after_a_client_left_during_a_download()
+	{
+		string served = Path.Combine(m_Run.Home, "Test");
+		string server = Path.Combine(Path.GetDirectoryName(typeof(ExportTests).Assembly.Location), "..", "..", "..", "..", "..", "build", "player", "HttpServer", "HttpServer.exe");
+		Directory.CreateDirectory(served);
+		File.WriteAllBytes(Path.Combine(served, "Main.zip"), new byte[64 << 20]);
+		File.WriteAllText(Path.Combine(served, "Main.vrml"), "<Vrml/>");
+		var free = new TcpListener(IPAddress.Loopback, 0);
+		free.Start();
+		int port = ((IPEndPoint)free.LocalEndpoint).Port;
+		free.Stop();
+		new CreateTestModeServerConfigProcess(null, null).SaveHttpServerConfig(Path.Combine(m_Run.Home, "config.json"), new List<string> { $"http://127.0.0.1:{port}/" },
+			new List<BasicHttpServer.HttpRoute> { new BasicHttpServer.HttpRoute(BasicHttpServer.HttpRouteType.DOWNLOAD, BasicHttpServer.HttpMethod.GET, "/download", served) });
+		using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Path.GetFullPath(server)) { WorkingDirectory = m_Run.Home, RedirectStandardOutput = true });
+		try
+		{
+			process.StandardOutput.ReadLine(); // serving
+			using (var client = new TcpClient("127.0.0.1", port))
+			{
+				client.GetStream().Write(Encoding.ASCII.GetBytes("GET /download/Main.zip HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n"));
+				client.GetStream().ReadExactly(new byte[1024]);
+				client.LingerState = new LingerOption(true, 0); // the connection is reset, not ended
+			}
+			Thread.Sleep(2000);
+			using var http = new HttpClient();
+			Assert.Equal("<Vrml/>", http.GetStringAsync($"http://127.0.0.1:{port}/download/Main.vrml").Result);
+		}
+		finally
+		{
+			process.Kill();
+		}
 	}
 
 	// the project exported as a template (zip with the project folder, description and banner) is offered on the

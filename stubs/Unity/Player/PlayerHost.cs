@@ -118,7 +118,7 @@ namespace UnityEngine.Player
 						DateTime.Now - System.Diagnostics.Process.GetProcessById(int.Parse(Path.GetFileName(dir))).StartTime < TimeSpan.FromMinutes(1))
 						return true;
 				}
-				catch (Exception e) when (e is IOException || e is FormatException || e is ArgumentException || e is UnauthorizedAccessException || e is InvalidOperationException) { }
+				catch (Exception e) when (e is IOException || e is FormatException || e is ArgumentException || e is UnauthorizedAccessException || e is InvalidOperationException || e is System.ComponentModel.Win32Exception) { }
 			}
 			return false;
 		}

@@ -55,6 +55,7 @@ namespace WorldBuilder.Core.Processes
             catch (System.Exception e)
             {
                 Debug.Log("An error occurred starting the external Process: " + e.Message + "\nProcess: " + filePath + "\nArguments: " + arguments);
+                m_Status = ProcessStatus.Faild;
             }
         }
     }
