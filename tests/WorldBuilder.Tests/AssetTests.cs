@@ -46,7 +46,7 @@ public class AssetTests : IDisposable
 		onDone();
 	}
 
-	static void RunFramesUntil(Func<bool> condition)
+	internal static void RunFramesUntil(Func<bool> condition)
 	{
 		DateTime until = DateTime.Now.AddSeconds(30);
 		while (!condition() && DateTime.Now < until) PlayerLoop.RunFrame();

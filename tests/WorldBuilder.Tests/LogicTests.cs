@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.UIElements;
 using Daltavio.Environments.Runtime;
 using Daltavio.Processes;
+using WorldBuilder.AssetManagment;
 using WorldBuilder.Core;
 using WorldBuilder.Core.Components;
 using WorldBuilder.Hopper;
@@ -300,15 +301,15 @@ public class LogicTests : IDisposable
 	public void An_audio_text_player_plays_its_audio_again_each_time_its_flow_runs()
 	{
 		// a half-second tone, imported as an asset, on a speaker object
-		var tone = new WorldBuilder.AssetManagment.AssetMetaData();
-		tone.ChangeValues(Guid.NewGuid(), WorldBuilder.AssetManagment.AssetTypes.Audio, "Tone", "");
+		var tone = new AssetMetaData();
+		tone.ChangeValues(Guid.NewGuid(), AssetTypes.Audio, "Tone", "");
 		string assetFile = Path.Combine(m_Folder, tone.Id + ".wbb");
 		File.WriteAllBytes(Path.Combine(m_Folder, "tone.wav"), AssetTests.Wav(8000, 4000));
 		bool imported = false;
-		WorldBuilder.AssetManagment.AssetImportHandler.ImportAsset(null, WorldBuilder.AssetManagment.AssetTypes.Audio, assetFile, new List<string> { Path.Combine(m_Folder, "tone.wav") }, tone.Id, id => imported = true);
-		for (int i = 0; i < 1000 && !imported; i++) PlayerLoop.RunFrame();
-		var assets = new GameObject("AssetDatabase").AddComponent<WorldBuilder.AssetManagment.AssetDatabase>();
-		assets.AddAsset(new WorldBuilder.AssetManagment.Asset(null, tone, assetFile, null, null, null, new WorldBuilder.AssetManagment.LoadLocalAssetProcess(tone, null)));
+		AssetImportHandler.ImportAsset(null, AssetTypes.Audio, assetFile, new List<string> { Path.Combine(m_Folder, "tone.wav") }, tone.Id, id => imported = true);
+		AssetTests.RunFramesUntil(() => imported);
+		var assets = new GameObject("AssetDatabase").AddComponent<AssetDatabase>();
+		assets.AddAsset(new Asset(null, tone, assetFile, null, null, null, new LoadLocalAssetProcess(tone, null)));
 		m_Provided["get_AssetDatabase"] = assets;
 		DataComponentBase.SetLoadShallowAssets(false); // as outside a location load (an earlier test may have ended inside one)
 		ObjectIdentifierData speaker = new GameObject("Speaker").AddComponent<ObjectIdentifierData>();
@@ -323,8 +324,7 @@ public class LogicTests : IDisposable
 		for (int play = 0; play < 2; play++)
 		{
 			player.Inputs[0].ExcuteRunAction(); // its Play input, as a flow runs it
-			for (int i = 0; i < 1000 && !speaker.GetComponent<AudioSource>().isPlaying; i++) PlayerLoop.RunFrame();
-			Assert.True(speaker.GetComponent<AudioSource>().isPlaying);
+			AssetTests.RunFramesUntil(() => speaker.GetComponent<AudioSource>().isPlaying); // loaded, on the first run, in wall time
 			PlayerLoop.RunFrames(60); // the tone has ended
 			Assert.False(speaker.GetComponent<AudioSource>().isPlaying);
 		}
